@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using ObvaVo.MagTestING;
+using ObvaVo.MagTestING.MagUI;
+
+namespace ObvaVo.UI
+{
+    public partial class SerialNumberEditorControl : UserControl
+    {
+        public SerialNumberEditorControl()
+        {
+            // Builds the two serial number controls; their fields are null before this.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Windows;
+using System.Windows.Controls;
+using ObvaVo.Utils;
+using Microsoft.Win32;
+using PropertiesUtils;
+using SwitchDll;
+using System.Xml.XPath;
+using System.Windows.Threading;
+using ObvaVo.UI.Common;
+using SwitchDll.XML;
+
+
+namespace ObvaVo.UI.Switch
+{
+	/// <summary>
+	/// Interaction logic for InterSwitchPortControl.xaml
+	/// </summary>
+	public partial class InterSwitchPortControl : UserControl
+	{
+		public InterSwitchPortControl()
+		{
+			// Loads InterSwitchPortControl.xaml; must run first, since named child elements stay
+			// null until then.
+			this.InitializeComponent();
+		}
+
+
+
+	}
+}

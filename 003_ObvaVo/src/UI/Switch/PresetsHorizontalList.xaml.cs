@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using ObvaVo.Switch.V2.CommandBlock.LTT;
+using ObvaVo.Switch.V2.Preset;
+
+namespace ObvaVo.UI.Switch
+{
+    /// <summary>
+    /// Interaction logic for PresetsHorizontalList.xaml
+    /// </summary>
+    public partial class PresetsHorizontalList : UserControl
+    {
+        public PresetsHorizontalList()
+        {
+            // Loads the XAML markup; without this call the control renders empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using ObvaVo.VgaModule;
+using ObvaVo.Tools;
+using ObvaVo.GuiTools;
+using System.Windows.Controls;
+
+namespace ObvaVo.VLCP {
+  public partial class VlcpDeviceVideo : UserControl {
+    public VlcpDeviceVideo() {
+      // Creates the XAML sliders; redSlider and the others are null until this runs.
+      InitializeComponent();
+    }
+  }
+}
