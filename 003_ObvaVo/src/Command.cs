@@ -79,6 +79,11 @@ namespace ObvaVo
         {
         }
 
+        public VoyagerCommandException(VoyagerCommand cmd, string message)
+            : base(cmd, message)
+        {
+        }
+
         public VoyagerCommandException(VoyagerCommand cmd, string message, byte errorCode)
             : base(cmd, CreateMessage(message, errorCode))
         {
@@ -339,7 +344,7 @@ namespace ObvaVo
 
         #region C'Tors
 
-        public VoyagerCommand(LandeNex product, ECommInterfaces interfaceId, byte commandId, byte[] data)
+        public VoyagerCommand(LandeNex product, ECommInterfaces interfaceId, byte commandId, byte[] data = null)
             : base("VGR", "Basic Voyager USB", product.Hid, 0, 1000)
         {
             this.LandeNex = product;

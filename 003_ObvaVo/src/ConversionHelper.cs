@@ -242,7 +242,7 @@ namespace ObvaVo
         /// go through ByteArrayToInt16, so { FF, FF } gives -1 rather than 65535. Any other length
         /// throws.
         /// </summary>
-        public static int BytesToInt32(byte[] data)
+        public static int BytesToInt32(params byte[] data)
         {
             if (data.Count() < 0 || data.Count() > 8)
             {

@@ -5,6 +5,14 @@ using ObvaVo;
 
 namespace ObvaVo
 {
+    /// <summary>
+    /// DDC status codes, compared with the byte ErrorCode of a DdcCommand.
+    /// </summary>
+    public static class EDdcCommandError
+    {
+        public const byte NoDdcAck = 0x03;
+    }
+
     public abstract class DdcCommand : VoyagerCommand
     {
         public static byte DDC_Interface = 0x03;

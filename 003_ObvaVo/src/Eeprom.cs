@@ -393,7 +393,7 @@ namespace ObvaVo
                 }
             }
 
-            public void SetSerialNumber(byte[] newSerial, BackgroundWorker worker)
+            public void SetSerialNumber(byte[] newSerial, BackgroundWorker worker = null)
             {
                 EepromCommand.SetRegisterValue(Product, (short)(BaseAddress + Offset_Rs232Serial_7), newSerial[0]);
                EepromCommand.SetRegisterValue(Product, (short)(BaseAddress + Offset_Rs232Serial_6), newSerial[1]);

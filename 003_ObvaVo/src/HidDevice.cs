@@ -859,4 +859,13 @@ namespace ObvaVo
         #endregion nested types
 
     }
+
+    /// <summary>
+    /// Generic desktop usages as (usage page << 8) | usage.
+    /// </summary>
+    public enum GenericDesktopUsage
+    {
+        HID_USAGE_GENERIC_MOUSE = 0x0102,
+        HID_USAGE_GENERIC_KEYBOARD = 0x0106
+    }
 }

@@ -677,19 +677,20 @@ namespace ObvaVo
                 return _ProductId_ForSelectedDestination;
             }
         }
-        private SolidColorBrush _FirmwareTypeBackgroundColor { get; set; }
+        private bool? _IsOnBackupFirmware { get; set; }
         /// <summary>
         /// Reads once which image is running and caches red for backup, light blue for main. Units
         /// that are neither video/aux units nor a switch main board default to backup and show red.
         /// A read failure leaves the brush null so the next get tries again.
         /// </summary>
+        [XmlIgnore]
         public SolidColorBrush FirmwareTypeBackgroundColor
         {
             get
             {
                 try
                 {
-                    if (_FirmwareTypeBackgroundColor == null)
+                    if (_IsOnBackupFirmware == null)
                     {
                         string errorString = "";
                         bool isOnBackup = true;
@@ -701,7 +702,7 @@ namespace ObvaVo
                         {
                             isOnBackup = MicroControllerCommand.GetRegisterValueMask(this, 0x4007, 2, ref errorString) == 2;
                         }
-                        _FirmwareTypeBackgroundColor = isOnBackup ? Brushes.Red : Brushes.LightBlue;
+                        _IsOnBackupFirmware = isOnBackup;
                         if (isOnBackup)
                         {
                             Mvm.Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Error, "Produt {0} is running on backup firmware. Update firmware as soon as possible", Description);
@@ -710,9 +711,13 @@ namespace ObvaVo
                 }
                 catch (Exception)
                 {
-                    _FirmwareTypeBackgroundColor = null;
+                    _IsOnBackupFirmware = null;
                 }
-                return _FirmwareTypeBackgroundColor;
+                if (_IsOnBackupFirmware == null)
+                {
+                    return null;
+                }
+                return _IsOnBackupFirmware.Value ? Brushes.Red : Brushes.LightBlue;
             }
         }
         /// <summary>
@@ -873,7 +878,7 @@ namespace ObvaVo
 
             if (SerialNumberHid == null)
             {
-                SerialNumberHid = new SerialNumberViewModel(Mvm, this, new SerialNumber(Hid.SerialNumber));
+                SerialNumberHid = new SerialNumberViewModel(Mvm, this, new SerialNumber(Hid.SerialNumber), true);
             }
 
             // After a failure the HID link is reset and the loop pauses 100 ms before the second
@@ -929,7 +934,7 @@ namespace ObvaVo
                             SwitchSerialNumberCommand SerialNumberCmd = new SwitchSerialNumberCommand(this, ECommandMode.Read);
                             SerialNumberCmd.Compile();
                             SerialNumberCmd.Execute();
-                            this.SerialNumber = new SerialNumberViewModel(Mvm, this, new SerialNumber(SerialNumberCmd.DataInput.ToArray()));
+                            this.SerialNumber = new SerialNumberViewModel(Mvm, this, new SerialNumber(SerialNumberCmd.DataInput.ToArray()), true);
                             ObvaVo.Extensions.ReportLog(worker, "Valvalin", LogEntryStatus.Ok, this.SerialNumber.SerialNumberString);
 
                             try
@@ -979,7 +984,7 @@ namespace ObvaVo
                 this.EepromVersion = this.Eeprom.EepromVersion;
                 // When the eeprom is supported, its serial number replaces the one read from HID
                 // or the switch.
-                this.SerialNumber = new SerialNumberViewModel(Mvm, this, new SerialNumber(this.Eeprom.SerialNumber));
+                this.SerialNumber = new SerialNumberViewModel(Mvm, this, new SerialNumber(this.Eeprom.SerialNumber), true);
                 if (!this.Eeprom.LimitedSupport)
                 {
                     this.TimingsInfo = new LandeNexTimingsInfo(this);
@@ -1322,7 +1327,7 @@ namespace ObvaVo
                             byte productId = 0;
 
                             //Read fpga external main version and infos
-                            var firstPage = new SPIReadPage(this, 0, EDestination.External, worker: worker);
+                            var firstPage = new SPIReadPage(this, 0, EDestination.External, null, worker);
                             
                             // The remote flash is read page by page. Byte 0x1F of page 0 is a
                             // pointer, and the header page sits at that value shifted left by 8
@@ -1332,7 +1337,7 @@ namespace ObvaVo
                             var pointerByte = firstPage.Data.GetRange(0x1F, 1);
                             if (pointerByte[0] > 0x00 && pointerByte[0] < 0xFF)
                             {
-                                var headerPage = new SPIReadPage(this, (pointerByte[0] << 8), EDestination.External, worker: worker);
+                                var headerPage = new SPIReadPage(this, (pointerByte[0] << 8), EDestination.External, null, worker);
                                 headerPage.Run();
 
                                 var romHeader = headerPage.Data.GetRange(0x28, 4);
@@ -1375,7 +1380,7 @@ namespace ObvaVo
                                     }
                                     if (versionAdress > 0)
                                     {
-                                        var remote = new SPIReadPage(this, versionAdress, EDestination.External, worker: worker);
+                                        var remote = new SPIReadPage(this, versionAdress, EDestination.External, null, worker);
                                         remote.Run();
                                         // Bytes 0..2 of the version page are product id, core
                                         // revision and board revision; bytes 3..5 are the eeprom

@@ -10,6 +10,25 @@ namespace ObvaVo
 {
     public class LandeNexFactory
     {
+        /// <summary>
+        /// Product id held in firmware register 0 (the major part of the firmware version).
+        /// </summary>
+        public enum EProductId : byte
+        {
+            Programmer = 0,
+            Tx2 = 1,
+            Rx2 = 2,
+            SwitchMain = 3,
+            SwitchIoCard = 4,
+            SwitchMicro = 5,
+            Tx4 = 6,
+            Rx4 = 7,
+            Ruby4xRouter = 8,
+            ScalerRx = 9,
+            VgaTx = 10,
+            WallPlate = 11
+        }
+
         #region Delegates
         public delegate void LandeNexUpdated();
         public event LandeNexUpdated OnLandeNexUpdated;

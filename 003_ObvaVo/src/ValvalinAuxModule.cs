@@ -5,6 +5,15 @@ namespace ObvaVo
     /// <summary>
     /// Base type for auxiliary modules attached to a product; subclasses supply the display name.
     /// </summary>
+    /// <summary>
+    /// Aux module id, the high nibble of register 0x4203; both values mean no module.
+    /// </summary>
+    public enum EAuxModuleType : byte
+    {
+        None = 0x0,
+        NONE = 0xF
+    }
+
     public abstract class ValvalinAuxModule
     {
         public abstract string GetModuleName { get; }

@@ -2,12 +2,25 @@ using System.ComponentModel;
 
 namespace ObvaVo
 {
-    using ObvaVo.MagPro;
-
     /// <summary>
     /// Base for the transmitter and receiver modules; each subclass only supplies a display name,
     /// while reading the display identification data is shared.
     /// </summary>
+    /// <summary>
+    /// Video module id, the low nibble of register 0x4203.
+    /// </summary>
+    public enum EVideoModuleType : byte
+    {
+        None = 0,
+        Hdmi = 1,
+        HdmiModKeyboard = 3,
+        HdmiModMouse = 4,
+        AnalogTx = 5,
+        AnalogRx = 6,
+        RxScaler = 7,
+        Wallplate = 8
+    }
+
     public abstract class ValvalinVideoModule
     {
 

@@ -10,6 +10,8 @@ namespace ObvaVo
     {
       SyncEepromAudioModif = 0x0000,
       SyncEepromRs232Modif = 0x0001,
+      SyncEepromValues = 0x0002,
+      Null = 0xFFFF,
     }
 
     public EMiscCommand ID { get; set; }
