@@ -79,6 +79,11 @@ namespace ObvaVo
         {
         }
 
+        public VoyagerCommandException(VoyagerCommand cmd, string message)
+            : base(cmd, message)
+        {
+        }
+
         public VoyagerCommandException(VoyagerCommand cmd, string message, byte errorCode)
             : base(cmd, CreateMessage(message, errorCode))
         {

@@ -23,6 +23,10 @@ namespace ObvaVo
         AllFiber = 240,
         AllFiberRuby = 2,
         AllFiberTitan = 4,
+        All = Local,
+        AllDest = Local,
+        Internal = Local,
+        Uc = 3,
     }
 
     public enum EFabric : byte
@@ -36,6 +40,8 @@ namespace ObvaVo
         LinearHK = 1,
         [DisplayString("Accutronics")]
         Accutronics = 2,
+        [DisplayString("Vis")]
+        Vis = 3,
     }
 
     public enum EFirmwareType : int

@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using ObvaVo.Exceptions;
 using ObvaVo.SydaLix.ViewModel;
-using ObvaVo.Utility;
 
 namespace ObvaVo.Actions
 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ObvaVo.Exceptions;
 using ObvaVo.SydaLix.ViewModel;
-using ObvaVo.Serial;
-using ObvaVo.Utility;
 
 namespace ObvaVo.Actions
 {

@@ -240,4 +240,12 @@ namespace ObvaVo.Actions
                 Actor.Product = product;
         }
     }
+
+    /// <summary>
+    /// Tasks of the micro-controller interface, after its Read (0x00) and Write (0x01).
+    /// </summary>
+    public enum EMcTasks : byte
+    {
+        ResetCpld = 0x02,
+    }
 }

@@ -217,7 +217,7 @@ namespace ObvaVo.Actions
                 Worker.ReportProgress(100, "{{}}");
                 Worker.ReportProgress(100);
             }
-            catch (VoyagerLibrary.VoyagerCommandException vce)
+            catch (VoyagerCommandException vce)
             {
                 // Transfer errors get their own message; every other device error code is reported
                 // as unknown.
@@ -235,5 +235,13 @@ namespace ObvaVo.Actions
                 Worker.ReportLog("FirmwareUpdate", LogEntryStatus.Ok, copyData.TxtLog);
             }
         }
+    }
+
+    /// <summary>
+    /// Error codes a device returns for a copy of flash data.
+    /// </summary>
+    public enum EGenericError : byte
+    {
+        Transfer = 0x05,
     }
 }

@@ -53,7 +53,7 @@ namespace ObvaVo.Actions
 
             //disable write protection
             SPIWriteStatusRegisterCommand spiWsr = 
-                new SPIWriteStatusRegisterCommand(Product, Destination, statusRegister:(int) 0);
+                new SPIWriteStatusRegisterCommand(Product, Destination, 0);
             spiWsr.Compile();
             spiWsr.Execute();
             Worker.ReportLog("FirmwareUpdate", LogEntryStatus.Ok, spiWsr.TxtLog);

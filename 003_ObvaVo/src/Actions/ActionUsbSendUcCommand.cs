@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using ObvaVo.SydaLix.Component;
-using ObvaVo.SydaLix.Exceptions;
 using ObvaVo.SydaLix.ViewModel;
 
 namespace ObvaVo.Actions

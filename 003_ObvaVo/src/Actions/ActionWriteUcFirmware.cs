@@ -5,10 +5,7 @@ using System.IO;
 using System.Threading;
 using System.ComponentModel;
 using System.Windows;
-using ObvaVo.Utility;
 using ObvaVo.SydaLix.ViewModel;
-using ObvaVo.SydaLix.View;
-using ObvaVo.SydaLix.Component;
 
 namespace ObvaVo.Actions
 {
@@ -162,14 +159,14 @@ namespace ObvaVo.Actions
                                     // The data layout is id, two address bytes, a length byte,
                                     // then the payload. For example, with a send length of 6 the
                                     // payload is data[4] and data[5], and data[3] must be 2.
-                                    Int16 _address = ObvaVo.Utility.ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
+                                    Int16 _address = ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
                                     UcCommands.Add(new UcErase(_address));
                                     _createCommand = true;
                                 }
                                 break;
                             case EUcCommandId.Write:
                                 {
-                                    Int16 _address = ObvaVo.Utility.ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
+                                    Int16 _address = ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
                                     byte _byteWritten = _data[3];                        
                                     // The payload runs from index 4 to the end of the collected
                                     // bytes.
@@ -188,7 +185,7 @@ namespace ObvaVo.Actions
                                 break;
                             case EUcCommandId.Read:
                                 {
-                                    Int16 _address = ObvaVo.Utility.ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
+                                    Int16 _address = ConversionHelper.ByteArrayToInt16(new byte[] { _data[1], _data[2] });
                                     byte _count = _data[3];
                                     UcCommands.Add(new UcRead(_address, (byte)_count));
                                     _createCommand = true;

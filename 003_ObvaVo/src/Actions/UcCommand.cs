@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObvaVo.Serial;
 
 namespace ObvaVo.Actions
 {
@@ -50,7 +49,7 @@ namespace ObvaVo.Actions
 
         public override string ToString()
         {
-            return ObvaVo.Utility.ConversionHelper.BytesArrayToString(BytesToSend);
+            return ConversionHelper.BytesArrayToString(BytesToSend, 0);
         }
         #endregion
     }
@@ -126,7 +125,7 @@ namespace ObvaVo.Actions
             l.Add((byte)Id);
             // The frame is the id followed by the two address bytes, in the byte order that
             // Int16ToByteArray produces.
-            l.AddRange(ObvaVo.Utility.ConversionHelper.Int16ToByteArray(Address));
+            l.AddRange(ConversionHelper.Int16ToByteArray(Address));
             BytesToSend = l.ToArray();
         }
         #endregion
@@ -156,7 +155,7 @@ namespace ObvaVo.Actions
             Count = (byte)Data.Count();
             List<byte> l = new List<byte>();
             l.Add((byte)Id);
-            l.AddRange(ObvaVo.Utility.ConversionHelper.Int16ToByteArray(Address));
+            l.AddRange(ConversionHelper.Int16ToByteArray(Address));
             l.Add((byte)Data.Count());
             l.AddRange(Data);
             BytesToSend = l.ToArray();
@@ -180,7 +179,7 @@ namespace ObvaVo.Actions
             Address = address;
             List<byte> l = new List<byte>();
             l.Add((byte)Id);
-            l.AddRange(ObvaVo.Utility.ConversionHelper.Int16ToByteArray(Address));
+            l.AddRange(ConversionHelper.Int16ToByteArray(Address));
             l.Add(AnswerCount);
             BytesToSend = l.ToArray();
         }

@@ -755,4 +755,65 @@ namespace ObvaVo.Automatisation
             }
         }
     }
+
+    /// <summary>
+    /// The automated production scripts found in the automatisation resources folder, and the one
+    /// chosen to run.
+    /// </summary>
+    public class AutomatisationScriptsEngine : BasicViewModel
+    {
+        private ValvalinViewModel Mvm { get; set; }
+
+        public List<AutomatisationScript> AutomatedScripts { get; protected set; }
+
+        private AutomatisationScript _CurrentAutomatedScript { get; set; }
+        public AutomatisationScript CurrentAutomatedScript
+        {
+            get { return _CurrentAutomatedScript; }
+            set
+            {
+                _CurrentAutomatedScript = value;
+                NotifyPropertyChanged("CurrentAutomatedScript");
+            }
+        }
+
+        /// <summary>
+        /// Reads every *.xml of Constants.ResourcesAutomatisationPath; a file that can't be read
+        /// is logged and left out.
+        /// </summary>
+        public AutomatisationScriptsEngine(ValvalinViewModel mvm)
+        {
+            Mvm = mvm;
+            AutomatedScripts = new List<AutomatisationScript>();
+            if (System.IO.Directory.Exists(Constants.ResourcesAutomatisationPath))
+            {
+                foreach (string fileName in System.IO.Directory.GetFiles(Constants.ResourcesAutomatisationPath, "*.xml"))
+                {
+                    try
+                    {
+                        AutomatedScripts.Add(new AutomatisationScript(mvm, fileName, ReadScriptFile(fileName)));
+                    }
+                    catch (Exception e)
+                    {
+                        Mvm.Logger.Log = new LogEntry("A-Scripts", LogEntryStatus.Warning, "Automated script '{0}' not loaded: {1}", fileName, e.InnerException == null ? e.Message : e.InnerException.Message);
+                    }
+                }
+            }
+            CurrentAutomatedScript = AutomatedScripts.FirstOrDefault();
+        }
+
+        public static ObvaVo.Automatisation.XML.AutomatisationScript ReadScriptFile(string fileName)
+        {
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(ObvaVo.Automatisation.XML.AutomatisationScript));
+            using (var stream = System.IO.File.OpenRead(fileName))
+            {
+                return (ObvaVo.Automatisation.XML.AutomatisationScript)serializer.Deserialize(stream);
+            }
+        }
+
+        public void SaveGlobalSettings()
+        {
+            ObvaVo.Properties.Settings.Default.Save();
+        }
+    }
 }

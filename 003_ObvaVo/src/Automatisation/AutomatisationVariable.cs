@@ -32,6 +32,14 @@ namespace ObvaVo.Automatisation
                 Value = EvaluateValue(DefaultValue);
             }
         }
+        public AutomatisationVariable(String name, String description, String varType)
+            : this(name, description, varType, null, 0)
+        {
+        }
+        public AutomatisationVariable(String name, String description, Type varType)
+            : this(name, description, varType, null, 0)
+        {
+        }
         public AutomatisationVariable(String name, String description, Type varType, String defaultValue, int maxLength)
         {
             Name = name;

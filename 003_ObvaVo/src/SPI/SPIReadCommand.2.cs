@@ -149,6 +149,15 @@ namespace ObvaVo.SPI
         #region public const
         public const byte Id = 0x05;
         public const byte Length = 0x1;
+
+        /// <summary>
+        /// Bits of the status register.
+        /// </summary>
+        [Flags]
+        public enum ReadResult : uint
+        {
+            Busy = 0x01
+        }
         #endregion
         #region property 
         /// <summary>

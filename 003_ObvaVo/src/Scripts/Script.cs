@@ -9,7 +9,6 @@ using System.Threading;
 using System.Xml;
 using System.Xml.XPath;
 using ObvaVo.SydaLix.ViewModel;
-using ASIC_Programmer;
 
 namespace ObvaVo.Scripts
 {
@@ -1029,7 +1028,7 @@ namespace ObvaVo.Scripts
         ///     {123} = string 123
         ///     a + b, a - b, a * b, a / b = result of the operation
         /// </summary>
-        public object EvaluateVariableExpression(int line, string commandName, string expression, string format)
+        public object EvaluateVariableExpression(int line, string commandName, string expression, string format = "")
         {
             if (expression.Count() == 0)
                 return expression;

@@ -4,6 +4,7 @@ using System.Xml.XPath;
 using System.Windows;
 using System.ComponentModel;
 using System.IO;
+using ObvaVo.Actions;
 
 namespace ObvaVo.Scripts
 {

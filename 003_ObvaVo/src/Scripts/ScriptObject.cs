@@ -5,6 +5,7 @@ using System.Text;
 using System.ComponentModel;
 using System.Xml.XPath;
 using System.Security.Cryptography;
+using System.Threading;
 
 
 namespace ObvaVo.Scripts
@@ -55,12 +56,12 @@ namespace ObvaVo.Scripts
                 if (e != null && err.Count() == 0)
                 {
                     err = string.Format("Error: {0}", e.Message);
-                    _log.Append(err);
+                    _log.AppendLine(err);
                 }
                 else
                 {
                     err = string.Format(template, param);
-                    _log.Append(err);
+                    _log.AppendLine(err);
                 }
             }
             else
@@ -167,6 +168,7 @@ namespace ObvaVo.Scripts
     {
         #region const
         public const string AttributeName = "name";
+        public const string CrLf = "\r\n";
         #endregion
 
         #region Properties
@@ -263,5 +265,202 @@ namespace ObvaVo.Scripts
             };
         }
         #endregion
+    }
+
+    /// <summary>
+    /// A script step that runs: the commands of a function, loop or condition, and the hardware
+    /// and serial commands.
+    /// </summary>
+    public abstract class ScriptCommand : ScriptObject
+    {
+        #region Properties
+
+        public bool Success { get; set; }
+
+        /// <summary>
+        /// Set when a Break was met in the commands run, so the enclosing loop stops.
+        /// </summary>
+        public bool BreakPending { get; set; }
+
+        public bool TimeOut { get; set; }
+
+        public bool Suspend { get; set; }
+
+        public int RetryCount { get; set; }
+
+        public BackgroundWorker Worker { get; set; }
+
+        #endregion
+
+        #region C'Tor
+        protected ScriptCommand(Script script, string name, int line, string description)
+            : base(script, name, line, description)
+        {
+        }
+        #endregion
+
+        public abstract void Run(BackgroundWorker worker);
+
+        /// <summary>
+        /// Runs the commands in order, holding while the script is paused (one command a step),
+        /// and stops at a Break or on cancellation. Each command's log is added to this one.
+        /// </summary>
+        public void RunCommands(List<ScriptCommand> commands, BackgroundWorker worker)
+        {
+            foreach (ScriptCommand command in commands)
+            {
+                while (Script.Pause && !Script.Step && !worker.CancellationPending)
+                {
+                    Thread.Sleep(50);
+                }
+                Script.Step = false;
+                if (worker.CancellationPending)
+                {
+                    LogAndReport(worker, EScriptStatus.Cancelling, EMessageOutput.Log, null, "Script cancelled");
+                    return;
+                }
+
+                command.Run(worker);
+                _log.Append(command.Log);
+
+                if (command is ScriptBreakCommand || command.BreakPending)
+                {
+                    BreakPending = true;
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Logs one step of the command and reports it with the given percentage.
+        /// </summary>
+        public void ReportProgress(int percent, string format, params object[] args)
+        {
+            string message = string.Format(format, args);
+            _log.AppendLine(message);
+            Worker.ReportProgress(percent, new ScriptNotificationInfo(EScriptStatus.InProgress, this, null, message, null));
+        }
+    }
+
+    /// <summary>
+    /// A script command sent to a hardware component of a product over USB. The packet is
+    /// [length][command id | interface][command data...][checksum].
+    /// </summary>
+    public abstract class HardwareCommand : ScriptCommand
+    {
+        #region Properties
+
+        public LandeNex Product { get; set; }
+
+        public HardwareComponent HardwareComponent { get; set; }
+
+        public ECommandId CommandId { get; set; }
+
+        public List<byte> DataOut { get; set; }
+
+        public List<byte> DataIn { get; set; }
+
+        /// <summary>
+        /// Read timeout in ms of the USB exchange.
+        /// </summary>
+        public int WaitOverride { get; set; }
+
+        #endregion
+
+        #region C'Tor
+        protected HardwareCommand(string name, int line, string description, LandeNex product, HardwareComponent hardwareComponent, ECommandId commandId, Script script)
+            : base(script, name, line, description)
+        {
+            Product = product;
+            HardwareComponent = hardwareComponent;
+            CommandId = commandId;
+            DataOut = new List<byte>();
+            DataIn = new List<byte>();
+            WaitOverride = 1000;
+        }
+        #endregion
+
+        /// <summary>
+        /// Starts DataOut with the header; the command adds its data, then calls PreparePacket.
+        /// </summary>
+        public virtual bool Pack()
+        {
+            if (HardwareComponent == null)
+            {
+                return false;
+            }
+            DataOut = new List<byte>();
+            DataOut.Add(0);
+            DataOut.Add(ConversionHelper.MergeBytes((byte)CommandId, HardwareComponent.ComponentInterface));
+            return true;
+        }
+
+        /// <summary>
+        /// Checks the length and the checksum of the reply in DataIn.
+        /// </summary>
+        public virtual bool Unpack()
+        {
+            if (DataIn == null || DataIn.Count < 3 || DataIn[0] < 3 || DataIn[0] > DataIn.Count)
+            {
+                _log.AppendFormatLine("Invalid reply length");
+                return false;
+            }
+            byte received = DataIn[DataIn[0] - 1];
+            byte calculated = Checksum.ValidateChecksum(DataIn, DataIn[0]);
+            if (received != calculated)
+            {
+                _log.AppendFormatLine("Invalid Checksum. Received: {0} Calculated: {1}", received, calculated);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the length in front and the checksum at the end of DataOut.
+        /// </summary>
+        public void PreparePacket()
+        {
+            DataOut[0] = (byte)(DataOut.Count + 1);
+            DataOut.Add(Checksum.CalculateChecksum(DataOut));
+        }
+
+        /// <summary>
+        /// 0x00 is a success; any other code is logged as an error.
+        /// </summary>
+        public bool ValidateErrorByte(byte error)
+        {
+            if (error == 0x00)
+            {
+                return true;
+            }
+            _log.AppendFormatLine("Error: the device returned the error code 0x{0}", error.ToString("X2"));
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// What a running script reports: its state, the item running, text for the output and the log.
+    /// </summary>
+    public class ScriptNotificationInfo
+    {
+        public EScriptStatus Status { get; set; }
+        public ScriptObject CurrentObject { get; set; }
+        public string OutputMessage { get; set; }
+        public string LogMessage { get; set; }
+        public Exception Error { get; set; }
+
+        public Script Script
+        {
+            get { return CurrentObject == null ? null : CurrentObject.Script; }
+        }
+
+        public ScriptNotificationInfo(EScriptStatus status, ScriptObject currentObject, string outputMessage, string logMessage, Exception error)
+        {
+            Status = status;
+            CurrentObject = currentObject;
+            OutputMessage = outputMessage;
+            LogMessage = logMessage;
+            Error = error;
+        }
     }
 }

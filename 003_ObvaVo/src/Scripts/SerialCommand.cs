@@ -334,7 +334,7 @@ namespace ObvaVo.Scripts
                     Script.SetVariableArrayItem(arrayVariable, i, InputString);
                 }
                 else
-                    Script.SetVariable(ResultVar, InputString, InputEndToken);
+                    Script.SetVariable(ResultVar, InputString, new[] { InputEndToken });
             }
 
             Success = true;

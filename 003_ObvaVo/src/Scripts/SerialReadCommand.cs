@@ -219,7 +219,7 @@ namespace ObvaVo.Scripts
                 }
                 else
                 {
-                    this.Script.SetVariable(this.ValueString, this.InputString, this.InputEndToken);
+                    this.Script.SetVariable(this.ValueString, this.InputString, new[] { this.InputEndToken });
                 }
             }
 
