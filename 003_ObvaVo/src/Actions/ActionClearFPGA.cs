@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ObvaVo.SPI;
 using ObvaVo.SydaLix.ViewModel;
 
 namespace ObvaVo.Actions
@@ -52,6 +53,51 @@ namespace ObvaVo.Actions
       // Reached only if every step returned without throwing.
       Success = true;
 
+    }
+  }
+
+  /// <summary>
+  /// Erases the whole flash memory of the destination and waits until it is done.
+  /// </summary>
+  public class ActionEraseFlash : ScriptAction
+  {
+    protected LandeNex Product { get; set; }
+    protected EDestination Destination { get; set; }
+
+    public override string Name { get { return "EraseFlash"; } }
+    public override string Description { get { return "Erase the flash memory"; } }
+
+    public ActionEraseFlash(LandeNex product, EDestination destination, BackgroundWorker worker) : base(worker)
+    {
+      Product = product;
+      Destination = destination;
+    }
+
+    protected override void DoWork()
+    {
+      Worker.ReportLog("USB", LogEntryStatus.Ok, "Erasing flash memory of {0} board", Destination);
+
+      SPIWriteEnableCommand writeEnable = new SPIWriteEnableCommand(Product, Destination);
+      writeEnable.Compile();
+      writeEnable.Execute();
+      Worker.ReportLog("USB", LogEntryStatus.Ok, writeEnable.TxtLog);
+
+      SPIChipEraseCommand chipErase = new SPIChipEraseCommand(Product, Destination);
+      chipErase.Compile();
+      chipErase.Execute();
+      Worker.ReportLog("USB", LogEntryStatus.Ok, chipErase.TxtLog);
+
+      SPIReadStatusRegisterCommand status = new SPIReadStatusRegisterCommand(Product, Destination);
+      status.Compile();
+      while ((status.GetLatest & (uint)SPIReadStatusRegisterCommand.ReadResult.Busy) == (uint)SPIReadStatusRegisterCommand.ReadResult.Busy)
+      {
+        if (Worker.WorkerSupportsCancellation && Worker.CancellationPending)
+          throw new System.OperationCanceledException("Cancelling flash erase...");
+        System.Threading.Thread.Sleep(500);
+      }
+      Worker.ReportLog("USB", LogEntryStatus.Ok, status.TxtLog);
+      Worker.ReportProgress(100);
+      Success = true;
     }
   }
 }

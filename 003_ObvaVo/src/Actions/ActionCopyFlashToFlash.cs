@@ -242,6 +242,63 @@ namespace ObvaVo.Actions
     /// </summary>
     public enum EGenericError : byte
     {
-        Transfer = 0x05,
+        Transfer = 0x04,
+    }
+
+    /// <summary>
+    /// Copies the EEPROM data of the firmware installed at a flash block into the board EEPROM.
+    /// </summary>
+    public class ActionCopyFlashToEeprom : ScriptAction
+    {
+        protected const int EepromSize = 2048;
+
+        public Actor Actor { get; protected set; }
+        public FirmwareFile File { get; protected set; }
+        public int SourceBlock { get; protected set; }
+
+        public override string Name { get { return "CopyFlashToEeprom"; } }
+        public override string Description { get { return "Copy the EEPROM data from the flash memory to the EEPROM"; } }
+
+        public ActionCopyFlashToEeprom(Actor actor, FirmwareFile file, int sourceBlock, System.ComponentModel.BackgroundWorker worker)
+            : base(worker)
+        {
+            Actor = actor;
+            File = file;
+            SourceBlock = sourceBlock;
+        }
+
+        public ActionCopyFlashToEeprom(Actor actor, FirmwareFile file, EVoyager2xBlockName sourceBlock, System.ComponentModel.BackgroundWorker worker)
+            : this(actor, file, (int)sourceBlock, worker)
+        {
+        }
+
+        public ActionCopyFlashToEeprom(Actor actor, FirmwareFile file, EVoyager4xBlockName sourceBlock, System.ComponentModel.BackgroundWorker worker)
+            : this(actor, file, (int)sourceBlock, worker)
+        {
+        }
+
+        protected override void DoWork()
+        {
+            if (Actor.Product == null)
+                throw new ScriptActionException(this, "Unable to copy the EEPROM: The device hasn't been found");
+
+            // The EEPROM image sits at the same offset in the firmware as in the file (see FirmwareFile).
+            int eepromOffset;
+            if (File.FirmwareVersion.Major == 1 || File.FirmwareVersion.Major == 2)
+                eepromOffset = File.IsGolden ? (int)EVoyager2xFirmwareGOL.EepromOffset : (int)EVoyager2xFirmware.EepromOffset;
+            else
+                eepromOffset = File.IsGolden ? (int)EVoyager4xFirmwareGOL.EepromOffset : (int)EVoyager4xFirmware.EepromOffset;
+            int source = SourceBlock + eepromOffset;
+
+            Worker.ReportLog("FirmwareUpdate", LogEntryStatus.Ok, "Copying EEPROM data from flash address 0x{0:X6}. Do not unplug your device.", source);
+            CopyDataWithChecksumCheck copyData = new CopyDataWithChecksumCheck(Actor.Product, CopyDataWithChecksumCheck.ECopyOptions.LocalToEeprom,
+                source, source + EepromSize, 0, EepromSize, File.EepromChecksum);
+            copyData.WaitOverride = 60 * 1000;
+            copyData.Compile();
+            copyData.Execute();
+            Worker.ReportLog("FirmwareUpdate", LogEntryStatus.Ok, copyData.TxtLog);
+            Worker.ReportProgress(100);
+            Success = true;
+        }
     }
 }

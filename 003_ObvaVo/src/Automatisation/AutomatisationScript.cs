@@ -7,7 +7,6 @@ using System.Linq;
 using ObvaVo.SydaLix.ViewModel;
 using ObvaVo.Automatisation;
 using ObvaVo.Actions;
-using ObvaVo.Automatisation.XML;
 using ObvaVo.Tests;
 using ObvaVo.Switch;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ObvaVo.Actions;
-using ObvaVo.Automatisation.XML;
+using Parameter = ObvaVo.Automatisation.XML.Parameter;
 
 namespace ObvaVo.Automatisation
 {
