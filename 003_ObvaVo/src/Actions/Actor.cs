@@ -28,7 +28,9 @@ namespace ObvaVo.Actions
             TXWP,
             NewRX4Device,
             NewTX4Device,
-            NewTXWPDevice
+            NewTXWPDevice,
+            RX2,
+            TX2
         }
 
         #region Constructors

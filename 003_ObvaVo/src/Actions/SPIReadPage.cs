@@ -23,7 +23,7 @@ namespace ObvaVo.Actions
     protected int Address { get; set; }
     protected PageReadEvent OnPageReadEvent { get; set; }
 
-    public SPIReadPage(LandeNex product, int page, EDestination destination, PageReadEvent pageReadEvent, BackgroundWorker worker)
+    public SPIReadPage(LandeNex product, int page, EDestination destination, PageReadEvent pageReadEvent = null, BackgroundWorker worker = null)
       :base(worker)
     {
       OnPageReadEvent = pageReadEvent;

@@ -111,7 +111,7 @@ namespace ObvaVo.Scripts
             return CreateCommand(mvm, nav, ref line, currentProduct, ReadCommandName, "Read one or more register(s)", ECommandId.Read, script);
         }
 
-        public static MultiRegisterCommand CreateReadCommand(LandeNex product, HardwareComponent hardwareComponent, short address, int count, Script script)
+        public static MultiRegisterCommand CreateReadCommand(LandeNex product, HardwareComponent hardwareComponent, short address, int count, Script script = null)
         {
             return CreateCommand(ReadCommandName, "Read one or more register(s)", product, hardwareComponent, ECommandId.Read, address, count, null, script);
         }
@@ -126,7 +126,7 @@ namespace ObvaVo.Scripts
             return CreateCommand(mvm, nav, ref line, currentProduct, WriteCommandName, "Write one or multiple register(s)", ECommandId.Write, script);
         }
 
-        public static MultiRegisterCommand CreateWriteCommand(LandeNex product, HardwareComponent hardwareComponent, short address, byte[] data, Script script)
+        public static MultiRegisterCommand CreateWriteCommand(LandeNex product, HardwareComponent hardwareComponent, short address, byte[] data, Script script = null)
         {
             if (data == null) { return null; }
             return CreateCommand(WriteCommandName, "Write one ore multiple register(s)", product, hardwareComponent, ECommandId.Write, address, data.Count(), data, script);
