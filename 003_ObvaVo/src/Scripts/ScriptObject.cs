@@ -323,7 +323,8 @@ namespace ObvaVo.Scripts
                 command.Run(worker);
                 _log.Append(command.Log);
 
-                if (command is ScriptBreakCommand || command.BreakPending)
+                // A Break, or an If whose branch met one, ends these commands; a loop keeps its own.
+                if (command is ScriptBreakCommand || (command is ScriptIfCommand && command.BreakPending))
                 {
                     BreakPending = true;
                     return;
