@@ -1327,7 +1327,7 @@ namespace ObvaVo
                             byte productId = 0;
 
                             //Read fpga external main version and infos
-                            var firstPage = new SPIReadPage(this, 0, EDestination.External, null, worker);
+                            var firstPage = new SPIReadPage(this, 0, EDestination.External, worker: worker);
                             
                             // The remote flash is read page by page. Byte 0x1F of page 0 is a
                             // pointer, and the header page sits at that value shifted left by 8
@@ -1337,7 +1337,7 @@ namespace ObvaVo
                             var pointerByte = firstPage.Data.GetRange(0x1F, 1);
                             if (pointerByte[0] > 0x00 && pointerByte[0] < 0xFF)
                             {
-                                var headerPage = new SPIReadPage(this, (pointerByte[0] << 8), EDestination.External, null, worker);
+                                var headerPage = new SPIReadPage(this, (pointerByte[0] << 8), EDestination.External, worker: worker);
                                 headerPage.Run();
 
                                 var romHeader = headerPage.Data.GetRange(0x28, 4);
@@ -1380,7 +1380,7 @@ namespace ObvaVo
                                     }
                                     if (versionAdress > 0)
                                     {
-                                        var remote = new SPIReadPage(this, versionAdress, EDestination.External, null, worker);
+                                        var remote = new SPIReadPage(this, versionAdress, EDestination.External, worker: worker);
                                         remote.Run();
                                         // Bytes 0..2 of the version page are product id, core
                                         // revision and board revision; bytes 3..5 are the eeprom

@@ -88,7 +88,7 @@ namespace ObvaVo
             }
 
             // The address is cut to 16 bits, so addresses above 0x7FFF wrap to negative.
-            MultiRegisterCommand multiRegister = MultiRegisterCommand.CreateReadCommand(product, Component, (Int16)Address, ValueSize, null);
+            MultiRegisterCommand multiRegister = MultiRegisterCommand.CreateReadCommand(product, Component, (Int16)Address, ValueSize);
             // The override attributes are set after creation so they replace the component's own
             // routing.
             multiRegister.Attributes["interface"] = ComponentInterfaceOverride;
@@ -118,7 +118,7 @@ namespace ObvaVo
                 theBytesWeNeed.Add(Bytes[i]);
             }
 
-            MultiRegisterCommand multiRegister = MultiRegisterCommand.CreateWriteCommand(product, Component, (Int16)Address, theBytesWeNeed.ToArray(), null);
+            MultiRegisterCommand multiRegister = MultiRegisterCommand.CreateWriteCommand(product, Component, (Int16)Address, theBytesWeNeed.ToArray());
             multiRegister.Attributes["interface"] = ComponentInterfaceOverride;
             multiRegister.Attributes["component"] = ComponentAddressOverride;
             multiRegister.Attributes["externalComponentId"] = IoCardIndexOverride;
