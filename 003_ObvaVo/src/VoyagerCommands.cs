@@ -5,6 +5,11 @@ using System.Linq;
 
 namespace ObvaVo
 {
+  /// <summary>
+  /// Interface a packet comes from, sent after the command ID.
+  /// </summary>
+  public enum EPacketSource : byte { IF_USB = 0x00 }
+
   public class SwitchCommand : VoyagerCommand
   {
     #region ID conversion

@@ -1,4 +1,3 @@
-using FreescaleHelper;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,10 +1,4 @@
 using System.Diagnostics;
-using MagIfx.FreescaleHelper.Converter;
-using MagIfx.FreescaleHelper.Controls;
-using MagIfx.FreescaleHelper.Debug;
-using MagIfx.FreescaleHelper.DeviceScan;
-using MagIfx.FreescaleHelper.MathX;
-using System.Windows;
 using ObvaVo.Scripts;
 
 namespace ObvaVo.Switch

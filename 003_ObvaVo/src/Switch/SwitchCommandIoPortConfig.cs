@@ -7,7 +7,7 @@ namespace ObvaVo.Switch
     {
         #region Construction & Destruction
         public SwitchCommandIoPortConfig(int portId, EPortConfigSetting configSetting = EPortConfigSetting.None)
-            : base("%PC", "Get Port Type", supportStats: true)
+            : base("%PC", "Get Port Type", waitForResult: true)
         {
             Mode = EMode.Get;
             PortId = portId;
@@ -35,7 +35,7 @@ namespace ObvaVo.Switch
         /// There is no simulation for this command, so it throws when run against the virtual
         /// switch.
         /// </summary>
-        public override void Simulate(MatrixControlBase.VirtualSwitch matrix)
+        public override void Simulate(VirtualSwitch matrix)
         {
             throw new SwitchException("Port configuration not implemented");
         }

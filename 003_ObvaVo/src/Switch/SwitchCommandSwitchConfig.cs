@@ -2,7 +2,6 @@
 
 using System;
 using System.Linq;
-using FreescaleHelper;
 
 #endregion
 
@@ -30,7 +29,7 @@ namespace ObvaVo.Switch
 		public ushort HttpPort { get; set; }
 		public ushort TelnetPort { get; set; }
 		public string SerialNumber { get; set; }
-		public FE200_Switch.EDeviceType Model { get; set; }
+		public EDeviceType Model { get; set; }
 		public ComPortInfo ComSettings { get; set; }
 		public bool AppendLf { get; set; }
 		public EComInterfaceType InterfaceType { get; set; }
@@ -79,7 +78,7 @@ namespace ObvaVo.Switch
 					OutputText += SerialNumber;
 					break;
 				case SwitchConfigAttributes.Model:
-					Model = (FE200_Switch.EDeviceType) data;
+					Model = (EDeviceType) data;
 					OutputText += ((int) Model).ToString();
 					break;
 				case SwitchConfigAttributes.MacAddress:
@@ -702,10 +701,10 @@ namespace ObvaVo.Switch
 						return;
 					}
 
-					FE200_Switch.EDeviceType model;
+					EDeviceType model;
 					// Enum.TryParse accepts a member name or any integer string. A number with no
 					// matching member still parses and is stored as that raw value.
-					if (!Enum.TryParse<FE200_Switch.EDeviceType>(parsed[1], out model))
+					if (!Enum.TryParse<EDeviceType>(parsed[1], out model))
 					{
 						Exception = new SerialException(string.Format("Switch Config [MODEL]: Unknown model: '{0}'", InputText));
 

@@ -9,7 +9,7 @@ namespace ObvaVo.Switch
     {
         #region Construction & Destruction
         public SwitchCommandSystemGeometryGeneral()
-            : base("%SG0", "System Geometry: General Info", supportStats: true)
+            : base("%SG0", "System Geometry: General Info", waitForResult: true)
         {
             OutputText = CommandName + "\r";
         }
@@ -28,7 +28,7 @@ namespace ObvaVo.Switch
             get { return true; }
         }
 
-        public override void Simulate(MatrixControlBase.VirtualSwitch matrix)
+        public override void Simulate(VirtualSwitch matrix)
         {
             FrameSize = matrix.FrameSize;
             SwitchingMode = matrix.CurrentSwitchingMode;

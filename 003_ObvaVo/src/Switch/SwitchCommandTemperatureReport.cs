@@ -10,7 +10,7 @@ namespace ObvaVo.Switch
     {
         #region Construction & Destruction
         public SwitchCommandTemperatureReport()
-            : base(TemperatureReport, "Temperature Report", supportStats: true)
+            : base(TemperatureReport, "Temperature Report", waitForResult: true)
         {
             IoCardTemperatures = new List<int>();
         }
@@ -34,7 +34,7 @@ namespace ObvaVo.Switch
             get { return true; }
         }
 
-        public override void Simulate(MatrixControlBase.VirtualSwitch matrix)
+        public override void Simulate(VirtualSwitch matrix)
         {
             // Reads the first two power supplies by index, so the virtual switch must have at
             // least two.

@@ -3,7 +3,6 @@ using System.Linq;
 
 namespace ObvaVo.Switch
 {
-    using ObvaVo.RevisionHistory;
 
     public class SwitchCommandVoltageReport : SwitchCommand
     {

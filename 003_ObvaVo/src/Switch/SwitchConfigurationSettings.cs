@@ -63,22 +63,22 @@ namespace ObvaVo.Switch
             while (!Success && (DateTime.Now - CommandStartTime).TotalSeconds < 5)
             {
                 product.SafeCommandCall(
-                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpEnable, model: null, showErrors: true),
+                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpEnable, data: null, waitForResult: true),
                     cmd => IsDhcpEnabled = ((SwitchCommandSwitchConfig)cmd).DhcpEnable, 2,
                     log => LogCB(LogEntryStatus.Ok, log)
                 );
                 product.SafeCommandCall(
-                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpAddress, model: null, showErrors: true),
+                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpAddress, data: null, waitForResult: true),
                     cmd => DhcpIpAddress = ((SwitchCommandSwitchConfig)cmd).DhcpAddress, 2,
                     log => LogCB(LogEntryStatus.Ok, log)
                 );
                 product.SafeCommandCall(
-                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpMask, model: null, showErrors: true),
+                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpMask, data: null, waitForResult: true),
                     cmd => DhcpIpNetMask = ((SwitchCommandSwitchConfig)cmd).DhcpMask, 2,
                     log => LogCB(LogEntryStatus.Ok, log)
                 );
                 product.SafeCommandCall(
-                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpGateway, model: null, showErrors: true),
+                    new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpGateway, data: null, waitForResult: true),
                     cmd => DhcpIpGateway = ((SwitchCommandSwitchConfig)cmd).DhcpGateway, 2,
                     log => LogCB(LogEntryStatus.Ok, log)
                 );
@@ -110,21 +110,21 @@ namespace ObvaVo.Switch
             List<SwitchCommand> cmds = new List<SwitchCommand>();
             // All attributes go in one batch; replies are applied in the callback and only for
             // commands that succeeded, so failed fields keep their previous values.
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.Model, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.SerialNumber, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.MacAddress, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpAddress, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpMask, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpGateway, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpEnable, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpAddress, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpMask, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpGateway, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.HttpPort, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.TelnetPort, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.Buzzer, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.LanAppendLf, model: null, showErrors: true));
-            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.FilterDayReplacement, model: null, showErrors: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.Model, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.SerialNumber, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.MacAddress, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpAddress, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpMask, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpGateway, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpEnable, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpAddress, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpMask, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.DhcpGateway, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.HttpPort, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.TelnetPort, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.Buzzer, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.LanAppendLf, data: null, waitForResult: true));
+            cmds.Add(new SwitchCommandSwitchConfig(SwitchConfigAttributes.FilterDayReplacement, data: null, waitForResult: true));
             product.PrimaryManager.SendCommands(cmds.ToArray(), (cmdArray, errors) =>
             {
                 foreach (var cmd in cmdArray)
@@ -134,9 +134,6 @@ namespace ObvaVo.Switch
                         SwitchCommandSwitchConfig swcfg = (SwitchCommandSwitchConfig)cmd;
                         switch (swcfg.Attribute)
                         {
-                            // Password is never requested here, so this case is ignored.
-                            case SwitchConfigAttributes.Password:
-                                break;
                             case SwitchConfigAttributes.Model:
                                 ModelId = swcfg.Model;
                                 break;

@@ -157,6 +157,7 @@ namespace ObvaVo.Switch
         Mixed = 0,
         Sources = 1,
         Destinations = 2,
+        DoNotUse = 3,
     }
 
     public enum ProductFamilyType : int

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ObvaVo.UI;
 
 namespace ObvaVo.Switch
 {

@@ -96,7 +96,7 @@ namespace ObvaVo.Switch {
 				// type 5. This assumes the marker starts the text; a shorter or non-numeric text
 				// throws here.
 				AlarmType = (EAlarmType)int.Parse(InputText.Substring(2, 2));
-				AlarmStatus = InputText.Contains("!A") ? EAlarmStatus.Enabled : EAlarmStatus.Disabled;
+				AlarmStatus = InputText.Contains("!A") ? EAlarmStatus.Red : EAlarmStatus.Green;
 			}
 
 			base.ProcessSpecificCommandAnswer();

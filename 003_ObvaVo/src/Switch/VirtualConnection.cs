@@ -1,4 +1,3 @@
-using ObvaVo.Instrument;
 
 namespace ObvaVo.Switch
 {

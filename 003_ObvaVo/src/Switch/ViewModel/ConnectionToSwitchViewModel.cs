@@ -5,9 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ObvaVo.Model.Comm;
 using ObvaVo.Properties;
-using ObvaVo.Resources;
 using ObvaVo.UI;
 
 namespace ObvaVo.Switch.ViewModel {

@@ -1,14 +1,7 @@
 using System;
 using System.Windows.Input;
-using Mag.UI.Controls;
 using ObvaVo;
-using ObvaVo.Database;
 using ObvaVo.Scripts;
-using ObvaVo.Switch.Helper;
-using ObvaVo.Switch.Model.Commands;
-using ObvaVo.Switch.Model.Core;
-using ObvaVo.Switch.UI;
-using ObvaVo.Titan;
 using ObvaVo.UI;
 
 namespace ObvaVo.Switch.ViewModel

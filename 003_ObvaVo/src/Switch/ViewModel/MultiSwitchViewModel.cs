@@ -437,7 +437,7 @@ namespace ObvaVo.Switch.ViewModel
                                     Progress = arg.ProgressPercentage;
                                 }
                                 if (arg.UserState is string) {
-                                    Logger.SetMessage((string)arg.UserState, status:EIconType.IconRefresh);
+                                    Logger.SetMessage((string)arg.UserState, iconType: EIconType.IconRefresh);
                                 }
                             }
                         );
@@ -447,11 +447,11 @@ namespace ObvaVo.Switch.ViewModel
                             {
                                 if (arg.Error != null)
                                 {
-                                    Logger.SetMessage("An error occurred", status: EIconType.IconError, exceptionMessage:arg.Error.Message);
+                                    Logger.SetMessage("An error occurred", iconType: EIconType.IconError, logDetails: arg.Error.Message);
                                 }
                                 else if (arg.Cancelled)
                                 {
-                                    Logger.SetMessage("Switch Initialization cancelled", status: EIconType.IconWarning);
+                                    Logger.SetMessage("Switch Initialization cancelled", iconType: EIconType.IconWarning);
                                 }
                                 else
                                 {
@@ -460,14 +460,14 @@ namespace ObvaVo.Switch.ViewModel
                                     // the view.
                                     try{
                                         ConnectionToSwitchVM.Sync();
-                                        Logger.SetMessage("Multi-switch engine initialized.", status: EIconType.IconOk);
+                                        Logger.SetMessage("Multi-switch engine initialized.", iconType: EIconType.IconOk);
                                         // Sync ends by starting the ActivateNewSwitches worker, so
                                         // IsBusy is set to false below while that second phase may
                                         // already have set it to true. The two can overlap.
                                         Sync();
                                     }
                                     catch (Exception ex) {
-                                        Logger.SetMessage("An error occurred while synchronizing data with the user interface", status: EIconType.IconError, exceptionMessage:ex.Message);
+                                        Logger.SetMessage("An error occurred while synchronizing data with the user interface", iconType: EIconType.IconError, logDetails: ex.Message);
                                     }
                                 }
 
@@ -550,7 +550,7 @@ namespace ObvaVo.Switch.ViewModel
                                     Progress = arg.ProgressPercentage;
                                 }
                                 if (arg.UserState is string) {
-                                    Logger.SetMessage((string)arg.UserState, status: EIconType.IconRefresh);
+                                    Logger.SetMessage((string)arg.UserState, iconType: EIconType.IconRefresh);
                                 }
 
                             }
@@ -560,12 +560,12 @@ namespace ObvaVo.Switch.ViewModel
                             (object s, RunWorkerCompletedEventArgs arg) =>
                             {
                                 if (arg.Error != null) {
-                                    Logger.SetMessage("An error occured while connecting to the switch", status: EIconType.IconError,
-                                        exceptionMessage: arg.Error.Message);
+                                    Logger.SetMessage("An error occured while connecting to the switch", iconType: EIconType.IconError,
+                                        logDetails: arg.Error.Message);
                                 }
                                 else if (arg.Cancelled)
                                 {
-                                    Logger.SetMessage("Connection to switch(es) cancelled", status: EIconType.IconWarning);
+                                    Logger.SetMessage("Connection to switch(es) cancelled", iconType: EIconType.IconWarning);
                                 }
                                 else
                                 {
@@ -578,16 +578,16 @@ namespace ObvaVo.Switch.ViewModel
                                             svm.Synch();
                                             if (svm.SwitchInfoVM.EnableMonitoring) {
                                                 Logger.SetMessage(String.Format("Enabling monitoring on '{0}'",
-                                                    svm.SwitchInfoVM.SerialNumber), status: EIconType.IconRefresh);
+                                                    svm.SwitchInfoVM.SerialNumber), iconType: EIconType.IconRefresh);
                                                 svm.ActivateMonitoring();
-                                                Logger.SetMessage("Monitoring enabled.", status: EIconType.IconOk);
+                                                Logger.SetMessage("Monitoring enabled.", iconType: EIconType.IconOk);
 
                                             }
                                             svm.SwitchInfoVM.UpdateConnectionStatus();
                                         }
                                     }
                                     Logger.SetMessage(String.Format("Valvalin Control ({0}) is ready to use.", Mvm.ValvalinControlVersionStr),
-                                        status: EIconType.IconOk);
+                                        iconType: EIconType.IconOk);
                                 }
 
                                 // This restores the tab saved when the command started, so the
@@ -627,7 +627,7 @@ namespace ObvaVo.Switch.ViewModel
                     saveSettingsCommand = new RelayCommand((param) =>
                     {
                         Msm.SaveSettings();
-                        Logger.SetMessage("Settings have been saved", status:EIconType.IconOk);
+                        Logger.SetMessage("Settings have been saved", iconType: EIconType.IconOk);
                     }, null);
                 }
                 return saveSettingsCommand;
@@ -955,7 +955,7 @@ namespace ObvaVo.Switch.ViewModel
                     if (SelectedSwitchProduct == null)
                     {
                         SelectedSwitchProduct = svm;
-                        Rs232RouterTabOptions.SelectedSource = ObvaVo.UI.Switch.ERs232RoutingSource.COM2;
+                        Rs232RouterTabOptions.SelectedSource = ERs232RoutingSource.COM2;
                     }
                     else
                     {
@@ -1235,7 +1235,7 @@ namespace ObvaVo.Switch.ViewModel
             {
                 // The failure is logged with an empty message and an OK icon, so only the
                 // exception text explains it.
-                Logger.SetMessage("", status:EIconType.IconOk, exceptionMessage:ex.Message);
+                Logger.SetMessage("", iconType: EIconType.IconOk, logDetails: ex.Message);
             }
             finally
             {

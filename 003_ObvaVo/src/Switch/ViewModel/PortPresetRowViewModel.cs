@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 
-using FreescaleHelper.Device;
 using ObvaVo.Switch.ViewModel;
 
 namespace ObvaVo.Switch.ViewModel

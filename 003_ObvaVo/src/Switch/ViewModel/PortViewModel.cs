@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
-using ObvaVo.Switch.Model;
 
 namespace ObvaVo.Switch.ViewModel
 {
@@ -120,7 +119,7 @@ namespace ObvaVo.Switch.ViewModel
         public string NameExt { get { if (Name != null && Name.Count()>0) return Id + "- " + Name; return Id.ToString(); } }
 
         /// <summary>
-        /// Only SimplexSwitching reads and writes the simplex transmitter name. Every other mode
+        /// Only SingleSwitching reads and writes the simplex transmitter name. Every other mode
         /// uses the duplex name, which ReceiverName shares, so a write here also changes
         /// ReceiverName there. Name tests for DualSwitching instead, so a mode other than these two
         /// is handled differently by the two properties.
@@ -129,12 +128,12 @@ namespace ObvaVo.Switch.ViewModel
         {
             get
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) return Port.PortAliases.SimplexTransmitterName;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) return Port.PortAliases.SimplexTransmitterName;
                 return Port.PortAliases.DuplexName;
             }
             set
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) Port.PortAliases.SimplexTransmitterName = value;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) Port.PortAliases.SimplexTransmitterName = value;
                 else Port.PortAliases.DuplexName = value;
 
                 NotifyPropertyChanged("TransmitterName");
@@ -148,12 +147,12 @@ namespace ObvaVo.Switch.ViewModel
         {
             get
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) return Port.PortAliases.ExtraSimplexTransmitterName;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) return Port.PortAliases.ExtraSimplexTransmitterName;
                 return Port.PortAliases.ExtraDuplexName;
             }
             set
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) Port.PortAliases.ExtraSimplexTransmitterName = value;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) Port.PortAliases.ExtraSimplexTransmitterName = value;
                 else Port.PortAliases.ExtraDuplexName = value;
 
                 NotifyPropertyChanged("ExtraTransmitterName");
@@ -166,19 +165,19 @@ namespace ObvaVo.Switch.ViewModel
         public string TransmitterNameExt { get { if (TransmitterName != null && TransmitterName.Count() > 0) return Id + "- " + TransmitterName; return Id.ToString(); } }
 
         /// <summary>
-        /// Same mode rule as TransmitterName. Outside SimplexSwitching this reads and writes the
+        /// Same mode rule as TransmitterName. Outside SingleSwitching this reads and writes the
         /// same duplex name.
         /// </summary>
         public string ReceiverName
         {
             get
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) return Port.SimplexReceiverName;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) return Port.SimplexReceiverName;
                 return Port.DuplexName;
             }
             set
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) Port.PortAliases.SimplexReceiverName = value;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) Port.PortAliases.SimplexReceiverName = value;
                 else Port.PortAliases.DuplexName = value;
 
                 NotifyPropertyChanged("ReceiverName");
@@ -191,12 +190,12 @@ namespace ObvaVo.Switch.ViewModel
         {
             get
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) return Port.ExtraSimplexReceiverName;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) return Port.ExtraSimplexReceiverName;
                 return Port.ExtraDuplexName;
             }
             set
             {
-                if (Svm.SwitchMode == ESystemMode.SimplexSwitching) Port.PortAliases.ExtraSimplexReceiverName = value;
+                if (Svm.SwitchMode == ESystemMode.SingleSwitching) Port.PortAliases.ExtraSimplexReceiverName = value;
                 else Port.PortAliases.ExtraDuplexName = value;
 
                 NotifyPropertyChanged("ExtraReceiverName");
@@ -592,8 +591,8 @@ namespace ObvaVo.Switch.ViewModel
             {
                 // Locate the zone object
                 if (z.ZoneMode == ESystemMode.DualSwitching && Port.ZoneDuplex != null && z.Name == Port.ZoneDuplex.Name) ZoneDuplex = z;
-                else if (z.ZoneMode == ESystemMode.SimplexSwitching && z.ZoneType == EZoneType.Sources && Port.ZoneSimplexTX != null && z.Name == Port.ZoneSimplexTX.Name) ZoneSimplexTX = z;
-                else if (z.ZoneMode == ESystemMode.SimplexSwitching && z.ZoneType == EZoneType.Destinations && Port.ZoneSimplexRX != null  && z.Name == Port.ZoneSimplexRX.Name) ZoneSimplexRX = z;
+                else if (z.ZoneMode == ESystemMode.SingleSwitching && z.ZoneType == EZoneType.Sources && Port.ZoneSimplexTX != null && z.Name == Port.ZoneSimplexTX.Name) ZoneSimplexTX = z;
+                else if (z.ZoneMode == ESystemMode.SingleSwitching && z.ZoneType == EZoneType.Destinations && Port.ZoneSimplexRX != null  && z.Name == Port.ZoneSimplexRX.Name) ZoneSimplexRX = z;
             }
         }
 

@@ -7,7 +7,6 @@ using System.ComponentModel;
 
 using ObvaVo.UI;
 using ObvaVo;
-using FreescaleHelper.Device;
 using Microsoft.Win32;
 
 namespace ObvaVo.Switch.ViewModel
@@ -108,7 +107,7 @@ namespace ObvaVo.Switch.ViewModel
                 // A switch preset is persisted through the alias configuration, keyed by Id, so
                 // PresetInfos must already hold an entry for this Id; a local preset is written
                 // back to the preset file instead.
-                if (DataSource == EPresetSource.Switch)
+                if (DataSource == EPresetSource.Flash)
                 {
                     Svm.SwitchAlias.PresetInfos[Id].Name = value;
                     //Save the preset in the general configuration
@@ -148,7 +147,7 @@ namespace ObvaVo.Switch.ViewModel
                 else
                     Data.Picture = value;
 
-                if (DataSource == EPresetSource.Switch)
+                if (DataSource == EPresetSource.Flash)
                 {
                     // Stores Data.Picture rather than value, so choosing the default picture
                     // clears the saved entry instead of recording the default path.
@@ -435,7 +434,7 @@ namespace ObvaVo.Switch.ViewModel
                         {
                             // A local preset is not reread; the completion handler only rebuilds
                             // the view from the data already held.
-                            if (DataSource == EPresetSource.Switch)
+                            if (DataSource == EPresetSource.Flash)
                             {
                                 worker.ReportProgress(0, "Refreshing preset...");
                                 Data.RefreshFromSwitch(Svm.Product);

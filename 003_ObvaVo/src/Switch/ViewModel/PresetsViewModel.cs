@@ -7,7 +7,6 @@ namespace ObvaVo.Switch.ViewModel
    using System.Linq;
    using System.Windows.Input;
    using Microsoft.Win32;
-   using ObvaVo.Helper;
    
    /// <summary>
    /// Represents viewmodel for Presets

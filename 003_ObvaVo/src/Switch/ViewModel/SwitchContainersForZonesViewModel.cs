@@ -1,6 +1,5 @@
 namespace ObvaVo.Switch.ViewModel
 {
-  using Freescale;
   using System.Windows.Threading;
 
   public class SwitchContainersForZonesViewModel : BasicViewModel

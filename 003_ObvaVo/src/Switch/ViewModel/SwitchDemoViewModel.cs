@@ -1,7 +1,6 @@
 namespace ObvaVo.Switch.ViewModel
 {
    using System.Windows.Input;
-   using ObvaVo.Helper;
    
    /// <summary>
    /// Represent one preset

@@ -356,7 +356,7 @@ namespace ObvaVo.Switch.ViewModel
           if (svm.Product.DeviceInfoIoCards.IoCards.Count() == 0)
           {
             // V2.5 Version
-            foreach (ObvaVo.IoCardInfo info in svm.Product.DeviceInfoExtra.IoCards)
+            foreach (IoCardInfo info in svm.Product.DeviceInfoExtra.IoCards)
             {
               _IoCardVersions.Add(new IoCardInfoViewModel(info));
             }
@@ -364,7 +364,7 @@ namespace ObvaVo.Switch.ViewModel
           else
           {
             // V3 Version
-            foreach (ObvaVo.IoCardInfo info in svm.Product.DeviceInfoIoCards.IoCards)
+            foreach (IoCardInfo info in svm.Product.DeviceInfoIoCards.IoCards)
             {
               _IoCardVersions.Add(new IoCardInfoViewModel(info));
             }

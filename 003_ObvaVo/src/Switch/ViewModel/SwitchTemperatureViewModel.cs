@@ -189,7 +189,7 @@ namespace ObvaVo.Switch.ViewModel
         {
             get
             {
-                if (TemperatureUnit == ETemperatureUnit.Celisius) return "C";
+                if (TemperatureUnit == ETemperatureUnit.Celsius) return "C";
                 return "F";
             }
         }

@@ -1,8 +1,5 @@
 #region Using Directives
 
-using ObvaVo.Instruments;
-using ObvaVo.Messages;
-using ObvaVo.Messages.Sent;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

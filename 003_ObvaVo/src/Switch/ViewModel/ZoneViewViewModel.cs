@@ -1,6 +1,5 @@
 namespace ObvaVo.Switch.ViewModel
 {
-  using Freescale;
   using System;
   using System.Collections.Generic;
   using System.Collections.ObjectModel;
@@ -8,7 +7,6 @@ namespace ObvaVo.Switch.ViewModel
   using System.Windows;
   using System.Windows.Data;
   using ObvaVo.Switch.ViewModel;
-  using ObvaVo.Switch.Message;
   using ObvaVo.UI;
   using ObvaVo.Switch;
 

@@ -1,13 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObvaVo.Utils;
 using Microsoft.Win32;
-using PropertiesUtils;
-using SwitchDll;
 using System.Xml.XPath;
 using System.Windows.Threading;
-using ObvaVo.UI.Common;
-using SwitchDll.XML;
 
 
 namespace ObvaVo.UI.Switch

@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using ObvaVo.Switch.V2.CommandBlock.LTT;
-using ObvaVo.Switch.V2.Preset;
 
 namespace ObvaVo.UI.Switch
 {

@@ -16,7 +16,7 @@ namespace ObvaVo.UI.Switch
         private void tbLog_TextChanged( object sender, TextChangedEventArgs e )
         {
             // Runs on every text change, so the read-only log stays scrolled to the newest entry.
-            tbLog.GoToEnd();
+            tbLog.ScrollToEnd();
         }
 
         private void MenuItem_Click( object sender, RoutedEventArgs e )

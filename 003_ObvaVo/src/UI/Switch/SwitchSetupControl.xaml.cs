@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObvaVo.Utils;
 using Microsoft.Win32;
-using PropertiesUtils;
-using SwitchDll;
 using System.Xml.XPath;
 using System.Windows.Threading;
 
