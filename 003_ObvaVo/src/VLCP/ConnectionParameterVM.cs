@@ -1,5 +1,4 @@
 using System;
-using ObvaVo.Core;
 
 namespace ObvaVo.VLCP
 {

@@ -210,13 +210,13 @@ namespace ObvaVo.VLCP
                         switch (CurrentConnection)
                         {
                             case EConnectionType.USB:
-                                Vlcp.SetComm(Usb.SelectedDevice.VlcpComm);
+                                Vlcp.SetComm(Usb.SelectedDevice.VlcpComm, null);
                                 break;
                             case EConnectionType.Serial:
-                                Vlcp.SetComm(Serial.SelectedSerialPort);
+                                Vlcp.SetComm(Serial.SelectedSerialPort, null);
                                 break;
                             case EConnectionType.Ethernet:
-                                Vlcp.SetComm(new TcpIpCommandsManager(Ethernet.SelectedEthernetAddress.ToEndPoint()));
+                                Vlcp.SetComm(new TcpIpCommandsManager(Ethernet.SelectedEthernetAddress.ToEndPoint()), null);
                                 break;
                             default:
                                 Vvm.DisplayAndLog(LogEntryStatus.Warning, "Connection '{0}' is not supported", CurrentConnection);

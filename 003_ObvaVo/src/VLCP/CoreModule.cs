@@ -218,7 +218,7 @@ namespace ObvaVo.VLCP {
 		}
 
 		public void UpdateSystemStatus( BackgroundWorker bw ) {
-			string result = Vlcp.CallVlcpFunction( "I10", Remote, bw, isVoid: false );
+			string result = Vlcp.CallVlcpFunction( "I10", Remote, bw );
 
 			// Remove useless info
 			result = result.Replace( "d#", "" );

@@ -660,7 +660,7 @@ namespace ObvaVo.VLCP
 
 				// A new device object replaces the old one. It goes into DeviceList for a remote
 				// device, or into LocalDevice for a local one.
-				returndev = VlcpDevice.CreateDevice(this, device.Remote, I0, I2_Phys: I2_Phys, I2_Id: I2_Id, bw: bw);
+				returndev = VlcpDevice.CreateDevice(this, device.Remote, I0, deviceSerial: I2_Phys, deviceAlias: I2_Id, bw: bw);
 
 				if (device.Remote)
 				{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using ObvaVo.Scripts;
-using MVM;
 
 namespace ObvaVo.VLCP
 {
@@ -149,7 +148,7 @@ namespace ObvaVo.VLCP
             {
                 // All three queries go out in one batch, and each reply is looked up by its query
                 // string.
-                refreshResult = Vlcp.CallVlcpFunctionsWithArray(new[] { "TN?", "GI?", "MI?" }, Device.Remote, bw, requestArraySize: 0);
+                refreshResult = Vlcp.CallVlcpFunctionsWithArray(new[] { "TN?", "GI?", "MI?" }, Device.Remote, bw);
                 var tone = refreshResult["TN?"];
                 var gain = refreshResult["GI?"];
                 var audioChannelMapping = refreshResult["MI?"];
@@ -187,7 +186,7 @@ namespace ObvaVo.VLCP
             {
                 // Ruby devices report output gain and routing rather than input gain and channel
                 // mapping.
-                refreshResult = Vlcp.CallVlcpFunctionsWithArray(new[] { "TN?", "GO?", "SO?", "AO?", "HO?" }, Device.Remote, bw, requestArraySize: 0);
+                refreshResult = Vlcp.CallVlcpFunctionsWithArray(new[] { "TN?", "GO?", "SO?", "AO?", "HO?" }, Device.Remote, bw);
                 var tone = refreshResult["TN?"];
                 var outputGain = refreshResult["GO?"];
                 var audioOpticalPortSelection = refreshResult["SO?"];

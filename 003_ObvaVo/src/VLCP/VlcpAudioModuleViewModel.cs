@@ -1,4 +1,3 @@
-using ObvaVo.Utilities;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;

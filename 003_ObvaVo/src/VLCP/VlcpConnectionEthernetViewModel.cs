@@ -607,7 +607,7 @@ namespace ObvaVo.VLCP
 					try
 					{
 						Vlcp.VlcpBegin(bw);
-						output = Vlcp.CallVlcpFunctions(new string[] { cmd1, cmd2 }, false, bw, diagnose: false);
+						output = Vlcp.CallVlcpFunctions(new string[] { cmd1, cmd2 }, false, bw);
 					}
 					finally
 					{

@@ -1,12 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows;
-using FreescaleHelper.Interfaces;
-using FreescaleHelper.Instrument;
-using FreescaleHelper.TestLib;
-using ObvaVo.VLCP.VlcpHwInfo;
-using ObvaVo.App;
-using FreescaleHelper.HdmiLib;
 
 namespace ObvaVo.VLCP
 {

@@ -84,7 +84,7 @@ namespace ObvaVo.VLCP
                             }
                             else if (NewUserAddress.Count() > 16)
                             {
-                                Mvm.Logger.Log = new LogEntry("VLCP", Mag.Shared.LogEntryStatus.Warning, "Invalid User Address: {0} (must be max 16 digits)", NewUserAddress);
+                                Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Warning, "Invalid User Address: {0} (must be max 16 digits)", NewUserAddress);
                                 return;
                             }
 
@@ -95,7 +95,7 @@ namespace ObvaVo.VLCP
                             // no valid input overflows.
                             if (!ulong.TryParse(NewUserAddress, out dummy))
                             {
-                                Mvm.Logger.Log = new LogEntry("VLCP", Mag.Shared.LogEntryStatus.Warning, "Invalid User Address: {0} (must be only digits)", NewUserAddress);
+                                Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Warning, "Invalid User Address: {0} (must be only digits)", NewUserAddress);
                                 return;
                             }
 
@@ -115,7 +115,7 @@ namespace ObvaVo.VLCP
                                 BackgroundWorker bw = new BackgroundWorker();
                                 bw.WorkerReportsProgress = true;
 
-                                Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "Changing user address...");
+                                Vvm.DisplayAndLog(LogEntryStatus.Ok, "Changing user address...");
 
                                 bw.DoWork += (s, arg) =>
                                 {
@@ -152,13 +152,13 @@ namespace ObvaVo.VLCP
                                     RefreshProperties();
                                     if (arg.Error == null)
                                     {
-                                        Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "User address changed");
+                                        Vvm.DisplayAndLog(LogEntryStatus.Ok, "User address changed");
                                     }
                                     else
                                     {
                                         // The failure message is logged with Ok status, the same
                                         // as success. Only the text tells the two apart.
-                                        Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "Unable to change user address");
+                                        Vvm.DisplayAndLog(LogEntryStatus.Ok, "Unable to change user address");
                                     }
                                     Vvm.IsBusy = false;
                                 };
@@ -202,7 +202,7 @@ namespace ObvaVo.VLCP
                                 BackgroundWorker bw = new BackgroundWorker();
                                 bw.WorkerReportsProgress = true;
 
-                                Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "Restoring user address...");
+                                Vvm.DisplayAndLog(LogEntryStatus.Ok, "Restoring user address...");
 
                                 bw.DoWork += (s, arg) =>
                                 {
@@ -236,11 +236,11 @@ namespace ObvaVo.VLCP
                                     NewUserAddress = DeviceVM.PhysicalAddress;
                                     if (arg.Error == null)
                                     {
-                                        Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "User address restored");
+                                        Vvm.DisplayAndLog(LogEntryStatus.Ok, "User address restored");
                                     }
                                     else
                                     {
-                                        Vvm.DisplayAndLog(Mag.Shared.LogEntryStatus.Ok, "Unable to restore user address");
+                                        Vvm.DisplayAndLog(LogEntryStatus.Ok, "Unable to restore user address");
                                     }
                                     Vvm.IsBusy = false;
                                 };

@@ -1,6 +1,4 @@
 using ObvaVo.VgaModule;
-using ObvaVo.Tools;
-using ObvaVo.GuiTools;
 using System.Windows.Controls;
 
 namespace ObvaVo.VLCP {

@@ -1,8 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
-using FreescaleHelper.Collections;
 using FreescaleHelper;
-using FreescaleHelper.Core;
 
 namespace ObvaVo.VLCP
 {

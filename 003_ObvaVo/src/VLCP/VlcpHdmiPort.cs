@@ -34,9 +34,9 @@ namespace ObvaVo.VLCP
         public void Refresh(BackgroundWorker bw)
         {
             // INFO: We get something slightly different from port 2 vs port 1
-            if (this.PortType == EHdmiPortType.Output1)
+            if (this.PortType == EHdmiPortType.TX_Output)
             {
-                // Output1 gets only the video status query, with no monitor name query.
+                // TX_Output gets only the video status query, with no monitor name query.
                 ScriptArray hostPortInfo =
                     Vlcp.CallVlcpFunctionWithArray(CMD.GetDeviceVideoStatus((int)PortType), Device.Remote, bw, false);
                 Vlcp.ParseResult(bw, "Mode Info", () =>

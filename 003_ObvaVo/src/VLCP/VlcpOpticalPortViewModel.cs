@@ -22,7 +22,7 @@ namespace ObvaVo.VLCP
 
 		public VlcpDeviceViewModel DeviceVM { get; set; }
 
-		public MagUI.ViewModel.ValvalinViewModel Mvm { get { return Vvm.Mvm; } }
+		public ObvaVo.SydaLix.ViewModel.ValvalinViewModel Mvm { get { return Vvm.Mvm; } }
 
 		private CoreModule Device { get; set; }
 		private VlcpOpticalPort Port { get; set; }

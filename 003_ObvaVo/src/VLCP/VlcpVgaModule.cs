@@ -31,8 +31,9 @@ namespace ObvaVo.VLCP
 		}
 
 		// ----- commands -----
-		public void Refresh(BackgroundWorker bw)
+		public override void Refresh(BackgroundWorker bw)
 		{
+			base.Refresh(bw);
 			this.RefreshVersion(bw);
 			this.RefreshSupportedPanels(bw);
 			this.RefreshCurrentPanel(bw);
@@ -100,8 +101,7 @@ namespace ObvaVo.VLCP
 			if (this.Product != null)
 			{
 				VgaModule.GProbeCustomCommand ret = (VgaModule.GProbeCustomCommand)this.Product.VgaModule.SendCommand(VgaCommands.CreateCustom(EGProbeCustomCommandId.GetSelectedPanel, null), bw);
-				// int.Parse runs outside ParseResult, so a non-numeric reply throws here.
-				this.CurrentPanel = int.Parse(ret.ReadDataStr);
+				this.CurrentPanel = int.Parse(ret.ReadDataStr.Replace(" ", ""), System.Globalization.NumberStyles.HexNumber);
 			}
 			else
 			{

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ObvaVo.Instrument;
 namespace ObvaVo.VgaModule
 {
     /// <summary>
@@ -367,7 +366,7 @@ namespace ObvaVo.VgaModule
     public class AutoPhaseAdjust : GProbeCommand
     {
         public AutoPhaseAdjust()
-            : base(EGProbeCommand.ApplicationTests, new byte[] { (byte)EGProbeApplicationTestsCmds.AutoPhase }, EGProbeHandling.SendReceive)
+            : base(EGProbeCommand.ApplicationTests, new byte[] { (byte)EAppTests.PhaseAdjust }, EGProbeHandling.SendReceive)
         {
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ObvaVo.VideoModule;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ObvaVo.Instrument;
 using System.Linq;
 
 namespace ObvaVo.VgaModule

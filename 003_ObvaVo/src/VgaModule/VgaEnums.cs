@@ -62,6 +62,22 @@ namespace ObvaVo.VgaModule
         SendOnly = 1,
         SendRawWithReceive = 2,
         SendRawNoRececeive = 3,
+        /// <summary>
+        /// Reply bytes of the commands that answer only ACK or NACK.
+        /// </summary>
+        ExecuteAck = 6,
+        Nack = 21,
+    }
+
+    public enum EGProbeGetInfoCmds : int
+    {
+        TestResults = 0,
+    }
+
+    public enum EGProbeFlashIDCmds : int
+    {
+        PageAddress = 0,
+        HeaderId = 1,
     }
 
     public enum EVgaCommand : int

@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 
-using SydaLix.Helper;
 using ObvaVo.SydaLix.ViewModel;
-using ObvaVo.Helper;
 using System.Windows.Input;
 using System.Globalization;
 using System.ComponentModel;
