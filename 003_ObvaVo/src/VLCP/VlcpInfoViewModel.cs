@@ -24,6 +24,10 @@ namespace ObvaVo.VLCP
             Device.Version= this.Vlcp.CallVlcpFunction("I5", Device.Remote, bw, false);
         }
 
+        protected override void ApplyCommand(string commandName, BackgroundWorker bw) { }
+
+        protected override void ResetData(BackgroundWorker bw) { }
+
         public override void RefreshProperties() { this.NotifyPropertyChanged("Version"); }
     }
 }
