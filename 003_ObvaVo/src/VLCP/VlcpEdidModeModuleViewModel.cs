@@ -235,9 +235,9 @@ namespace ObvaVo.VLCP
                     this._UploadEdidFromFile = new RelayCommand(
                         (param) =>
                         {
-                            // Upload works only when the connection is a LandeNex; for any
-                            // other device the command silently does nothing.
-                            LandeNex ValvalinDevice = this.Device.Vlcp.Comm as LandeNex;
+                            // Upload works only over a USB link, into the EEPROM of its
+                            // product; over any other link the command silently does nothing.
+                            LandeNex ValvalinDevice = (this.Device.Vlcp.Comm as GenericUsbComm)?.Product;
                             if (ValvalinDevice == null)
                             {
                                 return;
