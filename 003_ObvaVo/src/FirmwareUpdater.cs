@@ -782,3 +782,89 @@ namespace ObvaVo
 
 	}
 }
+
+namespace ObvaVo
+{
+	/// <summary>
+	/// A firmware package (.mfp) as its ReadMe.txt lists it, in the form MultiFilePackageViewModel
+	/// writes: "Package", "Version" and "MagUI" lines, then after "Files:" one "TYPE (file name)"
+	/// line a file, each followed by its "Firmware Version:" (and "Eeprom Version:") line.
+	/// </summary>
+	public class FirmwarePackage
+	{
+		public class PackageFile
+		{
+			public string FileName { get; set; }
+			public EFirmwareType FirmwareType { get; set; }
+			public Version FirmwareVersion { get; set; }
+			public bool InstallFile { get; set; }
+
+			/// <summary>
+			/// A switch firmware fits a switch and a Voyager firmware a Voyager; over the fibers
+			/// (remote destinations) only RX/TX firmware of the product's generation (2 or 4) goes.
+			/// </summary>
+			public bool IsCompatibleWith(LandeNex product, EDestination destination)
+			{
+				switch (destination)
+				{
+					case EDestination.Local:
+						return LandeNex._IsSwitchFamily(FirmwareVersion) == product.IsSwitchFamily;
+					case EDestination.AllFiberRuby:
+						return LandeNex._IsRubyFamily(FirmwareVersion) && LandeNex._IsRxTx4(FirmwareVersion) == product.IsRxTx4;
+					case EDestination.AllFiberTitan:
+						return LandeNex._IsTitanFamily(FirmwareVersion) && LandeNex._IsRxTx4(FirmwareVersion) == product.IsRxTx4;
+					case EDestination.External:
+					case EDestination.AllFiber:
+						return LandeNex._IsRxTx(FirmwareVersion) && LandeNex._IsRxTx4(FirmwareVersion) == product.IsRxTx4;
+					default:
+						return false;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The version of the program that made the package; null when the ReadMe gives none.
+		/// </summary>
+		public Version MagUIVersion { get; private set; }
+
+		public List<PackageFile> Files { get; private set; }
+
+		public FirmwarePackage(ValvalinViewModel mvm, string readme)
+		{
+			Files = new List<PackageFile>();
+			PackageFile file = null;
+			bool fileList = false;
+			foreach (string line in readme.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string text = line.Trim();
+				Version version;
+				if (text == "Files:")
+					fileList = true;
+				else if (!fileList && text.StartsWith("MagUI "))
+					MagUIVersion = Version.TryParse(text.Substring(6), out version) ? version : null;
+				else if (file != null && text.StartsWith("Firmware Version:"))
+					file.FirmwareVersion = Version.Parse(text.Substring(17));
+				else if (fileList && text.EndsWith(")") && text.Contains(" ("))
+				{
+					EFirmwareType type;
+					int open = text.IndexOf(" (");
+					file = new PackageFile()
+					{
+						FirmwareType = Enum.TryParse(text.Substring(0, open), out type) ? type : EFirmwareType.Unknown,
+						FileName = text.Substring(open + 2, text.Length - open - 3),
+						FirmwareVersion = new Version(0, 0, 0),
+					};
+					Files.Add(file);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A package fits the program that made it and any later version.
+		/// </summary>
+		public bool IsCompatibleWithMagUI(Version version)
+		{
+			return MagUIVersion == null || version >= MagUIVersion;
+		}
+	}
+}
