@@ -217,9 +217,9 @@ namespace ObvaVo
             // no trailing separator when joined with them.
             string baseDST = @"\";
 
-            FilesList.Add(baseDST + @"Ionic.Zip.dll");
-            FilesList.Add(baseDST + @"MagUI.exe");
-            FilesList.Add(baseDST + @"MagUI.exe.config");
+            FilesList.Add(baseDST + @"DotNetZip.dll");
+            FilesList.Add(baseDST + @"SydaLix.exe");
+            FilesList.Add(baseDST + @"SydaLix.exe.config");
             FilesList.Add(baseDST + @"ObvaVo.dll");
             FilesList.Add(baseDST + @"ObvaVo.dll.config");
             FilesList.Add(baseDST + @"MagCtrlLib.dll");

@@ -7,7 +7,7 @@ namespace ObvaVo
     {
         /// <summary>
         /// With selfExtract, zipName serves both as the output .exe name and as the extract folder,
-        /// and MagUI.exe from that folder is launched after a quiet extraction. Otherwise ".zip" is
+        /// and SydaLix.exe from that folder is launched after a quiet extraction. Otherwise ".zip" is
         /// appended to zipName.
         /// </summary>
         public static void ZipFolder(String FolderName, String zipName, bool selfExtract)
@@ -18,7 +18,7 @@ namespace ObvaVo
                 if (selfExtract)
                 {
                     SelfExtractorSaveOptions options = new SelfExtractorSaveOptions();
-                    options.PostExtractCommandLine = "\"" + zipName + "\\MagUI.exe\"";
+                    options.PostExtractCommandLine = "\"" + zipName + "\\SydaLix.exe\"";
                     options.Quiet = true;
                     options.DefaultExtractDirectory = zipName;
                     zip.SaveSelfExtractor(zipName + ".exe", options);

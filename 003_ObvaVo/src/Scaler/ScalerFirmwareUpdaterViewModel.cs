@@ -135,9 +135,6 @@ namespace ObvaVo.Scaler
                 {
                     _UpdateScalerFirmware = new RelayCommand((param) =>
                     {
-                        // IsIdle is set false before validation, and the early returns below never
-                        // set it back to true; only RunWorkerCompleted restores it.
-                        IsIdle = false;
                         Percentage = 0;
 
                         // A string parameter overrides the selected file, so the command can be
@@ -186,6 +183,10 @@ namespace ObvaVo.Scaler
                         Mvm.Logger.Log = new LogEntry("ScalerFirmware", LogEntryStatus.Ok, "Begin scaler firmware '{1}': {0}", FileName, args);
 
                         
+                        // Busy only once the file and its player are found; RunWorkerCompleted
+                        // makes it idle again.
+                        IsIdle = false;
+
                         // A new worker is made per run, so Cancel always targets the latest
                         // update.
                         Worker = new BackgroundWorker();

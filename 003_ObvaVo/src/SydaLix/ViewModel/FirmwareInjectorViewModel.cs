@@ -80,7 +80,7 @@ namespace ObvaVo.SydaLix.ViewModel
 
                         // Entry names are read with the system default code page, so names stored
                         // that way come back unchanged when the package is saved.
-                        using (ZipFile zf = ZipFile.Read(ValvalinPackage, Encoding.Default))
+                        using (ZipFile zf = ZipFile.Read(ValvalinPackage, new ReadOptions() { Encoding = Encoding.Default }))
                         {
                             foreach (InjectFirmwareInfo info in FileList)
                             {

@@ -631,7 +631,7 @@ namespace ObvaVo.SydaLix.ViewModel
             Mvm = mvm;
 
             Data = data;
-
+            Data.LogEvent += (log, tokens) => Mvm.Logger.Log = new LogEntry("Packaging", LogEntryStatus.Ok, log.TrimEnd(), tokens);
 
             #region Set Default Locations
 
