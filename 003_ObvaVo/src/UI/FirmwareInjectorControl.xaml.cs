@@ -10,7 +10,6 @@ namespace ObvaVo.UI
 	{
 		public FirmwareInjectorControl()
 		{
-			// Loads the XAML layout, which holds only an empty Grid.
 			this.InitializeComponent();
 		}
 	}

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObvaVo.Services;
-using ObvaVo.Settings;
 using Microsoft.Win32;
-using ObvaVo.Lib;
 using Ionic.Zip;
 using FreescaleHelper;
 using System.IO.Ports;

@@ -335,7 +335,7 @@ namespace ObvaVo.UI.ViewModel
                 if (_Update == null)
                     _Update = new RelayCommand(param =>
                     {
-                        if (Mvm.CurrentProduct.CurrentDestination == EDestination.All)
+                        if (Mvm.CurrentProduct.CurrentDestination == EDestination.Local)
                         {
                             this.InitialDestination = Mvm.CurrentProduct.CurrentDestination;
                             BaseUpdateAsync(SelectedFirmware);
@@ -632,7 +632,7 @@ namespace ObvaVo.UI.ViewModel
                     else if (Mvm.CurrentProduct.IsRxTx)
                     {
                         IsFirmwareValidForRemote = true;
-                        if (Mvm.CurrentProduct.CurrentDestination == EDestination.All)
+                        if (Mvm.CurrentProduct.CurrentDestination == EDestination.Local)
                         {
                             if ((Mvm.CurrentProduct.IsRxTx4 != firmwareFile.IsRxTx4)
                                 || (Mvm.CurrentProduct.IsRxTx2 != firmwareFile.IsRxTx2))
@@ -694,7 +694,7 @@ namespace ObvaVo.UI.ViewModel
 
                             foreach (var file in firmwarePackage.Files)
                             {
-                                if (Mvm.CurrentProduct.CurrentDestination == EDestination.All) // proper product
+                                if (Mvm.CurrentProduct.CurrentDestination == EDestination.Local) // proper product
                                 {
                                     switch (file.FirmwareType)
                                     {
