@@ -105,7 +105,7 @@ namespace ObvaVo.UI
         private EFirmwareType FirmwareType { get; set; }
 
         //wrap the firmware info with this view mode. This view model gets data from the Svn helper class.
-        private MagUI.ViewModel.FirmwareFileInfo FirmwareInfo { get; set; }
+        private ObvaVo.SydaLix.ViewModel.FirmwareFileInfo FirmwareInfo { get; set; }
 
         /// <summary>
         /// Constructor
