@@ -1012,7 +1012,8 @@ namespace ObvaVo.UI
 
             foreach (var arg in args)
             {
-                var values = arg.Split(new[] { "-", "\"", "=" }, StringSplitOptions.RemoveEmptyEntries);
+                // "-name=value": the value is a path and may hold '-' or '='.
+                var values = arg.Trim('"').TrimStart('-').Split(new[] { '=' }, 2).Select(value => value.Trim('"')).ToArray();
                 if (values.Count() == 2)
                 {
                     switch (values[0].ToLower())
