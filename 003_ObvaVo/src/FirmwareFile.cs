@@ -748,6 +748,7 @@ namespace ObvaVo
                             }
                         }
                     }
+                    return;
                 }
                 else if (fileName.Contains(".mcf", StringComparison.InvariantCultureIgnoreCase))
                 {
