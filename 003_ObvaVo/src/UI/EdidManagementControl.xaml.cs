@@ -50,6 +50,11 @@ namespace ObvaVo.UI
 
     #region event handling
 
+    private void UserControl_DataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
+    {
+      Update( );
+    }
+
     /// <summary>
     /// Replaces the descriptor block at the requested index with a detailed timing block built from
     /// the given timings. The request is ignored when the viewer holds no Edid.
