@@ -91,7 +91,7 @@ namespace ObvaVo
         /// </summary>
         public override void Generate()
         {
-            double pixelClock = Timings.PClk * 100;
+            double pixelClock = Math.Round(Timings.PClk * 100);
             RawDescriptorBlock[0] = (byte)pixelClock;
             RawDescriptorBlock[1] = (byte)((short)pixelClock >> 8);
 

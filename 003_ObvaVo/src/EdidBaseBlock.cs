@@ -603,30 +603,27 @@ namespace ObvaVo
 			}
 			public void Generate()
 			{
-				// This scales by 1023 without the 0.999 factor that Parse applies, so a parse
-				// followed by a generate can lower a raw value by 1. The truncation in the cast
-				// adds to this.
-				short redX = (short)(RedX * 1023d);
-				short redY = (short)(RedY * 1023d);
-				short greenX = (short)(GreenX * 1023d);
-				short greenY = (short)(GreenY * 1023d);
-				short blueX = (short)(BlueX * 1023d);
-				short blueY = (short)(BlueY * 1023d);
-				short whiteX = (short)(WhiteX * 1023d);
-				short whiteY = (short)(WhiteY * 1023d);
+				// Inverse of Parse: the 10-bit value is scaled back by 1023 / 0.999, its high 8 bits
+				// go to bytes 2-9 and its low 2 bits are packed in pairs into bytes 0-1.
+				short redX = (short)Math.Round(RedX * 1023d / 0.999);
+				short redY = (short)Math.Round(RedY * 1023d / 0.999);
+				short greenX = (short)Math.Round(GreenX * 1023d / 0.999);
+				short greenY = (short)Math.Round(GreenY * 1023d / 0.999);
+				short blueX = (short)Math.Round(BlueX * 1023d / 0.999);
+				short blueY = (short)Math.Round(BlueY * 1023d / 0.999);
+				short whiteX = (short)Math.Round(WhiteX * 1023d / 0.999);
+				short whiteY = (short)Math.Round(WhiteY * 1023d / 0.999);
 
-				// This takes bits 9-8 as the high bits, but Parse treats the packed bits as the
-				// low two. Moving these shifts changes how a parsed block round-trips.
-				RawData[0] = (byte)((redX >> 8) << 6 | (redY >> 8) << 4 | (greenX >> 8) << 2 | (greenY >> 8));
-				RawData[1] = (byte)((blueX >> 8) << 6 | (blueY >> 8) << 4 | (whiteX >> 8) << 2 | (whiteY >> 8));
-				RawData[2] = (byte)redX;
-				RawData[3] = (byte)redY;
-				RawData[4] = (byte)greenX;
-				RawData[5] = (byte)greenY;
-				RawData[6] = (byte)blueX;
-				RawData[7] = (byte)blueY;
-				RawData[8] = (byte)whiteX;
-				RawData[9] = (byte)whiteY;
+				RawData[0] = (byte)((redX & 3) << 6 | (redY & 3) << 4 | (greenX & 3) << 2 | (greenY & 3));
+				RawData[1] = (byte)((blueX & 3) << 6 | (blueY & 3) << 4 | (whiteX & 3) << 2 | (whiteY & 3));
+				RawData[2] = (byte)(redX >> 2);
+				RawData[3] = (byte)(redY >> 2);
+				RawData[4] = (byte)(greenX >> 2);
+				RawData[5] = (byte)(greenY >> 2);
+				RawData[6] = (byte)(blueX >> 2);
+				RawData[7] = (byte)(blueY >> 2);
+				RawData[8] = (byte)(whiteX >> 2);
+				RawData[9] = (byte)(whiteY >> 2);
 			}
 		}
 

@@ -3,7 +3,7 @@ namespace ObvaVo
     /// <summary>
     /// Byte values are fixed because they are matched against raw data.
     /// </summary>
-    public enum DescriptionBlockType : byte { ModeTiming = 0x00, SerialNumber = 255, ASCII = 254, MonitorRangeLimits = 253, MonitorName = 252 }
+    public enum DescriptionBlockType : byte { None = 0x00, ModeTiming = 0x00, SerialNumber = 255, ASCII = 254, MonitorRangeLimits = 253, MonitorName = 252 }
 
     public enum EBaudRate : int { BR_2400 = 2400, BR_4800 = 4800, BR_9600 = 9600, BR_19200 = 19200, BR_38400 = 38400, BR_57600 = 57600, BR_115200 = 115200, BR_230400 = 230400 }
 
