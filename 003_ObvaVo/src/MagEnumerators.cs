@@ -9,7 +9,10 @@ namespace ObvaVo
 
     public enum EComInterfaceType : int { RS232 = 0x00, RS422 = 0x01 }
 
-    public enum ECommInterfaces : byte {Micro = 0x00, I2C_Cfg = 0x01, I2C_Core = 0x02, DDC = 0x03, SPI_Basic = 0x04, SPI_Advanced = 0x05, uC_IoCard = 0x06, Usb_SwitchCommands = 0x07, Jtag = 0x08, Usb_MiscCommands = 0x09, GProbe = 0x0A}
+    public enum ECommInterfaces : byte {Micro = 0x00, I2C_Cfg = 0x01, I2C_Core = 0x02, DDC = 0x03, SPI_Basic = 0x04, SPI_Advanced = 0x05, uC_IoCard = 0x06, Usb_SwitchCommands = 0x07, Jtag = 0x08, Usb_MiscCommands = 0x09, GProbe = 0x0A,
+        None = Micro, MCU = Micro, MicroControllerInterface = Micro, HdmiCommand = I2C_Cfg, Eeprom = I2C_Core, INTERFACE_DDC = DDC, Spi = SPI_Basic,
+        USBSPI = uC_IoCard, Usb = uC_IoCard, Switch = Usb_SwitchCommands, VoyagerCommand = Usb_SwitchCommands, Ethernet = Jtag, Command_Processor = Jtag,
+        VGR_MISC = Usb_MiscCommands, VideoModule = GProbe}
 
     /// <summary>
     /// Values go into command framing, so they must keep these byte values.

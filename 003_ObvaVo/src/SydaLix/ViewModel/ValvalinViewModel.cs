@@ -112,9 +112,9 @@ namespace ObvaVo.SydaLix.ViewModel
         {
             if (FullScreenVisibility == System.Windows.Visibility.Visible)
             {
-                if (ObvaVo.Properties.Settings.Default.LogWindowWidth.Value > 0)
+                if (ObvaVo.Properties.Settings.Default.LogWindowWidth > 0)
                 {
-                    ObvaVo.Properties.Settings.Default.LogWindowWidth = LogWindowSize;
+                    ObvaVo.Properties.Settings.Default.LogWindowWidth = LogWindowSize.Value;
                     ObvaVo.Properties.Settings.Default.Save();
                 }
                 LogWindowSize = new GridLength(0);
@@ -122,7 +122,7 @@ namespace ObvaVo.SydaLix.ViewModel
             }
             else
             {
-                LogWindowSize = ObvaVo.Properties.Settings.Default.LogWindowWidth;
+                LogWindowSize = new GridLength(ObvaVo.Properties.Settings.Default.LogWindowWidth);
                 FullScreenVisibility = System.Windows.Visibility.Visible;
             }
         }
@@ -359,7 +359,7 @@ namespace ObvaVo.SydaLix.ViewModel
         {
             DateTime beginTime = DateTime.Now;
             FullScreenVisibility = System.Windows.Visibility.Visible;
-            LogWindowSize = ObvaVo.Properties.Settings.Default.LogWindowWidth;
+            LogWindowSize = new GridLength(ObvaVo.Properties.Settings.Default.LogWindowWidth);
 
             Script.Mvm = this;
 
