@@ -251,15 +251,15 @@ namespace ObvaVo
 			// package is reported by a worker message in quiet mode and by a dialog otherwise.
 			if (product.Mvm.FirmwarePackage == null)
 				return null;
-			if (!Mvm.FirmwarePackage.IsCompatibleWithMagUI(Mvm.MagUiVersion))
+			if (!Mvm.FirmwarePackage.IsCompatibleWithMagUI(Mvm.SydaLixVersion))
 			{
 				if (Quiet)
 				{
-					Worker.ReportProgress(0, string.Format("This MFP must be used with MagUI version '{0}' (current version is {1})", product.Mvm.FirmwarePackage.MagUIVersion, Mvm.MagUiVersion));
+					Worker.ReportProgress(0, string.Format("This MFP must be used with MagUI version '{0}' (current version is {1})", product.Mvm.FirmwarePackage.MagUIVersion, Mvm.SydaLixVersion));
 				}
 				else
 				{
-					MessageBox.Show(string.Format("This MFP must be used with MagUI version '{0}' (current version is {1})", product.Mvm.FirmwarePackage.MagUIVersion, Mvm.MagUiVersion), "MagUI");
+					MessageBox.Show(string.Format("This MFP must be used with MagUI version '{0}' (current version is {1})", product.Mvm.FirmwarePackage.MagUIVersion, Mvm.SydaLixVersion), "MagUI");
 				}
 				return null;
 			}

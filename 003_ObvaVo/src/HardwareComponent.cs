@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using ObvaVo.SydaLix.ViewModel;
-using ObvaVo.Models.Registers;
 using System.ComponentModel;
 using System.Windows;
 using System.IO;

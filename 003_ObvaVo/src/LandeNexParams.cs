@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObvaVo.Eeprom;
+using static ObvaVo.Eeprom;
 
 namespace ObvaVo
 {

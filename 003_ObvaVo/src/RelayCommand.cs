@@ -3,7 +3,7 @@ namespace ObvaVo {
     using System.Windows;
     using System.Windows.Input;
     using System.ComponentModel;
-    using MagUI.ViewModel;
+    using ObvaVo.SydaLix.ViewModel;
 
     public class RelayCommand : BasicViewModel, ICommand {
         /// <summary>

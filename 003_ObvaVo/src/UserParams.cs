@@ -1,5 +1,5 @@
 using System;
-using ObvaVo.Eeprom;
+using static ObvaVo.Eeprom;
 
 namespace ObvaVo
 {

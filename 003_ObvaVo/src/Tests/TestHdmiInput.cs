@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using ObvaVo.Updater;
 using ObvaVo.Actions;
-using ObvaVo.SPDIF;
 
 namespace ObvaVo.Tests
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using FreescaleHelper.Common;
 using ObvaVo.Actions;
 
 namespace ObvaVo.Tests

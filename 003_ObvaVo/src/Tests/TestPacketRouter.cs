@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.ComponentModel;
 using ObvaVo.Actions;
-using MagIfx.FreescaleHelper.Converter;
 using System.Threading;
 
 namespace ObvaVo.Tests

@@ -2,7 +2,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ObvaVo.SydaLix.InputOutputTab.ViewModel;
 using ObvaVo.SydaLix.ViewModel;
 using ThreadState = System.Threading.ThreadState;
 

@@ -16,15 +16,15 @@ namespace ObvaVo.UI
     /// </summary>
     public partial class DataDumpControl : UserControl
     {
-        private MagUI.ViewModel.ValvalinViewModel Mvm
+        private ObvaVo.SydaLix.ViewModel.ValvalinViewModel Mvm
         {
-            get { return DataContext as MagUI.ViewModel.ValvalinViewModel; }
+            get { return DataContext as ObvaVo.SydaLix.ViewModel.ValvalinViewModel; }
         }
 
         private LandeNex Product
         {
             // Throws if the DataContext is not a ValvalinViewModel; Mvm returns null instead.
-            get { return (DataContext as MagUI.ViewModel.ValvalinViewModel).CurrentProduct; }
+            get { return (DataContext as ObvaVo.SydaLix.ViewModel.ValvalinViewModel).CurrentProduct; }
         }
 
         public DataDumpControl()

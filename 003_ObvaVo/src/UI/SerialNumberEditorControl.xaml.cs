@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObvaVo.MagTestING;
-using ObvaVo.MagTestING.MagUI;
 
 namespace ObvaVo.UI
 {

@@ -903,7 +903,7 @@ namespace ObvaVo.UI
             if (cbInstallAfter.IsChecked.Value)
             {
                 Mvm.PendingFirmwareFileToInstall = outputFile;
-                Mvm.MagUiModuleVM.SelectModule(EMagUIModule.FirmwareUpdate);
+                Mvm.SydaLixModuleVM.SelectModule(EMagUIModule.FirmwareUpdate);
             }
             else
             {

@@ -7,7 +7,6 @@ using System.Windows;
 using FreescaleHelper;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ObvaVo.Configuration;
 using System.Windows.Controls;
 
 namespace ObvaVo.VLCP

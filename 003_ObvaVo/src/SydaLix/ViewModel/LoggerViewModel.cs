@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using ObvaVo.Utils;
 using System.Threading;
 using System.ComponentModel;
 using System.Windows;

@@ -6,8 +6,6 @@ using System.Windows;
 using Microsoft.Win32;
 using System.Reflection;
 using Ionic.Zip;
-using Mag;
-using MagLegacyFirmwareUpdate;
 
 namespace ObvaVo.SydaLix.ViewModel
 {

@@ -319,7 +319,7 @@ namespace ObvaVo.SydaLix.ViewModel
             StringBuilder sbPackageInfo = new StringBuilder();
             sbPackageInfo.AppendFormatLine("Package {0}", PackageName);
             sbPackageInfo.AppendFormatLine("Version {0}", PackageVersion);
-            sbPackageInfo.AppendFormatLine("MagUI {0}", Mvm.MagUiVersionStr);
+            sbPackageInfo.AppendFormatLine("MagUI {0}", Mvm.SydaLixVersionStr);
             sbPackageInfo.AppendFormatLine("Files:");
 
 

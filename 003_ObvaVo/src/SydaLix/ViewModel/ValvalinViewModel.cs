@@ -18,7 +18,6 @@ using System.Reflection;
 using ObvaVo.Actions;
 using ObvaVo.Scripts;
 using ObvaVo.Automatisation;
-using MagUserControl;
 
 namespace ObvaVo.SydaLix.ViewModel
 {
@@ -80,10 +79,10 @@ namespace ObvaVo.SydaLix.ViewModel
                 // A non-empty flavor produces the edition title including the package version.
                 // Otherwise the generic title is used, and the flavor argument goes unused in that
                 // format string.
-                if ((SydaLixModulesFactory.SydaLixFlavor != null) && (SydaLixModulesFactory.SydaLixFlavor.Count() > 0))
-                    return string.Format("SydaLix {1} ({0} edition) - Voyager System {2}", SydaLixModulesFactory.SydaLixFlavor, ver, SydaLixModulesFactory.PackageVersion);
+                if ((MagUiModulesFactory.MagUIFlavor != null) && (MagUiModulesFactory.MagUIFlavor.Count() > 0))
+                    return string.Format("SydaLix {1} ({0} edition) - Voyager System {2}", MagUiModulesFactory.MagUIFlavor, ver, MagUiModulesFactory.PackageVersion);
                 else
-                    return string.Format("SydaLix - Hardware Configuration Utility - Version {1}", SydaLixModulesFactory.SydaLixFlavor, ver);
+                    return string.Format("SydaLix - Hardware Configuration Utility - Version {1}", MagUiModulesFactory.MagUIFlavor, ver);
             }
         }
         private string _ValvalinControlTitle { get; set; }
@@ -234,8 +233,8 @@ namespace ObvaVo.SydaLix.ViewModel
             }
         }
 
-        private SydaLixModule _SydaLixModuleVM { get; set; }
-        public SydaLixModule SydaLixModuleVM
+        private MagUiModule _SydaLixModuleVM { get; set; }
+        public MagUiModule SydaLixModuleVM
         {
             get { return _SydaLixModuleVM; }
             set
@@ -371,13 +370,13 @@ namespace ObvaVo.SydaLix.ViewModel
 
             //Carefull: In order to be able to bind to this collection, it is important that we only modify it in place.
             Products = new AsyncObservableCollection<LandeNex>();
-            SydaLixModuleVM = SydaLixModulesFactory.CreateModules(this);
+            SydaLixModuleVM = MagUiModulesFactory.CreateModules(this);
 
 
             //Update the translatable title base on flavor
             NotifyPropertyChanged("SydaLixTitle");
 
-            Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Ok, "SydaLix {0} edition.", SydaLixModulesFactory.SydaLixFlavor);
+            Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Ok, "SydaLix {0} edition.", MagUiModulesFactory.MagUIFlavor);
             Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Ok, "Version {0}", SydaLixVersionStr);
             Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Ok, "Valvalin Control version {0}", ValvalinControlVersionStr);
             Logger.Log = new LogEntry("Valvalin", LogEntryStatus.Ok, "Software initialization...");

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
-using ObvaVo.Helpers;
 
 namespace ObvaVo.UI.ViewModel
 {
@@ -363,7 +362,7 @@ namespace ObvaVo.UI.ViewModel
             cmd.Insert(0, (byte)(cmd.Count() + 2));
 
 
-            cmd.Add(ObvaVo.Helpers.Checksum.CalculateChecksum(cmd));
+            cmd.Add(ObvaVo.Checksum.CalculateChecksum(cmd));
             #endregion
 
             #region Send command
@@ -503,7 +502,7 @@ namespace ObvaVo.UI.ViewModel
                         newCmd.InsertRange(0, new byte[] { 0x0B, 0x00, 0x00 });
                         newCmd.Insert(0, (byte)(newCmd.Count() + 2));
 
-                        newCmd.Add(ObvaVo.Helpers.Checksum.CalculateChecksum(newCmd));
+                        newCmd.Add(ObvaVo.Checksum.CalculateChecksum(newCmd));
                         #endregion
 
                         #region Send command
@@ -649,7 +648,7 @@ namespace ObvaVo.UI.ViewModel
                         newCmd.Insert(0, (byte)(newCmd.Count() + 2));
 
 
-                        newCmd.Add(ObvaVo.Helpers.Checksum.CalculateChecksum(newCmd));
+                        newCmd.Add(ObvaVo.Checksum.CalculateChecksum(newCmd));
                         #endregion
                         try
                         {

@@ -8,7 +8,7 @@ namespace ObvaVo.UI.ViewModel
     {
         #region View Model Interface
 
-        public MagUI.ViewModel.ValvalinViewModel Mvm { get; set; }
+        public ObvaVo.SydaLix.ViewModel.ValvalinViewModel Mvm { get; set; }
 
         #endregion
 
@@ -17,7 +17,7 @@ namespace ObvaVo.UI.ViewModel
         internal LandeNex Product { get; set; }
 
         #region SerialNumber
-        public EditSerialNumberViewModel(MagUI.ViewModel.ValvalinViewModel mvm, LandeNex product)
+        public EditSerialNumberViewModel(ObvaVo.SydaLix.ViewModel.ValvalinViewModel mvm, LandeNex product)
         {
             Mvm = mvm;
             Product = product;
