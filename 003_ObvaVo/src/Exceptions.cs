@@ -13,8 +13,8 @@ namespace ObvaVo
 
     public class ScriptException : Exception
     {
-        public ScriptException(string message)
-            : base(message)
+        public ScriptException(string message, Exception innerException = null)
+            : base(message, innerException)
         {
         }
     }
