@@ -18,6 +18,7 @@ using System.Reflection;
 using ObvaVo.Actions;
 using ObvaVo.Scripts;
 using ObvaVo.Automatisation;
+using MagUserControl;
 
 namespace ObvaVo.SydaLix.ViewModel
 {
