@@ -848,4 +848,49 @@ namespace ObvaVo
         }
     }
 
+    /// <summary>
+    /// The mode table of EEPROM table 3: Table3Length bytes of Table3ItemLength-byte items, each
+    /// starting with the ModeSpecificTimings.TimingSize bytes of one mode: Htotal, Hactive, Hsync,
+    /// Hback, Vtotal, Vactive, Vsync, Vback (16 bits, most significant byte first), the eight PLL
+    /// bytes and the phase.
+    /// </summary>
+    public class ModeTable
+    {
+        public List<ModeSpecificTimings> Modes { get; private set; }
+
+        public ModeTable(LandeNex product, Action<int> reportProgress)
+        {
+            Modes = new List<ModeSpecificTimings>();
+            Eeprom eeprom = product.Eeprom;
+            if (eeprom == null || !eeprom.IsSupported || eeprom.LimitedSupport || eeprom.Table3ItemLength < ModeSpecificTimings.TimingSize)
+                return;
+
+            int count = eeprom.Table3Length / eeprom.Table3ItemLength;
+            for (int i = 0; i < count; i++)
+            {
+                byte[] item = Eeprom.EepromCommand.GetRegisterValues(product, (short)(eeprom.Table3BaseAddress + i * eeprom.Table3ItemLength), ModeSpecificTimings.TimingSize);
+                Modes.Add(Parse(item));
+                if (reportProgress != null)
+                    reportProgress((i + 1) * 100 / count);
+            }
+        }
+
+        private static ModeSpecificTimings Parse(byte[] item)
+        {
+            ModeSpecificTimings timings = new ModeSpecificTimings();
+            timings.Htotal = (item[0] << 8) | item[1];
+            timings.Hactive = (item[2] << 8) | item[3];
+            timings.Hsync = (item[4] << 8) | item[5];
+            timings.Hback = (item[6] << 8) | item[7];
+            timings.Hfront = timings.Htotal - timings.Hactive - timings.Hsync - timings.Hback;
+            timings.Vtotal = (item[8] << 8) | item[9];
+            timings.Vactive = (item[10] << 8) | item[11];
+            timings.Vsync = (item[12] << 8) | item[13];
+            timings.Vback = (item[14] << 8) | item[15];
+            timings.Vfront = timings.Vtotal - timings.Vactive - timings.Vsync - timings.Vback;
+            timings.PLL = new PLL() { Pll0 = item[16], Pll1 = item[17], Pll2 = item[18], Pll3 = item[19], Pll4 = item[20], Pll5 = item[21], Pll6 = item[22], Pll7 = item[23] };
+            timings.Phase = item[24];
+            return timings;
+        }
+    }
 }

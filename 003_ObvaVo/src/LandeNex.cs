@@ -1507,4 +1507,17 @@ namespace ObvaVo
             }
         }
     }
+
+    /// <summary>
+    /// View model of the binary operations of a product; it holds the product they act on.
+    /// </summary>
+    public class BinaryOperationsViewModel : BasicViewModel
+    {
+        public LandeNex Product { get; private set; }
+
+        public BinaryOperationsViewModel(LandeNex product)
+        {
+            Product = product;
+        }
+    }
 }

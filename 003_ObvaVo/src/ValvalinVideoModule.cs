@@ -160,4 +160,81 @@ namespace ObvaVo
 
         #endregion
     }
+
+    /// <summary>
+    /// EDID access of a product: the EDIDs held in the micro-controller RAM (one 256-byte page per
+    /// EdidRam type) and the EDID stored in the EEPROM table 4 through Eeprom.CEdidConfig.
+    /// </summary>
+    public class ValvalinEdidManager
+    {
+        /// <summary>
+        /// First micro-controller register of the RAM EDID pages; page n starts at base + n * 0x100.
+        /// </summary>
+        private const short RamEdidBaseAddress = 0x0800;
+        private const int EdidLength = 256;
+
+        /// <summary>
+        /// The EEPROM EDID as it was before this program first wrote one.
+        /// </summary>
+        public static Edid ManufacturerEdidBackup { get; private set; }
+
+        private LandeNex Product { get; set; }
+
+        public ValvalinEdidManager(LandeNex product)
+        {
+            Product = product;
+        }
+
+        private Eeprom.CEdidConfig EdidConfig
+        {
+            get
+            {
+                if (Product.Eeprom == null || !Product.Eeprom.IsSupported || Product.Eeprom.EdidConfig == null)
+                    throw new EepromException("No EEPROM EDID on this product");
+                return Product.Eeprom.EdidConfig;
+            }
+        }
+
+        public Edid ReadRamEdid(EdidRam type)
+        {
+            string log = "";
+            byte[] data = new byte[EdidLength];
+            for (int i = 0; i < EdidLength; i++)
+            {
+                data[i] = MicroControllerCommand.GetRegisterValue(Product, (short)(RamEdidBaseAddress + ((int)type << 8) + i), ref log);
+            }
+            Edid edid = new Edid(data);
+            edid.Parse();
+            return edid;
+        }
+
+        public void WriteRamEdid(EdidRam type, Edid edid)
+        {
+            string log = "";
+            for (int i = 0; i < edid.RawEdid.Length; i++)
+            {
+                MicroControllerCommand.SetRegisterValue(Product, (short)(RamEdidBaseAddress + ((int)type << 8) + i), edid.RawEdid[i], ref log);
+            }
+        }
+
+        public Edid ReadEepromEdid(System.Action<int> progress)
+        {
+            Edid edid = EdidConfig.ReadEepromEdid(progress ?? (percent => { }));
+            if (ManufacturerEdidBackup == null)
+                ManufacturerEdidBackup = edid;
+            return edid;
+        }
+
+        public void WriteEepromEdid(Edid edid, System.Action<int> progress)
+        {
+            if (ManufacturerEdidBackup == null)
+                ManufacturerEdidBackup = EdidConfig.ReadEepromEdid(percent => { });
+            EdidConfig.WriteEepromEdid(edid, progress);
+        }
+
+        public void SelectForceEdid()
+        {
+            EdidConfig.SelectForceEdid();
+        }
+    }
 }
