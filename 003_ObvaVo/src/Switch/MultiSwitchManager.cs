@@ -341,7 +341,7 @@ namespace ObvaVo.Switch
                 usbReportWaitTime = 40000;
             }
 
-            var result = new FreescaleHelper.HidCommand(product.Hid, datacmd.ToArray(), 0, usbReportWaitTime);
+            var result = new HidCommand(product.Hid, datacmd.ToArray(), 0, usbReportWaitTime);
             result.Compile();
             result.Execute();
 
@@ -366,7 +366,7 @@ namespace ObvaVo.Switch
             {
                 Thread.Sleep(10); // otherwise we recieve same report we just sent
 
-                result = new FreescaleHelper.HidCommand(product.Hid, datacmd.ToArray(), 0, usbReportWaitTime);
+                result = new HidCommand(product.Hid, datacmd.ToArray(), 0, usbReportWaitTime);
                 result.Compile();
                 result.Execute();
 
