@@ -190,6 +190,8 @@ namespace ObvaVo.Switch.ViewModel
                this._LoadFromSwitch = new RelayCommand(
                   param =>
                   {
+                     FlashData.Presets.ForEach(p => p.RefreshFromSwitch(Svm.Product));
+                     Sync();
                   },
                   (param) => true);
             }
