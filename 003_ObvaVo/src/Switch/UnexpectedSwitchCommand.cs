@@ -50,8 +50,11 @@ namespace ObvaVo.Switch {
 			get { return true; }
 		}
 
+		/// <summary>
+		/// A message raised locally on a virtual link is read the same way as one from the wire.
+		/// </summary>
 		public override void Simulate(VirtualSwitch matrix) {
-			throw new NotImplementedException();
+			ProcessSpecificCommandAnswer();
 		}
 
 		/// <summary>
