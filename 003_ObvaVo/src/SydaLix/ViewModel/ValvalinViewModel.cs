@@ -17,7 +17,7 @@ using System.Reflection;
 using ObvaVo.Actions;
 using ObvaVo.Scripts;
 using ObvaVo.Automatisation;
-using MagUserControl;
+using Version = System.Version;
 
 namespace ObvaVo.SydaLix.ViewModel
 {
