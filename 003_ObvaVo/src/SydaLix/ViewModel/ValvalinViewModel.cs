@@ -6,6 +6,7 @@ using ObvaVo.Switch;
 using ObvaVo.VLCP;
 using System.Windows.Input;
 using System;
+using Version = System.Version;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -206,6 +207,17 @@ namespace ObvaVo.SydaLix.ViewModel
                 _AutoScriptsEngine = value;
                 NotifyPropertyChanged("AutomatisationScriptsEngine");
             }
+        }
+
+        /// <summary>
+        /// The progress an automated script reports with an action, as the action states.
+        /// </summary>
+        public enum FlageOperation
+        {
+            ScriptActionBegin = (int)EActionState.PreviewBegin,
+            ScriptActionFinished = (int)EActionState.ActionEnd,
+            Cancel = (int)EActionState.Cancelled,
+            Error = (int)EActionState.Error,
         }
 
         //The main VLCP engine
