@@ -42,6 +42,8 @@ namespace ObvaVo
         Accutronics = 2,
         [DisplayString("Vis")]
         Vis = 3,
+        [DisplayString("Other")]
+        Other = 4,
     }
 
     public enum EFirmwareType : int

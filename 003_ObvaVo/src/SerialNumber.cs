@@ -7,6 +7,11 @@ namespace ObvaVo {
 	/// and board id parsed from it.
 	/// </summary>
 	public class SerialNumber {
+		/// <summary>
+		/// Size of the binary (encrypted) serial number.
+		/// </summary>
+		public const int SER_PACKET_SIZE = 8;
+
 		#region Public properties
 		public EFabric Fabric { get; set; }
 		public int Id { get; set; }

@@ -13,6 +13,14 @@ namespace ObvaVo.UI
         Skip = 5,
     }
 
+    /// <summary>
+    /// Source names of log entries.
+    /// </summary>
+    public enum EStatusId : int
+    {
+        USB = 0,
+    }
+
     public enum EFlashPattern : int
     {
         Off = 0,

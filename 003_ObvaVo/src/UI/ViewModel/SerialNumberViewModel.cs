@@ -2,7 +2,6 @@ namespace ObvaVo.UI.ViewModel
 {
    using System.Linq;
    using System.Windows.Input;
-   using Helper;
    using ObvaVo.SydaLix.ViewModel;
    
    /// <summary>
