@@ -660,7 +660,7 @@ namespace ObvaVo.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(".vga")]
+        [global::System.Configuration.DefaultSettingValueAttribute(".vmf")]
         public string CreateBin_VgaExtension {
             get {
                 return ((string)(this["CreateBin_VgaExtension"]));
