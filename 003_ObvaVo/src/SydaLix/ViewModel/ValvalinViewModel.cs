@@ -18,7 +18,6 @@ using System.Reflection;
 using ObvaVo.Actions;
 using ObvaVo.Scripts;
 using ObvaVo.Automatisation;
-using Version = System.Version;
 
 namespace ObvaVo.SydaLix.ViewModel
 {
