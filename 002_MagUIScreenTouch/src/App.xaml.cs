@@ -3,9 +3,13 @@ using System.Windows;
 namespace MagUIScreenTouch
 {
     /// <summary>
-    /// Opens MainWindow (StartupUri), which builds the view model when it is loaded.
+    /// Opens MainWindow, which builds the view model when it is loaded.
     /// </summary>
     public partial class App : Application
     {
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            new MainWindow().Show();
+        }
     }
 }
