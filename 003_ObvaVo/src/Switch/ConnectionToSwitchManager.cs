@@ -1019,4 +1019,22 @@ namespace ObvaVo.Switch
         }
     
     }
+
+    /// <summary>
+    /// Outcome of testing one device (virtual frame size, USB product, IP end point or serial
+    /// port): the switch info and alias found, and whether the switch is supported.
+    /// </summary>
+    public class TestDeviceResult
+    {
+        public SwitchInfo Info { get; set; }
+        public SwitchAlias Alias { get; set; }
+        public bool Supported { get; set; }
+
+        public TestDeviceResult(object device, SwitchInfo info, SwitchAlias alias, bool supported)
+        {
+            Info = info;
+            Alias = alias;
+            Supported = supported;
+        }
+    }
 }

@@ -400,4 +400,149 @@ namespace ObvaVo.Switch
             return true;
         }
     }
+
+    /// <summary>
+    /// "%DG2": four fan statuses then four fan speeds, e.g. "0,0,0,0,2600,2601,2599,2598".
+    /// </summary>
+    public class SwitchCommandFanReport : SwitchCommand
+    {
+        #region Properties
+        public EFanStatus Fan1Status { get; set; }
+        public EFanStatus Fan2Status { get; set; }
+        public EFanStatus Fan3Status { get; set; }
+        public EFanStatus Fan4Status { get; set; }
+        public int Fan1Speed { get; set; }
+        public int Fan2Speed { get; set; }
+        public int Fan3Speed { get; set; }
+        public int Fan4Speed { get; set; }
+        #endregion
+
+        public SwitchCommandFanReport()
+            : base("%DG2", "Fan Report", true)
+        {
+        }
+
+        public override bool IsSupportedByFirmware
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// Fans the virtual switch does not have report Normal at speed 0.
+        /// </summary>
+        public override void Simulate(VirtualSwitch matrix)
+        {
+            var fans = matrix.Fans.Concat(Enumerable.Repeat(new VirtualFan(), 4)).ToList();
+            Fan1Status = fans[0].FanStatus;
+            Fan2Status = fans[1].FanStatus;
+            Fan3Status = fans[2].FanStatus;
+            Fan4Status = fans[3].FanStatus;
+            Fan1Speed = fans[0].FanSpeed;
+            Fan2Speed = fans[1].FanSpeed;
+            Fan3Speed = fans[2].FanSpeed;
+            Fan4Speed = fans[3].FanSpeed;
+            UpdateStatus();
+            Success = true;
+        }
+
+        protected override void ProcessSpecificCommandAnswer()
+        {
+            if (InputText.Count() == 0)
+            {
+                Exception = new SerialException("Fan Report: Empty Input string.");
+                return;
+            }
+
+            string[] split = InputText.Split(new string[] { ",", End_r_ok_r }, StringSplitOptions.RemoveEmptyEntries);
+            if (split.Count() != 8)
+            {
+                Exception = new SerialException(string.Format("Fan Report: Invalid items count ({0}). Expecting 8 items.", split.Count()));
+                return;
+            }
+
+            Fan1Status = (EFanStatus)int.Parse(split[0]);
+            Fan2Status = (EFanStatus)int.Parse(split[1]);
+            Fan3Status = (EFanStatus)int.Parse(split[2]);
+            Fan4Status = (EFanStatus)int.Parse(split[3]);
+            Fan1Speed = int.Parse(split[4]);
+            Fan2Speed = int.Parse(split[5]);
+            Fan3Speed = int.Parse(split[6]);
+            Fan4Speed = int.Parse(split[7]);
+            UpdateStatus();
+            Success = true;
+        }
+
+        /// <summary>
+        /// Green when every fan is Normal, Red when a rotor is locked, Yellow otherwise.
+        /// </summary>
+        private void UpdateStatus()
+        {
+            var statuses = new[] { Fan1Status, Fan2Status, Fan3Status, Fan4Status };
+            Status = statuses.All(s => s == EFanStatus.Normal)
+                ? EMonitoringStatus.Green
+                : (statuses.Contains(EFanStatus.RotorLocked) ? EMonitoringStatus.Red : EMonitoringStatus.Yellow);
+        }
+    }
+
+    /// <summary>
+    /// "%SM" reads the switching mode ("SM0" simplex, "SM1" duplex); "%SM0" / "%SM1" set it. The
+    /// digit is the ESystemMode value, as in the %SG0 reply.
+    /// </summary>
+    public class SwitchCommandSwitchMode : SwitchCommand
+    {
+        public EMode Mode { get; protected set; }
+
+        public ESystemMode SwitchMode { get; protected set; }
+
+        public SwitchCommandSwitchMode()
+            : base("%SM", "Get Switch Mode", true)
+        {
+            Mode = EMode.Get;
+        }
+
+        public SwitchCommandSwitchMode(ESystemMode switchMode)
+            : base("%SM" + (int)switchMode, "Set Switch Mode", true)
+        {
+            Mode = EMode.Set;
+            SwitchMode = switchMode;
+        }
+
+        public override bool IsSupportedByFirmware
+        {
+            get { return true; }
+        }
+
+        public override void Simulate(VirtualSwitch matrix)
+        {
+            if (Mode == EMode.Set)
+                matrix.CurrentSwitchingMode = SwitchMode;
+            else
+                SwitchMode = matrix.CurrentSwitchingMode;
+            Success = true;
+        }
+
+        protected override void ProcessSpecificCommandAnswer()
+        {
+            string[] split = InputText.Split(new string[] { "\r", "OK>" }, StringSplitOptions.RemoveEmptyEntries);
+            if (Mode == EMode.Set)
+            {
+                if (split.Count() > 0)
+                {
+                    Exception = new SwitchCommandException(CommandDescription, string.Format("Unable to set switch mode {0}", SwitchMode), OutputText, InputText);
+                    return;
+                }
+                Success = true;
+                return;
+            }
+
+            int mode;
+            if (split.Count() != 1 || !split[0].StartsWith("SM") || !int.TryParse(split[0].Substring(2), out mode))
+            {
+                Exception = new SwitchCommandException(CommandDescription, "Invalid switch mode answer", OutputText, InputText);
+                return;
+            }
+            SwitchMode = (ESystemMode)mode;
+            Success = true;
+        }
+    }
 }

@@ -123,4 +123,29 @@ namespace ObvaVo.Switch.ViewModel
         }
     }
 
+    /// <summary>
+    /// Options of the quick connection tab.
+    /// </summary>
+    public class QuickConnectionTabOptions : BasicViewModel
+    {
+        protected internal MultiSwitchViewModel Msvm { get; set; }
+
+        public QuickConnectionTabOptions(MultiSwitchViewModel msvm)
+        {
+            Msvm = msvm;
+        }
+    }
+
+    /// <summary>
+    /// Options of the source tab.
+    /// </summary>
+    public class SourceTabOptions : BasicViewModel
+    {
+        protected internal MultiSwitchViewModel Msvm { get; set; }
+
+        public SourceTabOptions(MultiSwitchViewModel msvm)
+        {
+            Msvm = msvm;
+        }
+    }
 }

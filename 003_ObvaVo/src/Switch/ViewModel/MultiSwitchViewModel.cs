@@ -1249,4 +1249,86 @@ namespace ObvaVo.Switch.ViewModel
         } // end ResetSwitch()
         #endregion
     } // end class MultiswitchViewModel
+
+    /// <summary>
+    /// The general switch settings page: reads and writes the settings of the MultiSwitchManager.
+    /// </summary>
+    public class SwitchSettingsOptions : BasicViewModel
+    {
+        public MultiSwitchViewModel Msvm { get; protected set; }
+        protected SwitchSettings Settings { get { return Msvm.Msm.Settings; } }
+
+        public SwitchSettingsOptions(MultiSwitchViewModel msvm)
+        {
+            Msvm = msvm;
+        }
+
+        public ESystemMode SwitchMode
+        {
+            get { return Settings.SwitchMode; }
+            set
+            {
+                Settings.SwitchMode = value;
+                NotifyPropertyChanged("SwitchMode");
+            }
+        }
+
+        /// <summary>
+        /// Takes the mode the switch reports without raising "SwitchMode", which would send it back.
+        /// </summary>
+        public void SyncSwitchModeToCurrentHardwareState(ESystemMode switchMode)
+        {
+            Settings.SwitchMode = switchMode;
+        }
+
+        public ETemperatureUnit TemperatureUnit
+        {
+            get { return Settings.TemperatureUnit; }
+            set
+            {
+                Settings.TemperatureUnit = value;
+                NotifyPropertyChanged("TemperatureUnit");
+            }
+        }
+
+        public bool ReturnOnSourceWhenTake
+        {
+            get { return Settings.ReturnOnSourceWhenTake; }
+            set
+            {
+                Settings.ReturnOnSourceWhenTake = value;
+                NotifyPropertyChanged("ReturnOnSourceWhenTake");
+            }
+        }
+
+        public string SettingsFile
+        {
+            get { return Settings.SettingsFile; }
+            set
+            {
+                Settings.SettingsFile = value;
+                NotifyPropertyChanged("SettingsFile");
+            }
+        }
+
+        public string AliasesFile
+        {
+            get { return Settings.AliasFileName; }
+            set
+            {
+                Settings.AliasFileName = value;
+                NotifyPropertyChanged("AliasesFile");
+            }
+        }
+
+        private ICommand _SaveAliasFile;
+        public ICommand SaveAliasFile
+        {
+            get
+            {
+                return _SaveAliasFile
+                    ?? (_SaveAliasFile = new RelayCommand(param => Msvm.Msm.SaveAliases(AliasesFile)));
+            }
+        }
+    }
 } // end namespace 

@@ -1063,4 +1063,73 @@ namespace ObvaVo.Switch.ViewModel
 
         #endregion UI Interaction
     }
+
+    /// <summary>
+    /// View model for one I/O card of a switch; Synch collects the card's port view models from
+    /// the switch view model.
+    /// </summary>
+    public class IoCardViewModel : BasicViewModel
+    {
+        public SwitchViewModel Svm { get; protected set; }
+        protected LorroRelIoCard IoCard { get; set; }
+        public int Id { get { return IoCard.Id; } }
+        public ObservableCollection<PortViewModel> Ports { get; protected set; }
+
+        public IoCardViewModel(SwitchViewModel svm, LorroRelIoCard ioCard)
+        {
+            Svm = svm;
+            IoCard = ioCard;
+            Ports = new ObservableCollection<PortViewModel>();
+        }
+
+        public void Synch()
+        {
+            Ports = new ObservableCollection<PortViewModel>(Svm.Ports.Where(p => p.IoCardId == Id));
+            NotifyPropertyChanged("Ports");
+        }
+    }
+
+    /// <summary>
+    /// View model for one alarm of a switch; ChangeAlarmStatus takes the new EAlarmStatus.
+    /// </summary>
+    public class SwitchAlarmViewModel : BasicViewModel
+    {
+        public SwitchViewModel Svm { get; protected set; }
+        protected SwitchAlarm Alarm { get; set; }
+        public EAlarmType AlarmType { get { return Alarm.AlarmType; } }
+        public EAlarmStatus AlarmStatus { get { return Alarm.Status; } }
+
+        public SwitchAlarmViewModel(SwitchViewModel svm, SwitchAlarm alarm)
+        {
+            Svm = svm;
+            Alarm = alarm;
+        }
+
+        private ICommand _ChangeAlarmStatus;
+        public ICommand ChangeAlarmStatus
+        {
+            get
+            {
+                return _ChangeAlarmStatus
+                    ?? (_ChangeAlarmStatus = new RelayCommand(param =>
+                    {
+                        Alarm.Status = (EAlarmStatus)param;
+                        NotifyPropertyChanged("AlarmStatus");
+                    }));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The system status tab of one switch.
+    /// </summary>
+    public class StatusViewModelView : BasicViewModel
+    {
+        public SwitchViewModel Svm { get; protected set; }
+
+        public StatusViewModelView(SwitchViewModel svm)
+        {
+            Svm = svm;
+        }
+    }
 }
