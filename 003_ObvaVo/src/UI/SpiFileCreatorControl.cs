@@ -983,10 +983,8 @@ namespace ObvaVo.UI
         }
 
         /// <summary>
-        /// Command-line entry point. Each argument is split on '-', '"' and '='. Only arguments
-        /// that yield exactly two parts are used, and any others are silently ignored. A path that
-        /// contains '-' or '=' splits into more than two parts and is dropped. When a key repeats,
-        /// the last value wins.
+        /// Command-line entry point. Each argument is "-name=value", split on the first '='.
+        /// Arguments without a value are silently ignored. When a key repeats, the last value wins.
         /// </summary>
         public static void CreateFirmwareFileFromCommandLineV2(string[] args)
         {
