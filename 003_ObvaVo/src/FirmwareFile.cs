@@ -783,7 +783,7 @@ namespace ObvaVo
                                 string[] elements = s.Split(new string[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
                                 if (elements.Count() == 2)
                                 {
-                                    tempProduct = byte.Parse(elements[1]);
+                                    tempProduct = byte.Parse(elements[1], System.Globalization.NumberStyles.HexNumber);
                                     versionFlag = true;
                                 }
                             }
@@ -792,7 +792,7 @@ namespace ObvaVo
                                 string[] elements = s.Split(new string[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
                                 if (elements.Count() == 2)
                                 {
-                                    tempMajor = byte.Parse(elements[1]);
+                                    tempMajor = byte.Parse(elements[1], System.Globalization.NumberStyles.HexNumber);
                                     majorFlag = true;
                                 }
                             }
@@ -801,7 +801,7 @@ namespace ObvaVo
                                 string[] elements = s.Split(new string[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
                                 if (elements.Count() == 2)
                                 {
-                                    tempMinor = byte.Parse(elements[1]);
+                                    tempMinor = byte.Parse(elements[1], System.Globalization.NumberStyles.HexNumber);
                                     minorFlag = true;
                                 }
                             }
@@ -810,9 +810,8 @@ namespace ObvaVo
                                 string[] elements = s.Split(new string[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
                                 if (elements.Count() == 2)
                                 {
-                                    // Only the build number is written in hex in the file.
-                                    // PRODUCT, MAJOR and MINOR are decimal. Values above 0x7FFF
-                                    // overflow the short.
+                                    // Every field is written in hex (S19Helper). Values above
+                                    // 0x7FFF overflow the short.
                                     tempBuild = short.Parse(elements[1], System.Globalization.NumberStyles.HexNumber);
                                     buildFlag = true;
                                 }
