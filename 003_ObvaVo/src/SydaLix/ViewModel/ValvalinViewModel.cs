@@ -6,6 +6,7 @@ using ObvaVo.Switch;
 using ObvaVo.VLCP;
 using System.Windows.Input;
 using System;
+using Version = System.Version;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
