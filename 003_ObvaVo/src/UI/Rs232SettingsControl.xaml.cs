@@ -48,7 +48,7 @@ namespace ObvaVo.UI
             if(inputText.Count()!=16)
             {
                 Mvm.Logger.Log = new LogEntry("RS-232", LogEntryStatus.Warning,"Please enter a 16 characters serial number.");
-                ;
+                return;
             }
 
             Mvm.CurrentProduct.Rs232Settings.SerialNumber =inputText;
