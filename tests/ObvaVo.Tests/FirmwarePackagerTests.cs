@@ -10,6 +10,7 @@ namespace ObvaVo.Tests
     /// <summary>
     /// Job 20: the packager builds a package zip from the shipped template and folders made here.
     /// </summary>
+    [Collection("Settings")]
     public class FirmwarePackagerTests : IDisposable
     {
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "fwpack_" + Guid.NewGuid().ToString("N"));
