@@ -5,6 +5,9 @@ using System.Threading;
 using ObvaVo.SydaLix.ViewModel;
 using Xunit;
 
+// The tests share the program's settings (Settings.Default): they run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ObvaVo.Tests
 {
     /// <summary>
