@@ -189,6 +189,7 @@ namespace ObvaVo.Switch.ViewModel
                     takeCommand = new RelayCommand(
                         param =>
                         {
+                            UpdateSelectedDestinations();
                             string StatusDisconnected = "";
                             string StatusConnected = "";
                             //disconnect old routing
