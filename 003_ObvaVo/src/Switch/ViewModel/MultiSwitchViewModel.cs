@@ -324,6 +324,8 @@ namespace ObvaVo.Switch.ViewModel
             });
             Msm.Init();
             Products = new ObservableCollection<SwitchViewModel>();
+            // The switch tabs pick their start page again when the product list changes.
+            Products.CollectionChanged += (s, arg) => NotifyPropertyChanged("Products");
             Zones = new ObservableCollection<ZoneViewModel>();
             Connections = new ObservableCollection<SwitchConnection>();
             IoCards = new ObservableCollection<IoCardViewModel>();
