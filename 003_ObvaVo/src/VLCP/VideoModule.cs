@@ -124,8 +124,8 @@ namespace ObvaVo.VLCP
 			if (this.Type != EVideoModuleType.WallPlate_TX)
 				return;
 
-			// Sends the inverse of the cached daisy-chain flag, so the same read-back rule as the
-			// input toggle applies.
+			// Sends the cached daisy-chain flag, which the page's check box has already set to the
+			// new state; the read-back below shows what the unit took.
 			string inputSelcmd = (this.WallPlateDaisyChainingEnabled) ? "TD1" : "TD0"; 
 			this.Vlcp.SafeCallVlcpFunction("Toggle Wall Plate Daisy-Chaining", inputSelcmd, this.Device.Remote, bw);
 			Thread.Sleep(100);
