@@ -101,6 +101,7 @@ namespace ObvaVo.VLCP
 			if (this.Product != null)
 			{
 				VgaModule.GProbeCustomCommand ret = (VgaModule.GProbeCustomCommand)this.Product.VgaModule.SendCommand(VgaCommands.CreateCustom(EGProbeCustomCommandId.GetSelectedPanel, null), bw);
+				// int.Parse runs outside ParseResult, so a reply that is not hex throws here.
 				this.CurrentPanel = int.Parse(ret.ReadDataStr.Replace(" ", ""), System.Globalization.NumberStyles.HexNumber);
 			}
 			else

@@ -102,7 +102,7 @@ namespace ObvaVo.VLCP
 
         public bool IsConnectedUsb
         {
-            get { return Vlcp.Comm is GenericUsbComm; }
+            get { return ConnectionVM.IsConnectedUsb; }
         }
 
         #endregion
