@@ -41,7 +41,7 @@ namespace ObvaVo.VLCP
                     Vlcp.CallVlcpFunctionWithArray(CMD.GetDeviceVideoStatus((int)PortType), Device.Remote, bw, false);
                 Vlcp.ParseResult(bw, "Mode Info", () =>
                 {
-                    // "---" tells a refreshed Output1 apart from a port never refreshed, which
+                    // "---" tells a refreshed TX_Output apart from a port never refreshed, which
                     // shows "Unknown".
                     MonitorName = "---";
 
