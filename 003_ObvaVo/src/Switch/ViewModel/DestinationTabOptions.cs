@@ -128,11 +128,8 @@ namespace ObvaVo.Switch.ViewModel
     /// </summary>
     public class QuickConnectionTabOptions : BasicViewModel
     {
-        protected internal MultiSwitchViewModel Msvm { get; set; }
-
         public QuickConnectionTabOptions(MultiSwitchViewModel msvm)
         {
-            Msvm = msvm;
         }
     }
 
@@ -141,11 +138,8 @@ namespace ObvaVo.Switch.ViewModel
     /// </summary>
     public class SourceTabOptions : BasicViewModel
     {
-        protected internal MultiSwitchViewModel Msvm { get; set; }
-
         public SourceTabOptions(MultiSwitchViewModel msvm)
         {
-            Msvm = msvm;
         }
     }
 }

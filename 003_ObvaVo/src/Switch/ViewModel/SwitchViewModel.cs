@@ -1094,14 +1094,12 @@ namespace ObvaVo.Switch.ViewModel
     /// </summary>
     public class SwitchAlarmViewModel : BasicViewModel
     {
-        public SwitchViewModel Svm { get; protected set; }
         protected SwitchAlarm Alarm { get; set; }
         public EAlarmType AlarmType { get { return Alarm.AlarmType; } }
         public EAlarmStatus AlarmStatus { get { return Alarm.Status; } }
 
         public SwitchAlarmViewModel(SwitchViewModel svm, SwitchAlarm alarm)
         {
-            Svm = svm;
             Alarm = alarm;
         }
 
@@ -1125,11 +1123,8 @@ namespace ObvaVo.Switch.ViewModel
     /// </summary>
     public class StatusViewModelView : BasicViewModel
     {
-        public SwitchViewModel Svm { get; protected set; }
-
         public StatusViewModelView(SwitchViewModel svm)
         {
-            Svm = svm;
         }
     }
 }
