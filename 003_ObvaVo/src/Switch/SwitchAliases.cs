@@ -156,22 +156,12 @@ namespace ObvaVo.Switch
     /// kept in a file.
     /// </summary>
     [XmlRoot("Preset")]
-    public class SwitchPreset
+    public class SwitchPreset : PresetInfo
     {
         public SwitchPreset()
         {
-            Name = "";
             Connections = new List<PresetConnection>();
         }
-
-        [XmlAttribute("id")]
-        public int Id { get; set; }
-
-        [XmlAttribute("name")]
-        public string Name { get; set; }
-
-        [XmlAttribute("picture")]
-        public string Picture { get; set; }
 
         [XmlIgnore]
         public bool IsActive { get; set; }
