@@ -8,6 +8,15 @@ namespace ObvaVo
     public static class UiHelper
     {
         /// <summary>
+        /// Background colours offered for switch zones (names that ColorConverter reads).
+        /// </summary>
+        public static readonly string[] ColorsList = new string[]
+        {
+            "LightBlue", "LightGreen", "LightPink", "LightSalmon", "LightSkyBlue", "LightYellow",
+            "Khaki", "Lavender", "PaleGreen", "PaleTurquoise", "Plum", "Wheat",
+        };
+
+        /// <summary>
         /// Show a folder browser dialog based on description
         /// returns the path or null on cancel
         /// </summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ObvaVo.UI;
 
 namespace ObvaVo.Switch
 {
@@ -92,7 +91,7 @@ namespace ObvaVo.Switch
             if (ZoneColor == "")
             {
                 //choose a color
-                ZoneColor = UIHelper.ColorsList[NextZoneColor.Next(0, UIHelper.ColorsList.Count())];
+                ZoneColor = UiHelper.ColorsList[NextZoneColor.Next(0, UiHelper.ColorsList.Count())];
             }
         }
 

@@ -34,7 +34,7 @@ namespace ObvaVo.Switch.ViewModel
     /// </summary>
     public string[] ZoneColors
     {
-      get { return UI.UIHelper.ColorsList; }
+      get { return UiHelper.ColorsList; }
     }
 
     /// <summary>
