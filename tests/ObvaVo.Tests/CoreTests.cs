@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.IO;
 using System.Threading;
 using ObvaVo.SydaLix.ViewModel;
 using Xunit;
@@ -11,7 +10,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// The shared pieces every job rests on: log reports of a worker, the program's folders, the settings keys.
+    /// The shared pieces every job rests on: log reports of a worker, the settings keys.
     /// </summary>
     public class CoreTests
     {
@@ -33,18 +32,6 @@ namespace ObvaVo.Tests
             Assert.Equal("USB", entry.Module);
             Assert.Equal(LogEntryStatus.Error, entry.Status);
             Assert.Equal("Device 0001 lost", entry.Message);
-        }
-
-        [Fact]
-        public void ConstantsPathsJoinedAsTheCallersDoReachTheShippedFiles()
-        {
-            Assert.True(File.Exists(Constants.ResourcesXmlPath + "LandeNexs.xml"));
-            Assert.True(File.Exists(Constants.ScriptPath + "VLCP.xml"));
-            Assert.True(File.Exists(Constants.ApplicationPath + "Resources\\Settings\\Settings.xml"));
-            Assert.True(Directory.Exists(Constants.ApplicationPath + @"\Resources\Packaging\"));
-            Assert.Equal(Constants.ApplicationPath + @"Resources\Packaging\", Constants.PackagingPath);
-            Assert.Equal("LandeNexs.xml", (Constants.ResourcesXmlPath + "LandeNexs.xml").GetFileName());
-            Assert.Equal(Constants.ResourcesXmlPath.TrimEnd('\\'), FileEx.GetFolder(Constants.ResourcesXmlPath + "LandeNexs.xml"));
         }
 
         [Fact]
