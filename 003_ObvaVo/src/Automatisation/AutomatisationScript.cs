@@ -600,7 +600,7 @@ namespace ObvaVo.Automatisation
                 // itself.
                 if (worker.CancellationPending == true)
                 {
-                    worker.ReportProgress((int)EActionState.Cancelled, automAction);
+                    worker.ReportProgress((int)ValvalinViewModel.FlageOperation.Cancel, automAction);
                     Success = false;
                     break;
                 }
@@ -608,18 +608,18 @@ namespace ObvaVo.Automatisation
 
                 try
                 {
-                    worker.ReportProgress((int)EActionState.PreviewBegin, automAction);
+                    worker.ReportProgress((int)ValvalinViewModel.FlageOperation.ScriptActionBegin, automAction);
                     automAction.Execute();
-                    worker.ReportProgress((int)EActionState.ActionEnd, automAction);
+                    worker.ReportProgress((int)ValvalinViewModel.FlageOperation.ScriptActionFinished, automAction);
 
                     // An action can return normally yet report failure; that also stops the
                     // script.
                     if (!automAction.Action.Success)
                     {
                         if (automAction.Exception == null)
-                            worker.ReportProgress((int)EActionState.Error, "Test failed");
+                            worker.ReportProgress((int)ValvalinViewModel.FlageOperation.Error, "Test failed");
                         else
-                            worker.ReportProgress((int)EActionState.Error, String.Format("An error occured during the test: {0}", automAction.Exception));
+                            worker.ReportProgress((int)ValvalinViewModel.FlageOperation.Error, String.Format("An error occured during the test: {0}", automAction.Exception));
                         Success = false;
                     }
                 }
@@ -629,11 +629,11 @@ namespace ObvaVo.Automatisation
                     // An action that threw because of cancellation is reported as cancelled, not
                     // as an error, but the script still counts as failed.
                     if (automAction.Action.Cancelled)
-                        worker.ReportProgress((int)EActionState.Cancelled, automAction);
+                        worker.ReportProgress((int)ValvalinViewModel.FlageOperation.Cancel, automAction);
                     else
                     {
                         automAction.Action.StatusMessage = e.Message;
-                        worker.ReportProgress((int)EActionState.Error, automAction);
+                        worker.ReportProgress((int)ValvalinViewModel.FlageOperation.Error, automAction);
                     }
                     Success = false;
                 }

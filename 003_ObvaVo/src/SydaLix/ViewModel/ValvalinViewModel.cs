@@ -208,6 +208,17 @@ namespace ObvaVo.SydaLix.ViewModel
             }
         }
 
+        /// <summary>
+        /// The progress an automated script reports with an action, as the action states.
+        /// </summary>
+        public enum FlageOperation
+        {
+            ScriptActionBegin = (int)EActionState.PreviewBegin,
+            ScriptActionFinished = (int)EActionState.ActionEnd,
+            Cancel = (int)EActionState.Cancelled,
+            Error = (int)EActionState.Error,
+        }
+
         //The main VLCP engine
         private ObvaVo.VLCP.Vlcp Vlcp { get; set; }
         //The VLCP view model
