@@ -3,9 +3,6 @@ namespace ObvaVo
     using System;
 
     /// <summary>
-    /// Base type for auxiliary modules attached to a product; subclasses supply the display name.
-    /// </summary>
-    /// <summary>
     /// Aux module id, the high nibble of register 0x4203; both values mean no module.
     /// </summary>
     public enum EAuxModuleType : byte
@@ -14,6 +11,9 @@ namespace ObvaVo
         NONE = 0xF
     }
 
+    /// <summary>
+    /// Base type for auxiliary modules attached to a product; subclasses supply the display name.
+    /// </summary>
     public abstract class ValvalinAuxModule
     {
         public abstract string GetModuleName { get; }

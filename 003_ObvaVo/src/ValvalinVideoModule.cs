@@ -3,10 +3,6 @@ using System.ComponentModel;
 namespace ObvaVo
 {
     /// <summary>
-    /// Base for the transmitter and receiver modules; each subclass only supplies a display name,
-    /// while reading the display identification data is shared.
-    /// </summary>
-    /// <summary>
     /// Video module id, the low nibble of register 0x4203.
     /// </summary>
     public enum EVideoModuleType : byte
@@ -21,6 +17,10 @@ namespace ObvaVo
         Wallplate = 8
     }
 
+    /// <summary>
+    /// Base for the transmitter and receiver modules; each subclass only supplies a display name,
+    /// while reading the display identification data is shared.
+    /// </summary>
     public abstract class ValvalinVideoModule
     {
 
