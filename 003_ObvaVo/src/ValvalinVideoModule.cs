@@ -219,7 +219,7 @@ namespace ObvaVo
 
         public Edid ReadEepromEdid(System.Action<int> progress)
         {
-            Edid edid = EdidConfig.ReadEepromEdid(progress ?? (percent => { }));
+            Edid edid = EdidConfig.ReadEepromEdid(progress);
             if (ManufacturerEdidBackup == null)
                 ManufacturerEdidBackup = edid;
             return edid;
