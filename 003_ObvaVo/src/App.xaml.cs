@@ -10,7 +10,6 @@ namespace ObvaVo
     {
         public App()
         {
-            InitializeComponent();
         }
 
 
