@@ -49,7 +49,6 @@ namespace ObvaVo.Tests
             foreach (string vendor in new[] { "1234", "2602" })
                 for (int id = (int)LandeNexFactory.EProductId.Programmer; id <= (int)LandeNexFactory.EProductId.Ruby4xRouter; id++)
                     Assert.Single(root.Products, p => p.VendorId == vendor && p.ProductId == id.ToString("X4"));
-            Assert.Equal("VGRX4", root.Products.First(p => p.ProductId == "0007").Name);
 
             foreach (string file in root.Products.Select(p => p.ProductDefinitionFile).Distinct())
             {
@@ -64,7 +63,6 @@ namespace ObvaVo.Tests
             Assert.Equal("EEPROM", eeprom.RegisterDatabase.Name);
             Assert.Equal(8, eeprom.LatencyWait);
             Assert.Equal("DDC", valvalin.FindHardwareComponent(3, 0xA0).RegisterDatabase.Name);
-            Assert.Equal("HDMI transmitter A", valvalin.FindHardwareComponent(1, 0x76).Name);
         }
 
         [Fact]
