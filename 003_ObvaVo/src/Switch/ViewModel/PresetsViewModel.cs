@@ -217,7 +217,12 @@ namespace ObvaVo.Switch.ViewModel
                      {
                         if (File.Exists(Settings.PresetFileName))
                         {
-                           SwitchPresets.LoadFromFile(Settings.PresetFileName);
+                           FileData = SwitchPresets.LoadFromFile(Settings.PresetFileName);
+                           FilePresets.Clear();
+                           foreach (var preset in FileData.Presets)
+                           {
+                              this.FilePresets.Add(new PresetViewModel(this, EPresetSource.File, preset));
+                           }
                         }
                      }
                   },
