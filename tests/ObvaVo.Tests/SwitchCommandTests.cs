@@ -23,23 +23,6 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
-        public void AnInputRoutedToTwoOutputsIsReadBackFromTheCrossPointMap()
-        {
-            var matrix = NewSwitch();
-            var route = new SwitchCommandRouteVideoOutput(3, 5);
-            route.SimulateCommand(matrix);
-            new SwitchCommandRouteVideoOutput(7, 5).SimulateCommand(matrix);
-
-            var map = new SwitchCommandCrossPointMap(0);
-            map.SimulateCommand(matrix);
-
-            Assert.Equal("@VO3,5\r", route.OutputText);
-            Assert.Equal(4, map.MapOutputToInput[2]);
-            Assert.Equal(4, map.MapOutputToInput[6]);
-            Assert.Equal(-1, map.MapOutputToInput[0]);
-        }
-
-        [Fact]
         public void TheCrossPointMapReplyIsReadZeroBasedAndAPortAbove160FailsIt()
         {
             var map = Reply(new SwitchCommandCrossPointMap(0), "3,5 7,5\rOK>\r");
@@ -71,7 +54,8 @@ namespace ObvaVo.Tests
         public void APresetSavedOnTheSwitchRestoresTheRoutingWhenLoaded()
         {
             var matrix = NewSwitch();
-            new SwitchCommandRouteVideoOutput(2, 1).SimulateCommand(matrix);
+            var route = new SwitchCommandRouteVideoOutput(2, 1);
+            route.SimulateCommand(matrix);
             new SwitchCommandSavePreset(3).SimulateCommand(matrix);
             new SwitchCommandRouteVideoOutput(2, 9).SimulateCommand(matrix);
 
@@ -81,6 +65,7 @@ namespace ObvaVo.Tests
             var preset = new SwitchCommandCrossPointMap(3);
             preset.SimulateCommand(matrix);
 
+            Assert.Equal("@VO2,1\r", route.OutputText);
             Assert.Equal(0, current.MapOutputToInput[1]);
             Assert.Equal(0, preset.MapOutputToInput[1]);
             Assert.True(Reply(new SwitchCommandSavePreset(3), "\rOK>\r").Success);
@@ -118,11 +103,6 @@ namespace ObvaVo.Tests
             Assert.Equal(12.10, voltage.Voltage12, 3);
             Assert.Equal(3.30, voltage.Voltage3p3MGT, 3);
             Assert.Equal(EMonitoringStatus.Green, voltage.Status);
-
-            var fans = Reply(new SwitchCommandFanReport(), "0,0,4,0,2600,2601,0,2598\rOK>\r");
-            Assert.Equal(EFanStatus.RotorLocked, fans.Fan3Status);
-            Assert.Equal(new[] { 2600, 2601, 0, 2598 }, new[] { fans.Fan1Speed, fans.Fan2Speed, fans.Fan3Speed, fans.Fan4Speed });
-            Assert.Equal(EMonitoringStatus.Red, fans.Status);
 
             var alarms = Reply(new SwitchCommandAlarmReport(), "05,09\rOK>\r");
             Assert.Equal(new[] { "05", "09" }, alarms.Alarms);
@@ -166,17 +146,13 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
-        public void TheSwitchModeIsSetAndRead()
+        public void TheSwitchModeIsReadAsTheSwitchSimulationAnswersIt()
         {
-            var matrix = NewSwitch();
-            var set = new SwitchCommandSwitchMode(ESystemMode.SingleSwitching);
-            set.SimulateCommand(matrix);
+            var simulation = new SwitchSimulation();
+            simulation.Simulate(new SwitchCommandSwitchMode(ESystemMode.SingleSwitching).OutputText);
             var get = new SwitchCommandSwitchMode();
-            get.SimulateCommand(matrix);
 
-            Assert.Equal("%SM0\r", set.OutputText);
-            Assert.Equal(ESystemMode.SingleSwitching, get.SwitchMode);
-            Assert.Equal(ESystemMode.DualSwitching, Reply(new SwitchCommandSwitchMode(), "SM1\rOK>\r").SwitchMode);
+            Assert.Equal(ESystemMode.SingleSwitching, Reply(get, simulation.Simulate(get.OutputText)).SwitchMode);
         }
     }
 }

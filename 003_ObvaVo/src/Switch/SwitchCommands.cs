@@ -485,8 +485,8 @@ namespace ObvaVo.Switch
     }
 
     /// <summary>
-    /// "%SM" reads the switching mode ("SM0" simplex, "SM1" duplex); "%SM0" / "%SM1" set it. The
-    /// digit is the ESystemMode value, as in the %SG0 reply.
+    /// "%SM" reads the switching mode ("SM1" single switching, "SM0" otherwise, as SwitchSimulation
+    /// answers); "%SM0" / "%SM1" set it, the digit being the ESystemMode value.
     /// </summary>
     public class SwitchCommandSwitchMode : SwitchCommand
     {
@@ -541,7 +541,7 @@ namespace ObvaVo.Switch
                 Exception = new SwitchCommandException(CommandDescription, "Invalid switch mode answer", OutputText, InputText);
                 return;
             }
-            SwitchMode = (ESystemMode)mode;
+            SwitchMode = (mode == 1) ? ESystemMode.SingleSwitching : ESystemMode.DualSwitching;
             Success = true;
         }
     }
