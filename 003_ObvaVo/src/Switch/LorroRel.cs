@@ -169,7 +169,6 @@ namespace ObvaVo.Switch
                     this.StopCommandProcessing();
                     Msm.NotifyMessage(EIconType.IconError, "Terminating connection");
                     this.Deactivate();
-                    PrimaryManager.ConnectionLost = false;
                 }
             };
             // Fires at once and then every 1000 ms on a thread-pool thread, so this callback can

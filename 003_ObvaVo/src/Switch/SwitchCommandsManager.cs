@@ -45,8 +45,8 @@ namespace ObvaVo.Switch //created for TesterGUI
         public event CommandDelegate CommandSuccess;
         public event CommErrorDelegate CommError;
         /// <summary>
-        /// Set when the link is dropped by EmergencyDisconnect; the switch that owns this manager
-        /// then tears its connection down. The AcceptCommands flag is what gates new commands.
+        /// Not read or written anywhere in this class; the AcceptCommands flag is what actually
+        /// gates new commands.
         /// </summary>
         public bool ConnectionLost { get; set; }
         #region Constructor
@@ -740,7 +740,6 @@ namespace ObvaVo.Switch //created for TesterGUI
                 e = new SwitchException(String.Format("Error: Connection lost"), e2);
             }
             e.Data["Command"] = "Disconnect";
-            ConnectionLost = true;
             if (CommError != null)
             {
                 CommError(command, e);
