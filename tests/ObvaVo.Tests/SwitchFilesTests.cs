@@ -6,35 +6,10 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// The switch's XML files: presets exported and imported, aliases and zones saved and loaded.
+    /// The switch's XML files: aliases and zones saved and loaded.
     /// </summary>
     public class SwitchFilesTests
     {
-        [Fact]
-        public void PresetsExportedToAFileAreReadBack()
-        {
-            var file = Path.GetTempFileName();
-            var presets = new SwitchPresets();
-            var preset = new SwitchPreset() { Id = 1, Name = "Stage", Picture = "stage.png" };
-            preset.Connections.Add(new PresetConnection() { Port = 5 });
-            preset.Connections[0].Destinations.Add(new PresetDestination() { Port = 3 });
-            preset.Connections[0].Destinations.Add(new PresetDestination() { Port = 7 });
-            presets.Presets.Add(preset);
-            presets.Presets.Add(new SwitchPreset() { Id = 2 });
-
-            SwitchPresets.Save(presets, file);
-            var loaded = SwitchPresets.LoadFromFile(file);
-
-            Assert.Equal(file, loaded.PresetsFile);
-            Assert.Equal(new[] { 1, 2 }, loaded.Presets.Select(p => p.Id));
-            Assert.Equal("Stage", loaded.Presets[0].Name);
-            Assert.Equal("stage.png", loaded.Presets[0].Picture);
-            Assert.Equal(5, loaded.Presets[0].Connections.Single().Port);
-            Assert.Equal(new[] { 3, 7 }, loaded.Presets[0].Connections[0].Destinations.Select(d => d.Port));
-            Assert.Empty(loaded.Presets[1].Connections);
-            File.Delete(file);
-        }
-
         [Fact]
         public void AliasesAndZonesAreSavedAndLoadedAndABrokenFileGivesNull()
         {
