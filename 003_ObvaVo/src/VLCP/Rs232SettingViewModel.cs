@@ -70,16 +70,11 @@ namespace ObvaVo.VLCP
                                                                                          {
                                                                                              Vlcp.VlcpBegin(bw);
 
-                                                                                             // If Refresh throws, VlcpEnd still runs; the error
+                                                                                             // If Refresh throws, VlcpEnd is skipped; the error
                                                                                              // then arrives in RunWorkerCompleted.
-                                                                                             try
-                                                                                             {
-                                                                                                 Setting.Refresh(bw);
-                                                                                             }
-                                                                                             finally
-                                                                                             {
-                                                                                                 Vlcp.VlcpEnd(bw);
-                                                                                             }
+                                                                                             Setting.Refresh(bw);
+
+                                                                                             Vlcp.VlcpEnd(bw);
                                                                                          };
                                                                         bw.ProgressChanged += Mvm.DefaultProgressChanged;
                                                                         bw.RunWorkerCompleted += (s, arg) =>
@@ -134,8 +129,8 @@ namespace ObvaVo.VLCP
         {
             get
             {
-                // Apply sends the current value in the background. If Apply throws, VlcpEnd
-                // still runs, and no success or failure message is logged here.
+                // Apply sends the current value in the background. If Apply throws, VlcpEnd is
+                // skipped, and no success or failure message is logged here.
                 return _Apply ?? (_Apply = new RelayCommand(param =>
                                                                     {
                                                                         Vvm.IsBusy = true;
@@ -145,14 +140,9 @@ namespace ObvaVo.VLCP
                                                                                          {
                                                                                              Parent.Vlcp.VlcpBegin(bw);
 
-                                                                                             try
-                                                                                             {
-                                                                                                 Setting.Apply(bw);
-                                                                                             }
-                                                                                             finally
-                                                                                             {
-                                                                                                 Parent.Vlcp.VlcpEnd(bw);
-                                                                                             }
+                                                                                             Setting.Apply(bw);
+
+                                                                                             Parent.Vlcp.VlcpEnd(bw);
                                                                                          };
                                                                         bw.ProgressChanged += Mvm.DefaultProgressChanged;
                                                                         bw.RunWorkerCompleted += (s, arg) =>

@@ -229,15 +229,15 @@ namespace ObvaVo.VLCP
 
 		public void SetAddress(string address, BackgroundWorker bw)
 		{
-			bw.ReportLog("VLCP", LogEntryStatus.Ok, "Set device address to: {0}", address);
-
-			// SetAddress takes and releases the permission by itself. It must not be called
-			// between VlcpBegin and VlcpEnd, because the permission is already held there and
-			// this wait would time out.
-			WaitForPermission(bw);
-
 			try
 			{
+				bw.ReportLog("VLCP", LogEntryStatus.Ok, "Set device address to: {0}", address);
+
+				// SetAddress takes and releases the permission by itself. It must not be called
+				// between VlcpBegin and VlcpEnd, because the permission is already held there and
+				// this wait would time out.
+				WaitForPermission(bw);
+
 				if (Comm is TcpIpCommandsManager)
 				{
 					bw.ReportLog("VLCP", LogEntryStatus.Ok, "Opening TCP/IP port");
@@ -268,8 +268,8 @@ namespace ObvaVo.VLCP
 			}
 			finally
 			{
-				// Returns the permission taken above; a wait that timed out took none and never
-				// gets here.
+				// Runs even when the wait above timed out, so the permission is set without having
+				// been taken.
 				VlcpPermission.Set();
 			}
 		}

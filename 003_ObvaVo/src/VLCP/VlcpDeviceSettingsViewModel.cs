@@ -124,15 +124,9 @@ namespace ObvaVo.VLCP
                                     // begin/end pair. SetAddress runs only afterwards, so later
                                     // traffic goes to the new address.
                                     Vlcp.VlcpBegin(bw);
-                                    try
-                                    {
-                                        Device.DeviceUserAddress = NewUserAddress;
-                                        Device.SaveUserAddress(bw);
-                                    }
-                                    finally
-                                    {
-                                        Vlcp.VlcpEnd(bw);
-                                    }
+                                    Device.DeviceUserAddress = NewUserAddress;
+                                    Device.SaveUserAddress(bw);
+                                    Vlcp.VlcpEnd(bw);
                                     Vlcp.SetAddress(NewUserAddress, bw);
                                 };
 
@@ -216,15 +210,9 @@ namespace ObvaVo.VLCP
                                     // Restoring means setting the user address back to the
                                     // physical address. The same begin/save/end then SetAddress
                                     // order as the apply command applies here.
-                                    try
-                                    {
-                                        Device.DeviceUserAddress = DeviceVM.PhysicalAddress;
-                                        Device.SaveUserAddress(bw);
-                                    }
-                                    finally
-                                    {
-                                        Vlcp.VlcpEnd(bw);
-                                    }
+                                    Device.DeviceUserAddress = DeviceVM.PhysicalAddress;
+                                    Device.SaveUserAddress(bw);
+                                    Vlcp.VlcpEnd(bw);
                                     Vlcp.SetAddress(DeviceVM.PhysicalAddress, bw);
                                 };
 
