@@ -75,7 +75,7 @@ namespace ObvaVo.VLCP
 		public List<VlcpHdmiPort> HdmiPorts;
 
 		// ----- commands -----
-		public virtual void Refresh(BackgroundWorker bw)
+		public void Refresh(BackgroundWorker bw)
 		{
 			foreach (VlcpHdmiPort port in this.HdmiPorts)
 			{

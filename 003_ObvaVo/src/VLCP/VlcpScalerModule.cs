@@ -35,10 +35,8 @@ namespace ObvaVo.VLCP
 		{
 		}
 
-		public override void Refresh(BackgroundWorker bw)
+		public void Refresh(BackgroundWorker bw)
 		{
-			base.Refresh(bw);
-
 			var result = this.Vlcp.CallVlcpFunctionsWithArray(new string[] { CMD.Scaler.GetVersion, CMD.Scaler.GetModes, CMD.Scaler.GetScalerMode,
 				CMD.Scaler.GetScalerAuto, CMD.Scaler.GetZoomPreset, CMD.Scaler.GetConfig, CMD.Scaler.GetLEDStatus }, this.Device.Remote, bw);
 

@@ -31,9 +31,8 @@ namespace ObvaVo.VLCP
 		}
 
 		// ----- commands -----
-		public override void Refresh(BackgroundWorker bw)
+		public void Refresh(BackgroundWorker bw)
 		{
-			base.Refresh(bw);
 			this.RefreshVersion(bw);
 			this.RefreshSupportedPanels(bw);
 			this.RefreshCurrentPanel(bw);
