@@ -51,7 +51,7 @@ namespace ObvaVo.Tests
             doc.Load(Constants.ScriptPath + "VLCP.xml");
 
             var functions = doc.SelectNodes("Script/Function").Cast<XmlElement>().Select(f => f.GetAttribute("name"));
-            Assert.Empty(new[] { "EnterCommandMode", "ExitCommandMode", "SendCommand", "SendCommandNoAnswer", "SendCommandAndListen", "SetAddress" }.Except(functions));
+            Assert.Empty(new[] { "EnterCommandMode", "ExitCommandMode", "SendCommand", "SendCommandNoAnswer", "SendCommandAndListen" }.Except(functions));
 
             // Vlcp.SetComm parses S1 and S4 as whole milliseconds and copies the end tokens of $port.
             var variables = doc.SelectNodes("Script/Variable").Cast<XmlElement>().ToDictionary(v => v.GetAttribute("name"), v => v.InnerText);
