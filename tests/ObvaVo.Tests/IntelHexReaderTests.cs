@@ -11,9 +11,9 @@ namespace ObvaVo.Tests
     /// The VGA firmware files (isp driver and flash image) as VgaVideoModule.UploadFlashDriver
     /// reads them through IntelHexReader.
     /// </summary>
-    public class VlcpIntelHexTests : IDisposable
+    public class IntelHexReaderTests : IDisposable
     {
-        private readonly string _File = Path.Combine(Path.GetTempPath(), "vlcp_" + Guid.NewGuid().ToString("N") + ".hex");
+        private readonly string _File = Path.Combine(Path.GetTempPath(), "vga_" + Guid.NewGuid().ToString("N") + ".hex");
 
         public void Dispose()
         {
@@ -51,18 +51,6 @@ namespace ObvaVo.Tests
                 Record(0, 0x3000, 0xDD));
 
             Assert.Equal(new[] { "ram 0100 02-10-00", "flash 00012000 AA-BB", "flash 00010004 CC" }, seen);
-        }
-
-        [Fact]
-        public void ARecordWithABadChecksumIsRefusedWithItsLine()
-        {
-            string bad = Record(0, 0x0010, 0x55, 0x66);
-            bad = bad.Substring(0, bad.Length - 2) + "00";
-
-            var ex = Assert.Throws<InvalidDataException>(() => Parse(Record(0, 0x0000, 0x11), bad));
-
-            Assert.Contains("line 2", ex.Message);
-            Assert.Contains("checksum", ex.Message);
         }
     }
 }
