@@ -165,7 +165,10 @@ namespace ObvaVo.VLCP
                 {
                     _Disconnect = new RelayCommand((param) =>
                     {
-                        Vlcp.ReleaseComm(null);
+                        BackgroundWorker bw = new BackgroundWorker();
+                        bw.WorkerReportsProgress = true;
+                        bw.ProgressChanged += Mvm.DefaultProgressChanged;
+                        Vlcp.ReleaseComm(bw);
                         LocalDevice = null;
                         DeviceList.Clear();
                         ConnectionVM.ResetSelection();
