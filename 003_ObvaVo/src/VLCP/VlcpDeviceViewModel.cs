@@ -463,6 +463,11 @@ namespace ObvaVo.VLCP
             bw.DoWork +=
             delegate(object s, DoWorkEventArgs args)
             {
+                // A remote device is addressed before its session; SetAddress takes the
+                // permission itself, so it runs outside VlcpBegin/VlcpEnd.
+                if (this.IsRemote)
+                    this.Vlcp.SetAddress(this.UserAddress, bw);
+
                 try
                 {
                     // The result defaults to false so that an exception thrown before assignment

@@ -125,8 +125,8 @@ namespace ObvaVo.VLCP
         #region ICommands
 
         /// <summary>
-        /// Asks the network for its devices (I22) and lists the ones not listed yet; they stay
-        /// unknown until refreshed.
+        /// Asks the network for its devices (I22, at the broadcast address) and lists the ones
+        /// not listed yet; they stay unknown until refreshed.
         /// </summary>
         public ICommand Scan
         {
@@ -150,7 +150,8 @@ namespace ObvaVo.VLCP
                                 }
                                 DeviceListString = string.Join(",", Vlcp.DeviceList.Select(item => item.DeviceUserAddress));
                                 SelectedView = EVlcpView.NetView;
-                            });
+                            },
+                            broadcast: true);
                     });
                 }
                 return _Scan;
@@ -190,17 +191,24 @@ namespace ObvaVo.VLCP
 
         /// <summary>
         /// Runs work on a worker inside one VLCP session (VlcpBegin/VlcpEnd). completed runs when
-        /// the work succeeded; failed, when given, when it threw or was cancelled.
+        /// the work succeeded; failed, when given, when it threw or was cancelled. Before the
+        /// session (SetAddress takes the permission itself) the broadcast address is framed when
+        /// asked, else the selected device's address when it is remote.
         /// </summary>
-        public void SendCommandAsync(string what, Action<object, DoWorkEventArgs, BackgroundWorker> work, RunWorkerCompletedEventHandler completed, RunWorkerCompletedEventHandler failed = null)
+        public void SendCommandAsync(string what, Action<object, DoWorkEventArgs, BackgroundWorker> work, RunWorkerCompletedEventHandler completed, RunWorkerCompletedEventHandler failed = null, bool broadcast = false)
         {
             IsBusy = true;
             DisplayAndLog(LogEntryStatus.Ok, "{0}...", what);
 
+            VlcpDeviceViewModel device = SelectedDevice;
             BackgroundWorker bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
             bw.DoWork += (s, arg) =>
             {
+                if (broadcast)
+                    Vlcp.SetBroadCastAddress(bw);
+                else if (device != null && device.IsRemote)
+                    Vlcp.SetAddress(device.UserAddress, bw);
                 Vlcp.VlcpBegin(bw);
                 try
                 {
