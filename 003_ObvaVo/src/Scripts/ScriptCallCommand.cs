@@ -81,7 +81,6 @@ namespace ObvaVo.Scripts
 			{
 				LogAndReport(worker, EScriptStatus.InProgress, EMessageOutput.Log, null, "*** {0} ***", FunctionName);
 				Functions[FunctionName].Run(worker);
-				_log.Append(Functions[FunctionName].Log);
 			}
 			else
 			{

@@ -56,12 +56,12 @@ namespace ObvaVo.Scripts
                 if (e != null && err.Count() == 0)
                 {
                     err = string.Format("Error: {0}", e.Message);
-                    _log.AppendLine(err);
+                    _log.Append(err);
                 }
                 else
                 {
                     err = string.Format(template, param);
-                    _log.AppendLine(err);
+                    _log.Append(err);
                 }
             }
             else
