@@ -961,31 +961,28 @@ namespace ObvaVo
                         FirmwareType = EFirmwareType.VGRX_PROG;
                         break;
                     case 1:
-                        FirmwareType = IsGolden ? EFirmwareType.VGMATRIXGOL : EFirmwareType.VGMATRIX;
+                        FirmwareType = IsGolden ? EFirmwareType.VGTXGOL : EFirmwareType.VGTX;
                         break;
                     case 2:
                         FirmwareType = IsGolden ? EFirmwareType.VGRXGOL : EFirmwareType.VGRX;
                         break;
-                    // With major 3, the golden flag picks VGSCALER and a non-golden file picks
-                    // VGA. Here the flag chooses between two products rather than between a golden
-                    // and a normal build.
                     case 3:
-                        FirmwareType = IsGolden ? EFirmwareType.VGSCALER : EFirmwareType.VGA;
+                        FirmwareType = IsGolden ? EFirmwareType.VGMATRIXGOL : EFirmwareType.VGMATRIX;
                         break;
                     case 4:
-                        FirmwareType = IsGolden ? EFirmwareType.VGRX4X_ROUTERGOL : EFirmwareType.VGRX4X_ROUTER;
+                        FirmwareType = IsGolden ? EFirmwareType.VGMATRIXIOGOL : EFirmwareType.VGMATRIXIO;
                         break;
                     case 5:
                         FirmwareType = EFirmwareType.VGMATRIX_MICRO; //Programmer aka sync microcontroller
                         break;
                     case 6:
-                        FirmwareType = IsGolden ? EFirmwareType.VGMATRIXIOGOL : EFirmwareType.VGMATRIXIO;
+                        FirmwareType = IsGolden ? EFirmwareType.VGTX4XGOL : EFirmwareType.VGTX4X;
                         break;
                     case 7:
                         FirmwareType = IsGolden ? EFirmwareType.VGRX4XGOL : EFirmwareType.VGRX4X;
                         break;
                     case 8:
-                        FirmwareType = IsGolden ? EFirmwareType.VGTX4XGOL : EFirmwareType.VGTX4X;
+                        FirmwareType = IsGolden ? EFirmwareType.VGRX4X_ROUTERGOL : EFirmwareType.VGRX4X_ROUTER;
                         break;
                     case 11:
                         FirmwareType = IsGolden ? EFirmwareType.VGTX_WP_GOL : EFirmwareType.VGTX_WP;

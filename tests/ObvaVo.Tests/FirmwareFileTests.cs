@@ -57,6 +57,34 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void TheMajorNumberGivesTheTypeOfTheProductThatTheSpiFileCreatorMakesForIt()
+        {
+            // SpiFileCreatorControl.EBinProject: 1 Titan, 2 Ruby, 3 SwitchBackPlane, 4 SwitchIoCard,
+            // 5 SwitchMicro, 6 Titan4, 7 Ruby4, 8 Ruby4Router, 11 WallPlate; a .gol is the golden build.
+            var types = new[]
+            {
+                (1, EFirmwareType.VGTX, EFirmwareType.VGTXGOL),
+                (2, EFirmwareType.VGRX, EFirmwareType.VGRXGOL),
+                (3, EFirmwareType.VGMATRIX, EFirmwareType.VGMATRIXGOL),
+                (4, EFirmwareType.VGMATRIXIO, EFirmwareType.VGMATRIXIOGOL),
+                (5, EFirmwareType.VGMATRIX_MICRO, EFirmwareType.VGMATRIX_MICRO),
+                (6, EFirmwareType.VGTX4X, EFirmwareType.VGTX4XGOL),
+                (7, EFirmwareType.VGRX4X, EFirmwareType.VGRX4XGOL),
+                (8, EFirmwareType.VGRX4X_ROUTER, EFirmwareType.VGRX4X_ROUTERGOL),
+                (11, EFirmwareType.VGTX_WP, EFirmwareType.VGTX_WP_GOL),
+            };
+            foreach (var (major, normal, golden) in types)
+            {
+                foreach (string extension in new[] { ".spi", ".gol" })
+                {
+                    string path = Path.Combine(_Folder, "file" + major + extension);
+                    File.WriteAllBytes(path, new byte[256].Concat(new byte[] { (byte)major, 1, 0, 0, 0, 0, 1 }).ToArray());
+                    Assert.Equal(extension == ".gol" ? golden : normal, new FirmwareFile(path).FirmwareType);
+                }
+            }
+        }
+
+        [Fact]
         public void AnMcfFileMadeFromAnS19IsReadWithItsVersion()
         {
             string s19 = Path.Combine(_Folder, "micro.s19");
