@@ -1152,7 +1152,7 @@ namespace ObvaVo.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("-v -aPROGRAM -dDO_BLANK_CHECK=0 -dDO_VERIFY=0")]
         public string ScalerFirmwareDefaultArgs {
             get {
                 return ((string)(this["ScalerFirmwareDefaultArgs"]));
