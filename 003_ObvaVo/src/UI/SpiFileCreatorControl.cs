@@ -902,7 +902,9 @@ namespace ObvaVo.UI
 
             if (cbInstallAfter.IsChecked.Value)
             {
-                Mvm.PendingFirmwareFileToInstall = outputFile;
+                // Cleared first, so that a file made again under the same name is read again.
+                Mvm.FirmwareUpdateVM.SelectedFirmware = null;
+                Mvm.FirmwareUpdateVM.SelectedFirmware = outputFile;
                 Mvm.SydaLixModuleVM.SelectModule(EMagUIModule.FirmwareUpdate);
             }
             else
