@@ -985,8 +985,10 @@ namespace ObvaVo.UI
         }
 
         /// <summary>
-        /// Command-line entry point. Each argument is "-name=value", split on the first '='.
-        /// Arguments without a value are silently ignored. When a key repeats, the last value wins.
+        /// Command-line entry point. Each argument is split on '-', '"' and '='. Only arguments
+        /// that yield exactly two parts are used, and any others are silently ignored. A path that
+        /// contains '-' or '=' splits into more than two parts and is dropped. When a key repeats,
+        /// the last value wins.
         /// </summary>
         public static void CreateFirmwareFileFromCommandLineV2(string[] args)
         {
@@ -1012,8 +1014,7 @@ namespace ObvaVo.UI
 
             foreach (var arg in args)
             {
-                // "-name=value": the value is a path and may hold '-' or '='.
-                var values = arg.Trim('"').TrimStart('-').Split(new[] { '=' }, 2).Select(value => value.Trim('"')).ToArray();
+                var values = arg.Split(new[] { "-", "\"", "=" }, StringSplitOptions.RemoveEmptyEntries);
                 if (values.Count() == 2)
                 {
                     switch (values[0].ToLower())
