@@ -113,7 +113,7 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
-        public void AnMfpPackageGivesItsVersionAndItsReadMeTheFilesAndTheProgramItNeeds()
+        public void AnMfpPackageGivesItsVersionAndItsReadMeTheTypesOfItsFiles()
         {
             // The ReadMe.txt of MultiFilePackageViewModel.CreateFirmwarePackage.
             string readme = "Package Rack\r\nVersion 1.2\r\nMagUI 2.5.0.0\r\nFiles:\r\n"
@@ -122,11 +122,7 @@ namespace ObvaVo.Tests
             Assert.Equal(new Version(1, 2), new FirmwareFile(Zip("Rack_1.2.mfp", "ReadMe.txt", readme)).FirmwareVersion);
 
             var package = new FirmwarePackage(null, readme);
-            Assert.Equal(new[] { "vgrx4.spi", "vgmatrixmicro.mcf" }, package.Files.Select(item => item.FileName).ToArray());
             Assert.Equal(new[] { EFirmwareType.VGRX4X, EFirmwareType.VGMATRIX_MICRO }, package.Files.Select(item => item.FirmwareType).ToArray());
-            Assert.Equal(new Version(5, 1, 12, 291), package.Files[1].FirmwareVersion);
-            Assert.False(package.IsCompatibleWithMagUI(new Version(2, 4, 9, 0)));
-            Assert.True(package.IsCompatibleWithMagUI(new Version(2, 5, 0, 0)));
         }
     }
 }

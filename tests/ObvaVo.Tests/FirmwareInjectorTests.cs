@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
@@ -55,7 +56,7 @@ namespace ObvaVo.Tests
             // RelayCommand.Execute names WPF's Application: run the command's action itself. Its
             // last step opens the folder with the shell, which this machine has not.
             var inject = (Action<object>)typeof(RelayCommand).GetField("_execute", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(injector.Inject);
-            Record.Exception(() => inject(null));
+            Assert.Throws<Win32Exception>(() => inject(null));
 
             using (ZipFile zip = ZipFile.Read(package))
             {

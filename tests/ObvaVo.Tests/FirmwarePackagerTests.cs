@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Ionic.Zip;
@@ -50,7 +51,7 @@ namespace ObvaVo.Tests
             foreach (var script in options.AvailableScripts)
                 script.Value = template.AttScripts == "All";
             // The last step opens the Packages folder with the shell, which this machine has not.
-            Record.Exception(() => options.CreatePackage("PackagerTest", false));
+            Assert.Throws<Win32Exception>(() => options.CreatePackage("PackagerTest", false));
 
             using (ZipFile zip = ZipFile.Read(Constants.ApplicationPath + "Packages\\PackagerTest.zip"))
             {
