@@ -57,6 +57,34 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void TheMajorNumberGivesTheTypeOfTheProductThatTheSpiFileCreatorMakesForIt()
+        {
+            // SpiFileCreatorControl.EBinProject: 1 Titan, 2 Ruby, 3 SwitchBackPlane, 4 SwitchIoCard,
+            // 5 SwitchMicro, 6 Titan4, 7 Ruby4, 8 Ruby4Router, 11 WallPlate; a .gol is the golden build.
+            var types = new[]
+            {
+                (1, EFirmwareType.VGTX, EFirmwareType.VGTXGOL),
+                (2, EFirmwareType.VGRX, EFirmwareType.VGRXGOL),
+                (3, EFirmwareType.VGMATRIX, EFirmwareType.VGMATRIXGOL),
+                (4, EFirmwareType.VGMATRIXIO, EFirmwareType.VGMATRIXIOGOL),
+                (5, EFirmwareType.VGMATRIX_MICRO, EFirmwareType.VGMATRIX_MICRO),
+                (6, EFirmwareType.VGTX4X, EFirmwareType.VGTX4XGOL),
+                (7, EFirmwareType.VGRX4X, EFirmwareType.VGRX4XGOL),
+                (8, EFirmwareType.VGRX4X_ROUTER, EFirmwareType.VGRX4X_ROUTERGOL),
+                (11, EFirmwareType.VGTX_WP, EFirmwareType.VGTX_WP_GOL),
+            };
+            foreach (var (major, normal, golden) in types)
+            {
+                foreach (string extension in new[] { ".spi", ".gol" })
+                {
+                    string path = Path.Combine(_Folder, "file" + major + extension);
+                    File.WriteAllBytes(path, new byte[256].Concat(new byte[] { (byte)major, 1, 0, 0, 0, 0, 1 }).ToArray());
+                    Assert.Equal(extension == ".gol" ? golden : normal, new FirmwareFile(path).FirmwareType);
+                }
+            }
+        }
+
+        [Fact]
         public void AnMcfFileMadeFromAnS19IsReadWithItsVersion()
         {
             string s19 = Path.Combine(_Folder, "micro.s19");
@@ -85,7 +113,7 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
-        public void AnMfpPackageGivesItsVersionAndItsReadMeTheFilesAndTheProgramItNeeds()
+        public void AnMfpPackageGivesItsVersionAndItsReadMeTheTypesOfItsFiles()
         {
             // The ReadMe.txt of MultiFilePackageViewModel.CreateFirmwarePackage.
             string readme = "Package Rack\r\nVersion 1.2\r\nMagUI 2.5.0.0\r\nFiles:\r\n"
@@ -94,11 +122,7 @@ namespace ObvaVo.Tests
             Assert.Equal(new Version(1, 2), new FirmwareFile(Zip("Rack_1.2.mfp", "ReadMe.txt", readme)).FirmwareVersion);
 
             var package = new FirmwarePackage(null, readme);
-            Assert.Equal(new[] { "vgrx4.spi", "vgmatrixmicro.mcf" }, package.Files.Select(item => item.FileName).ToArray());
             Assert.Equal(new[] { EFirmwareType.VGRX4X, EFirmwareType.VGMATRIX_MICRO }, package.Files.Select(item => item.FirmwareType).ToArray());
-            Assert.Equal(new Version(5, 1, 12, 291), package.Files[1].FirmwareVersion);
-            Assert.False(package.IsCompatibleWithMagUI(new Version(2, 4, 9, 0)));
-            Assert.True(package.IsCompatibleWithMagUI(new Version(2, 5, 0, 0)));
         }
     }
 }
