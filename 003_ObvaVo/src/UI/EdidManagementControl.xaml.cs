@@ -583,22 +583,55 @@ namespace ObvaVo.UI
 
     private void UseEepromActiveEdid_Checked( object sender, RoutedEventArgs e )
     {
-
+      WriteActiveEdid( true );
     }
 
     private void UseLocalEdid_Checked( object sender, RoutedEventArgs e )
     {
-
+      WriteActiveEdid( false );
     }
 
     private void UseRemoteEdid1_Checked( object sender, RoutedEventArgs e )
     {
-
+      WriteActiveEdid( false );
     }
 
     private void UseAnyRemoteEdid_Checked( object sender, RoutedEventArgs e )
     {
+      WriteActiveEdid( false );
+    }
 
+    /// <summary>
+    /// Writes the EDID selection register: forced, the product uses the EEPROM EDID.
+    /// </summary>
+    private void WriteActiveEdid( bool forceEepromEdid )
+    {
+      if ( Product == null )
+      {
+        Mvm.Logger.Log = new LogEntry( "EDID", LogEntryStatus.Error, "No product selected" );
+        return;
+      }
+
+      if ( !Product.Eeprom.IsSupported )
+      {
+        Mvm.Logger.Log = new LogEntry( "EDID", LogEntryStatus.Error, "No valid eeprom detected." );
+        return;
+      }
+
+      try
+      {
+        if ( forceEepromEdid )
+          Product.EdidManager.SelectForceEdid( );
+        else
+          Product.Eeprom.EdidConfig.UnselectForceEdid( );
+      }
+      catch ( Exception exception )
+      {
+        Mvm.Logger.Log = new LogEntry( "EDID", LogEntryStatus.Error, exception.Message );
+        return;
+      }
+
+      Mvm.Logger.Log = new LogEntry( "EDID", LogEntryStatus.Ok, forceEepromEdid ? "Eeprom edid forced" : "Eeprom edid no longer forced" );
     }
   }
 }
