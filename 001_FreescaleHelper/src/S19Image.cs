@@ -210,6 +210,7 @@ namespace FreescaleHelper
                         // Compute and validate checksum.
                         if (((i + byte.Parse(strLine.Substring((int)(8L + ((long)j - 3L) * 2L), 2), System.Globalization.NumberStyles.HexNumber)) & 0xFFu) != 0xFFu)
                         {
+                            throw new Exception("Checksum mismatch in record at address 0x" + Conversion.Hex(s).PadLeft(4, '0').ToUpper() + ".");
                         }
                     }
                     // Process line.
@@ -346,12 +347,13 @@ namespace FreescaleHelper
                 }
 
                 // Process erase blocks
-                for (p = m; p < n; p += EraseBlockSize)
+                for (p = m - m % EraseBlockSize; p < n; p += EraseBlockSize)
                 {
                     // Search first byte to write in this erase block
                     j = p;
-                    // Erase blocks step by EraseBlockSize starting from m, the first flagged
-                    // address. Within each block, j moves to the first flagged byte and may run
+                    // Erase blocks step by EraseBlockSize starting from the erase block boundary at
+                    // or below m, the first flagged address. Within each block, j moves to the
+                    // first flagged byte and may run
                     // past the block end, in which case the block is skipped.
                     while (Flag[(int)j] == 0 & j < 65535L)
                     {
@@ -360,7 +362,7 @@ namespace FreescaleHelper
                     }
 
                     // Search last byte to write in this erase block
-                    i = p + EraseBlockSize;
+                    i = Math.Min(p + EraseBlockSize, 65536u);
                     // i moves back to one past the last flagged byte of the block. For a block
                     // with nothing flagged, i ends at or below j.
                     while (Flag[(int)(i - 1L)] == 0 & i > 0L)
