@@ -45,10 +45,12 @@ namespace MagUIScreenTouch {
         void Window_Closed(object sender, EventArgs e) {
             // Mvm stays null if construction failed, and then nothing is saved.
             if (Mvm != null) {
-                Mvm.Msvm.WindowState = this.WindowState;
-                // Sizes are truncated to whole units, so 1023.6 is saved as 1023.
-                Mvm.Msvm.Width = (int)this.Width;
-                Mvm.Msvm.Height = (int)this.Height;
+                if (Mvm.Msvm != null) {
+                    Mvm.Msvm.WindowState = this.WindowState;
+                    // Sizes are truncated to whole units, so 1023.6 is saved as 1023.
+                    Mvm.Msvm.Width = (int)this.Width;
+                    Mvm.Msvm.Height = (int)this.Height;
+                }
                 Mvm.Terminate.Execute(null);
             }
         }
