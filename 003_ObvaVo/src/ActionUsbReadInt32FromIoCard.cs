@@ -65,14 +65,14 @@ namespace ObvaVo
             // Payload starts after the four header bytes.
             Data = DataInput.GetRange(4, DataInput.Count() - 4);
             // A payload that is not a whole number of integers, or not exactly Count of them,
-            // returns without error and leaves ValueInt unset or holding the previous result.
+            // is rejected with an exception.
             if (Data.Count() % 4 != 0)
             {
-                return;
+                throw new VoyagerCommandException(this, "Payload length is not a multiple of 4");
             }
             if (Data.Count() / 4 != Count)
             {
-                return;
+                throw new VoyagerCommandException(this, "Wrong integer count");
             }
             ValueInt = new uint[Count];
             for (var i = 0; i < Count; i++)
