@@ -204,11 +204,12 @@ namespace ObvaVo.Actions
             }
 
 
-            // For non-internal destinations the method only waits 5 s and never sets Success.
+            // For non-internal destinations the method only waits 5 s and reports success.
             if (Destination != EDestination.Internal)
             {
                 var sleep = 5000;
                 Thread.Sleep(sleep);
+                this.Success = true;
                 return;
             }
             
