@@ -87,6 +87,9 @@ namespace ObvaVo.Actions
 				Actor.Product = null;
 			}
 
+			if (!Connect)
+				return;
+
 			LandeNex product;
 			// Passes the current product's UniqueID, or null when the view model has no current
 			// product.
