@@ -182,7 +182,7 @@ namespace ObvaVo.Actions
                         {
                             // Cancel aborts with Success unset. Any other answer continues with
                             // the smaller memory.
-                            buttonPressed = MessageBox.Show("Warning: Programmer board has a smaller FLASH memory. (Only 1 'temp' firmware can fit)." + Environment.NewLine + "Press Ok to continue or CANCEL to abord.", "MagUI");
+                            buttonPressed = MessageBox.Show("Warning: Programmer board has a smaller FLASH memory. (Only 1 'temp' firmware can fit)." + Environment.NewLine + "Press Ok to continue or CANCEL to abord.", "MagUI", MessageBoxButton.OKCancel);
 
                             if (buttonPressed == MessageBoxResult.Cancel)
                             {
