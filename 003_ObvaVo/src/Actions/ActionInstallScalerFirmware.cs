@@ -78,12 +78,20 @@ namespace ObvaVo.Actions
                 // The same firmware file is used for both passes; only the boot-loader flag
                 // differs.
                 InstallFirmware(firmwareFile, true);
+                if (Cancelled)
+                {
+                    return;
+                }
                 Worker.ReportProgress(0, "Boot firmware done.");
             }
             // Pause before the main flash, whether or not the loader pass ran.
             Thread.Sleep(1000);
             Worker.ReportProgress(0, "Installing scaler firmware...");
             InstallFirmware(firmwareFile, false);
+            if (Cancelled)
+            {
+                return;
+            }
             Worker.ReportProgress(0, "Scaler firmware installed.");
             if (ResetAfter)
             {
