@@ -47,7 +47,8 @@ namespace ObvaVo.Actions
             // One-second pause after the progress message and before flashing starts.
             Thread.Sleep(1000);
 
-            InstallFirmware(firmwareFile);
+            if (!InstallFirmware(firmwareFile))
+                return;
             Worker.ReportProgress(0, "VGA firmware installed.");
 
             // The reboot is attempted only after the install call returns.
