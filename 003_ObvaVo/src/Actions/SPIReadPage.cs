@@ -38,6 +38,7 @@ namespace ObvaVo.Actions
     protected override void DoWork()
     {
       Success = false;
+      Data = new List<byte>();
       // The page is read in steps of 55 bytes: offsets 0, 55, 110, 165 and 220. The last read goes
       // past 256, so the extra bytes are trimmed below.
       for (int i = 0; i < pageSize; i += 55)
