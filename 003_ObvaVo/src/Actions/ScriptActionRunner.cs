@@ -64,8 +64,11 @@ namespace ObvaVo.Actions
         public void AddAction(ScriptAction action)
         {
             // AddAction enqueues on the caller's thread while DoWork dequeues on the worker
-            // thread, and Queue is not synchronized.
-            ScriptActions.Enqueue(action);
+            // thread, so both take a lock on the queue.
+            lock (ScriptActions)
+            {
+                ScriptActions.Enqueue(action);
+            }
         }
 
         private void ScriptActionRunner_DoWork(object sender, DoWorkEventArgs e)
@@ -81,7 +84,11 @@ namespace ObvaVo.Actions
             {
                 if (ScriptActions.Count() > 0)
                 {
-                    ScriptAction action = ScriptActions.Dequeue();
+                    ScriptAction action;
+                    lock (ScriptActions)
+                    {
+                        action = ScriptActions.Dequeue();
+                    }
                     action.Run();
                     // Success stays false after the first failed action; the run stops there and
                     // actions still queued are not run.
