@@ -492,11 +492,11 @@ namespace ObvaVo
                 // tone on.
                 if (AudioTone)
                 {
-                    // The working-frequency byte is doubled here with no +1, unlike the AudioTone
-                    // setter. The two paths can store different tone fields for the same rate.
+                    // The working-frequency code is stored as twice (code + 1), the same as the
+                    // AudioTone setter.
                     var storedByteFreq = MicroControllerCommand.GetRegisterValue(Product, AUDIO_REG_WORKING_FREQUENCY, ref localLog);
                     Product.Mvm.Logger.Log = new LogEntry("Audio", LogEntryStatus.Ok, localLog);
-                    storedByteFreq *= 2;
+                    storedByteFreq = (byte)((storedByteFreq + 1) * 2);
 
                     MicroControllerCommand.SetRegisterValueMask(Product, AUDIO_REG_DATA1, AUDIO_DATA1_AUDIOTONEFREQ_MSK, ref localLog, storedByteFreq);
                     Product.Mvm.Logger.Log = new LogEntry("Audio", LogEntryStatus.Ok, localLog);
@@ -676,9 +676,9 @@ namespace ObvaVo
                 var localValue = MicroControllerCommand.GetRegisterValue(Product, AUDIO_REG_MASTER_GAIN, ref localLog);
                 Product.Mvm.Logger.Log = new LogEntry("Audio", LogEntryStatus.Ok, localLog);
                 // The left volume occupies the low nibble of the master gain, so the high nibble,
-                // the right channel, is kept. value76 can reach 0x1F, and its fifth bit would then
-                // spill into the right nibble.
-                localValue = (byte)((localValue & 0xF0) | (byte)(value76));
+                // the right channel, is kept. value76 can reach 0x1F, so only its low four bits
+                // are merged into the left nibble.
+                localValue = (byte)((localValue & 0xF0) | (byte)(value76 & 0x0F));
                 // The DAC RAM is written before the master gain register. Both writes use the same
                 // split of one volume value.
                 WriteAudioRegisterValue(AUDIO_RAM_INPUTVOLUME_LEFT, valueDac);
@@ -723,7 +723,7 @@ namespace ObvaVo
 
 				var localValue = MicroControllerCommand.GetRegisterValue(Product, AUDIO_REG_MASTER_GAIN, ref localLog);
                 Product.Mvm.Logger.Log = new LogEntry("Audio", LogEntryStatus.Ok, localLog);
-                localValue = (byte)((localValue & 0xF0) | (byte)(value76));
+                localValue = (byte)((localValue & 0xF0) | (byte)(value76 & 0x0F));
 				// Mute is applied only through bit 7 of the DAC byte. The master gain keeps the
 				// volume's own nibble.
 				if (value)
