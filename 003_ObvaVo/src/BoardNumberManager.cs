@@ -24,11 +24,11 @@ namespace ObvaVo
             try
             {
                 xmlDoc = new XmlDocument();
-                // Any load failure, including a corrupt file, leads to the file being overwritten
-                // below with an empty <History> root, which loses its history.
+                // Only a missing file leads to a new file being written below with an empty
+                // <History> root; other load failures propagate and leave the file untouched.
                 xmlDoc.Load(BoardNumberFileName);
             }
-            catch (Exception)
+            catch (FileNotFoundException)
             {
                 //File does not exist
                 createNew = true;

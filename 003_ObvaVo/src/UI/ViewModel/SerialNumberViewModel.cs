@@ -21,14 +21,9 @@ namespace ObvaVo.UI.ViewModel
       /// <summary>
       /// Gets the id counter to use for following serial number
       /// </summary>
-      static BoardNumberManager nextNumber = new BoardNumberManager();
+      static BoardNumberManager nextNumber;
 
       #region methods
-
-      static SerialNumberViewModel()
-      {
-         nextNumber = new BoardNumberManager();
-      }
 
       /// <summary>
       /// Constructor
@@ -49,6 +44,9 @@ namespace ObvaVo.UI.ViewModel
       /// <returns>The next serial number</returns>
       public static SerialNumber GetNextSerial(EFabric fabric)
       {
+         // Loaded on first use, so a board number file that cannot be read fails only this call.
+         if (nextNumber == null)
+            nextNumber = new BoardNumberManager();
          // The counter is incremented before it is read, so every call uses up a number even when
          // the result is discarded.
          nextNumber.Increment(fabric);
