@@ -44,8 +44,9 @@ namespace ObvaVo
             if (product == null)
                 return;
 
-            // The write uses the bare address, without the 0xA0 page that GetRegisterValue adds.
-            var command1 = new DdcWriteCommand(product, destination, address, new byte[] { regValue });
+            // The write uses the same 0xA0 page in the high byte that GetRegisterValue adds.
+            short addr = (short)((DDC_Register << 8) + address);
+            var command1 = new DdcWriteCommand(product, destination, addr, new byte[] { regValue });
             command1.Compile();
             command1.Execute();
 
