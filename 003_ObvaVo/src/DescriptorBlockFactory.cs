@@ -15,10 +15,10 @@ namespace ObvaVo
                 throw new EdidException("Invalid block data");
             var bloc = new byte[18];
             Array.Copy(rawData, address, bloc, 0, 18);
-            // A non-zero pixel clock in the first two bytes marks a detailed timing. Only both
-            // bytes being non-zero counts here, so a clock with a zero low or high byte falls
-            // through to the type switch.
-            if (rawData[address] != 0 && rawData[address+1] != 0)
+            // A non-zero pixel clock in the first two bytes marks a detailed timing. Either
+            // byte being non-zero counts here; only a clock of zero falls through to the
+            // type switch.
+            if (rawData[address] != 0 || rawData[address+1] != 0)
             {
                 return new DetailedTimingBlock(bloc);
             }
