@@ -92,8 +92,8 @@ namespace ObvaVo
         public override void Generate()
         {
             double pixelClock = Math.Round(Timings.PClk * 100);
-            RawDescriptorBlock[0] = (byte)pixelClock;
-            RawDescriptorBlock[1] = (byte)((short)pixelClock >> 8);
+            RawDescriptorBlock[0] = (byte)(int)pixelClock;
+            RawDescriptorBlock[1] = (byte)((int)pixelClock >> 8);
 
             RawDescriptorBlock[2] = (byte)Timings.Hactive;
             RawDescriptorBlock[3] = (byte)Timings.Hblanking;
@@ -101,7 +101,7 @@ namespace ObvaVo
 
             RawDescriptorBlock[5] = (byte)Timings.Vactive;
             RawDescriptorBlock[6] = (byte)Timings.Vblanking;
-            RawDescriptorBlock[7] = (byte)((byte)((Timings.Vactive & 0xFF00) >> 4) | (byte)((byte)(Timings.Vblanking & 0xFF00) >> 8));
+            RawDescriptorBlock[7] = (byte)((byte)((Timings.Vactive & 0xFF00) >> 4) | (byte)((Timings.Vblanking & 0xF00) >> 8));
 
             RawDescriptorBlock[8] = (byte) Timings.Hfront;
             RawDescriptorBlock[9] = (byte) Timings.Hsync;
