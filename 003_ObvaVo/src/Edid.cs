@@ -59,9 +59,8 @@ namespace ObvaVo
 
             List<byte> lst = new List<byte>();
 
-            // Splits only on the platform newline, so a file with other line endings comes in as
-            // one line.
-            var lines = fileDAT.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            // Splits on CRLF, LF or CR line endings, whatever the platform newline is.
+            var lines = fileDAT.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var line in lines)
             {
                 var items = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
