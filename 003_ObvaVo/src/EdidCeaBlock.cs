@@ -96,9 +96,12 @@ namespace ObvaVo
         public EdidCeaBlock(EdidCeaBlock other)
         {
             // RawData is copied by value but the list holds the same DetailedTimingBlock objects,
-            // so the copy shares the timing blocks with the original. Version, NonDtdData and
-            // NativeTimingsCount are not copied.
+            // so the copy shares the timing blocks with the original. NonDtdData is shared the
+            // same way.
             other.RawData.CopyTo(RawData, 0);
+            Version = other.Version;
+            NonDtdData = other.NonDtdData;
+            NativeTimingsCount = other.NativeTimingsCount;
             UnderScanSupported = other.UnderScanSupported;
             BasicAudioSupported = other.BasicAudioSupported;
             YCbCr444Supported = other.YCbCr444Supported;
@@ -293,9 +296,9 @@ namespace ObvaVo
             }
             else if (hasNonDtdData && !hasDetailedTimings)
             {
-                // The offset is 4 because the data blocks start at byte 4 even when no DTD
+                // The offset points past the data blocks, which start at byte 4, even when no DTD
                 // follows.
-                dataList.Add(4);
+                dataList.Add((byte)(4 + NonDtdData.RawData.Count()));
             }
             else
             {
