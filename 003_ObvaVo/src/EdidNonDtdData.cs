@@ -101,30 +101,36 @@ namespace ObvaVo
 
             // Add rawData for all collected blocks
             byte blockTag = 0x20;   // === Audio block === 
-            // The length field has only 5 bits, and the mask keeps the value within them. For
-            // example, 11 descriptors (33 bytes) give 1. An empty list writes no block.
-            byte dataSize = (byte)(AudioDataList.Count() * 3 & 0x1F);    // 3 = Length of 1 audio block descriptor
-            if (dataSize > 0)
+            // The length field has only 5 bits, so descriptors are written in blocks of at most
+            // 10 (30 bytes). An empty list writes no block.
+            byte dataSize;
+            for (int start = 0; start < AudioDataList.Count(); start += 10)
             {
-                theRawData.Add((byte)(blockTag | dataSize));
-                foreach (AudioData audioData in AudioDataList)
+                dataSize = (byte)(AudioDataList.Skip(start).Take(10).Count() * 3 & 0x1F);    // 3 = Length of 1 audio block descriptor
+                if (dataSize > 0)
                 {
-                    audioData.Generate();
-                    theRawData.AddRange(audioData.RawData);
+                    theRawData.Add((byte)(blockTag | dataSize));
+                    foreach (AudioData audioData in AudioDataList.Skip(start).Take(10))
+                    {
+                        audioData.Generate();
+                        theRawData.AddRange(audioData.RawData);
+                    }
                 }
             }
 
             blockTag = 0x40;    // === Video block === 
-            // The same 5-bit mask applies here: 32 modes would give a length of 0, and the block
-            // would be left out.
-            dataSize = (byte)(VideoDataList.Count() & 0x1F);        // 1 = Length of 1 video block descriptor
-            if (dataSize > 0)
+            // The same 5-bit limit applies here: modes are written in blocks of at most 31.
+            for (int start = 0; start < VideoDataList.Count(); start += 31)
             {
-                theRawData.Add((byte)(blockTag | dataSize));
-                foreach (VideoData videoData in VideoDataList)
+                dataSize = (byte)(VideoDataList.Skip(start).Take(31).Count() & 0x1F);        // 1 = Length of 1 video block descriptor
+                if (dataSize > 0)
                 {
-                    videoData.Generate();
-                    theRawData.Add(videoData.RawData);
+                    theRawData.Add((byte)(blockTag | dataSize));
+                    foreach (VideoData videoData in VideoDataList.Skip(start).Take(31))
+                    {
+                        videoData.Generate();
+                        theRawData.Add(videoData.RawData);
+                    }
                 }
             }
 
