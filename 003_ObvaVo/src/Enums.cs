@@ -234,7 +234,7 @@ namespace ObvaVo
         Temp1SpiVersion = 4501248,
         Temp1GolBin = 3014912,
         Temp1GolEeprom = 4499456,
-        Temp1GolVersion = 4499712,
+        Temp1GolVersion = 4501504,
         Temp2 = 4521984,
         Temp2SpiEeprom = 6006528,
         Temp2SpiVersion = 6008576,
