@@ -68,7 +68,7 @@ namespace ObvaVo
                 // null is returned.
                 if (result == null)
                     return null;
-                index = result.Trim().ToLower().IndexOf(address.ToString(), 0);
+                index = result.Trim().ToLower().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() == address.ToString() ? 0 : -1;
                 if (index > -1)
                     break;
             }
