@@ -17,7 +17,7 @@ namespace ObvaVo
 		/// </summary>
 		public static string GetFirmwareFullPathAndFileName(EFirmwareType type)
 		{
-			string path = ObvaVo.Properties.Settings.Default.Production_FirmwareLocation + GetFirmwareFileName(type);
+			string path = (type == EFirmwareType.VGMATRIX_MICRO || type == EFirmwareType.VGRX_PROG) ? null : ObvaVo.Properties.Settings.Default.Production_FirmwareLocation + GetFirmwareFileName(type);
 
 			if (File.Exists(path))
 			{
@@ -206,8 +206,8 @@ namespace ObvaVo
 		public static string GetFirmwareFileName(EFirmwareType type)
 		{
 			// Types with no case here, including VGMATRIX_MICRO and VGRX_PROG, fall to the default
-			// branch and throw. Because GetFirmwareFullPathAndFileName calls this first, those
-			// types throw there too, before any package is searched.
+			// branch and throw. GetFirmwareFullPathAndFileName does not call this for those two
+			// types and goes straight to the package search.
 			string file = "";
 			switch (type)
 			{
@@ -858,7 +858,7 @@ namespace ObvaVo
                 //Offset 0x03:   EEPROM version
                 //Offset 0x06:   Firmare Version
                 FirmwareVersion = new Version(0, 0, 0);
-                using (FileStream file = new FileStream(fileName, FileMode.Open))
+                using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     Size = file.Length;
                     //The low byte of the file size selects one of 3 possible trailer sizes, where the pertinent data is kept.
