@@ -367,6 +367,7 @@ namespace ObvaVo
 							product.CurrentDestination == EDestination.AllFiberRuby ||
 							product.CurrentDestination == EDestination.AllFiberTitan)
 						{
+							allow = false;
 							Worker.ReportProgress(progress * 100 / total, "Switch firmwares can't be installed remotely.");
 						}
 						else
