@@ -106,7 +106,7 @@ namespace ObvaVo
         }
 
         /// <summary>
-        /// Each byte is appended as its decimal text, so {65, 5} becomes "655". The loop also stops
+        /// Each byte is appended as the character with the same value, so {65} becomes "A". The loop also stops
         /// at the end of the array.
         /// </summary>
         public void Write(byte[] data, int startIndex, int length)
@@ -115,7 +115,7 @@ namespace ObvaVo
 
             for (int i = startIndex; i < data.Count() && i < startIndex + length; i++)
             {
-                text.Append(data[i]);
+                text.Append((char)data[i]);
             }
 
             Mvm.CustomUsbComm.Write(text.ToString(), SendByte);
