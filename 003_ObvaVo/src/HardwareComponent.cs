@@ -288,8 +288,8 @@ namespace ObvaVo
         /// </summary>
         public void LoadRegisterDefinitions(ObvaVo.SydaLix.ViewModel.ValvalinViewModel mvm, LandeNex product)
         {
-            // Throws if the attribute is absent, because the string is null.
-            if (this.RegistersDefinitionFile.Count() == 0)
+            // Nothing to load when the attribute is absent or empty.
+            if (string.IsNullOrEmpty(this.RegistersDefinitionFile))
                 return;
 
             // The path is joined by plain concatenation, so the file name must be relative to the
