@@ -680,14 +680,14 @@ namespace ObvaVo
 
             void ReportIn.Read(ref byte[] inputReportBuffer, int waitOverride, ref bool success, ref string errorMessage)
             {
-                // The length given is one more than the buffer holds.
-                success = WinApi.Hid.HidD_GetInputReport(this.m_hidHandle, inputReportBuffer, inputReportBuffer.Length + 1);
+                // The length given is the length of the buffer.
+                success = WinApi.Hid.HidD_GetInputReport(this.m_hidHandle, inputReportBuffer, inputReportBuffer.Length);
             }
 
             bool ReportOut.Write(byte[] outputReportBuffer, ref string errorMessage)
             {
 
-                var somethingWrong = WinApi.Hid.HidD_SetOutputReport(this.m_hidHandle, outputReportBuffer, (outputReportBuffer.Length + 1));
+                var somethingWrong = WinApi.Hid.HidD_SetOutputReport(this.m_hidHandle, outputReportBuffer, outputReportBuffer.Length);
                 return somethingWrong;
 
             }
@@ -745,6 +745,7 @@ namespace ObvaVo
                             // Cancels the pending read so the driver stops using the native buffer
                             // and the OVERLAPPED.
                             WinApi.Kernel32.FileIO.CancelIo(this.m_readHandle);
+                            WinApi.Kernel32.FileIO.GetOverlappedResult(this.m_readHandle, readHidOverlappedPointer, ref PreLength, true);
                             break;
                     }
                 }
@@ -756,6 +757,8 @@ namespace ObvaVo
                     // keeps its old contents.
                     Marshal.Copy(inputReportBufferPointer, inputReportBuffer, 0, PreLength);
                 }
+                Marshal.FreeHGlobal(inputReportBufferPointer);
+                Marshal.FreeHGlobal(readHidOverlappedPointer);
 
             }
 
@@ -775,6 +778,7 @@ namespace ObvaVo
                 IntPtr hidOverlappedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(hidOverlapped));
                 Marshal.StructureToPtr(hidOverlapped, hidOverlappedPointer, false);
                 int SendLength = 0;
+                GCHandle outputReportBufferHandle = GCHandle.Alloc(outputReportBuffer, GCHandleType.Pinned);
 
                 // write the buffer to the device - this represents an output report
                 success = WinApi.Kernel32.FileIO.WriteFile(this.m_writeHandle, outputReportBuffer, outputReportBuffer.Length, ref SendLength, hidOverlappedPointer);
@@ -803,6 +807,7 @@ namespace ObvaVo
                             errorMessage = string.Format("Failed: {0}", exception2.Message) + System.Environment.NewLine;
                             errorMessage = errorMessage + string.Format("WaitForSingleObject (hid write handle) time out ({0}ms)",waitOverride);
                             WinApi.Kernel32.FileIO.CancelIo(this.m_writeHandle);
+                            WinApi.Kernel32.FileIO.GetOverlappedResult(this.m_writeHandle, hidOverlappedPointer, ref SendLength, true);
                             break;
                     }
                 }
@@ -816,6 +821,9 @@ namespace ObvaVo
                     // caller's buffer.
                     Marshal.Copy(outputReportBufferPointer, outputReportBuffer, 0, SendLength);
                 }
+                outputReportBufferHandle.Free();
+                Marshal.FreeHGlobal(outputReportBufferPointer);
+                Marshal.FreeHGlobal(hidOverlappedPointer);
 
                 return success;
             
