@@ -90,11 +90,16 @@ namespace ObvaVo
 
         public static void GetPermission(string uniqueID)
         {
-            if (!UsbAccess.ContainsKey(uniqueID))
+            System.Threading.Mutex mutex;
+            lock (UsbAccess)
             {
-                // A named mutex is system-wide, so other processes using the same ID wait on it
-                // too.
-                UsbAccess[uniqueID] = new System.Threading.Mutex(false, uniqueID);
+                if (!UsbAccess.ContainsKey(uniqueID))
+                {
+                    // A named mutex is system-wide, so other processes using the same ID wait on it
+                    // too.
+                    UsbAccess[uniqueID] = new System.Threading.Mutex(false, uniqueID);
+                }
+                mutex = UsbAccess[uniqueID];
             }
 
             bool isAccessGranted = false;
@@ -102,7 +107,7 @@ namespace ObvaVo
             {
                 // Up to 20 one-second waits, logging a warning on the UI thread after each
                 // timeout.
-                if (!UsbAccess[uniqueID].WaitOne(1000))
+                if (!mutex.WaitOne(1000))
                 {
                     Application.Current.Dispatch(() =>
                         {
@@ -128,7 +133,10 @@ namespace ObvaVo
         {
             // Must run on the same thread that acquired the mutex, and only after GetPermission
             // succeeded, otherwise ReleaseMutex or the lookup throws.
-            UsbAccess[uniqueID].ReleaseMutex();
+            lock (UsbAccess)
+            {
+                UsbAccess[uniqueID].ReleaseMutex();
+            }
         }
     }
 }
