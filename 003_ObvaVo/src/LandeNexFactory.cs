@@ -247,8 +247,8 @@ namespace ObvaVo
                     product.Hid.DevicePathName == device.DevicePathName)
                     return product;
 
-            // Passes a null worker, while CreateLandeNex logs through it at once.
-            LandeNex newProduct = CreateLandeNex(device, null);
+            // UpdateInfo reports a failed attempt through the worker before it retries.
+            LandeNex newProduct = CreateLandeNex(device, new BackgroundWorker { WorkerReportsProgress = true });
             if (newProduct != null)
                 CachedLandeNexs.Add(newProduct);
 
