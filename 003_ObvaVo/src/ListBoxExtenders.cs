@@ -15,6 +15,8 @@ namespace ObvaVo
         /// </summary>
 		public static readonly DependencyProperty AutoScrollToEndProperty = DependencyProperty.RegisterAttached("AutoScrollToEnd", typeof(bool), typeof(ListBoxExtenders), new UIPropertyMetadata(false, OnIsAutoscrollChanged));
 
+        private static readonly DependencyProperty AutoScrollHandlerProperty = DependencyProperty.RegisterAttached("AutoScrollHandler", typeof(NotifyCollectionChangedEventHandler), typeof(ListBoxExtenders), new UIPropertyMetadata(null));
+
         public static bool GetAutoScrollToEnd(DependencyObject obj)
         {
             return (bool)obj.GetValue(AutoScrollToEndProperty);
@@ -26,9 +28,9 @@ namespace ObvaVo
         }
 
         /// <summary>
-        /// The handler is built anew on each call, so removing it later never detaches the earlier
-        /// one. This needs a ListBox whose source raises collection changes, otherwise it throws on
-        /// null.
+        /// The handler is kept on the ListBox, so removing it later detaches the one that was
+        /// attached. This needs a ListBox whose source raises collection changes, otherwise it
+        /// throws on null.
         /// </summary>
         public static void OnIsAutoscrollChanged(DependencyObject s, DependencyPropertyChangedEventArgs e)
         {
@@ -47,9 +49,15 @@ namespace ObvaVo
                 }
             };
             if ((bool)e.NewValue)
+            {
                 dataSource.CollectionChanged += handler;
+                listBox.SetValue(AutoScrollHandlerProperty, handler);
+            }
             else
-                dataSource.CollectionChanged -= handler;
+            {
+                dataSource.CollectionChanged -= (NotifyCollectionChangedEventHandler)listBox.GetValue(AutoScrollHandlerProperty);
+                listBox.ClearValue(AutoScrollHandlerProperty);
+            }
         }
     }
 }
