@@ -19,24 +19,40 @@ namespace ObvaVo
         {
             MicroControllerCommand commandout = null;
 
-            // GetRegisterValue assigns only to its own copy of the parameter, so commandout stays
-            // null and the list receives nulls.
-            var MSBMSByte = GetRegisterValue(product, MSBMSB, ref log, commandout);
+            // ReadRegister hands back each executed read command through commandout, so the list
+            // receives the commands (null when no product is given).
+            var MSBMSByte = ReadRegister(product, MSBMSB, ref log, out commandout);
             if(commands != null)
                 commands.Add(commandout);
 
-            var MSBLSByte = GetRegisterValue(product, MSBLSB, ref log, commandout);
+            var MSBLSByte = ReadRegister(product, MSBLSB, ref log, out commandout);
             if (commands != null)
                 commands.Add(commandout);
 
-            var LSBMSByte = GetRegisterValue(product, LSBMSB, ref log, commandout);
+            var LSBMSByte = ReadRegister(product, LSBMSB, ref log, out commandout);
             if (commands != null)
                 commands.Add(commandout);
 
-            var LSBLSByte = GetRegisterValue(product, LSBLSB, ref log, commandout);
+            var LSBLSByte = ReadRegister(product, LSBLSB, ref log, out commandout);
             if (commands != null)
                 commands.Add(commandout);
             return ConversionHelper.BytesToInt32(new[] { MSBMSByte, MSBLSByte, LSBMSByte, LSBLSByte });
+        }
+
+        private static byte ReadRegister(LandeNex product, short address, ref String log, out MicroControllerCommand command)
+        {
+            command = null;
+            if (product == null)
+                return 0x00;
+
+            var byteRead = new MicroControllerReadCommand(product, address, 1);
+            byteRead.WaitOverride = 1000;
+            byteRead.Compile();
+            byteRead.Execute();
+            log = byteRead.TxtLog;
+
+            command = byteRead;
+            return byteRead.RegisterValue;
         }
 
         /// <summary>
