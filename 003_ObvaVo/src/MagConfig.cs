@@ -90,7 +90,7 @@ namespace ObvaVo
     {
       MultiRegisters = new List<MultiRegister>();
       Registers = new List<RegisterInfo>();
-
+      SubSections = new List<SubSection>();
     }
 
     [XmlIgnore]
