@@ -145,6 +145,7 @@ namespace ObvaVo
             }
 
             ICollection myCollection = (ICollection)settingsProvider.Data;
+            if (myCollection == null) { return new MagUiModule(mvm, null, EMagUIModule.MagUi, true, false); }
             MagUiModule root = null;
             // Only the first matching element becomes the root. Any other top-level Module
             // elements are ignored.
