@@ -232,8 +232,7 @@ namespace ObvaVo.Modules
                                 (s, arg) =>
                                 {
                                     ProgressStatus = 0;
-                                    // On error or an incomplete result, IsBusy stays true because
-                                    // these paths return before it is cleared.
+                                    IsBusy = false;
                                     if (arg.Error != null)
                                     {
                                         Mvm.Logger.Log = new LogEntry("USB", LogEntryStatus.Error, "An error occured: {0}", arg.Error.Message);
@@ -254,19 +253,18 @@ namespace ObvaVo.Modules
                                     // so the view is notified of the changes.
                                     if (product.VideoModule != null)
                                         OutputEdid = product.VideoModule.OutputEdid;
-                                    if (product.IsTitanFamily)
+                                    if (product.IsTitanFamily && product.TimingsInfo != null)
                                     {
                                         SiliconImageTimings = product.TimingsInfo.SiliconImageTimings;
                                         FPGATimings = product.TimingsInfo.FPGATimings;
                                         OutputPatternTimings = product.TimingsInfo.OutputPatternTimings;
                                     }
-                                    if (product.IsRubyFamily)
+                                    if (product.IsRubyFamily && product.TimingsInfo != null)
                                     {
                                         InputTimings = product.TimingsInfo.InputTimings;
                                         OutputTimings = product.TimingsInfo.OutputTimings;
                                         ReceivedOutputPatternTimings = product.TimingsInfo.ReceivedOutputPatternTimings;
                                     }
-                                    IsBusy = false;
                                     Mvm.Logger.Log = new LogEntry("USB", LogEntryStatus.Ok, "Timings info retrieved!");
                                 });
 
