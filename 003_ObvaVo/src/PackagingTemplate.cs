@@ -96,8 +96,7 @@ namespace ObvaVo
                 xmlPackageTemplatesSerializer = new XmlSerializer(typeof(PackagingTemplate));
             }
 
-            // Write failures are swallowed, so the caller gets no sign that the file was not
-            // saved.
+            // Write failures are passed on to the caller.
             try
             {
                 using (TextWriter writer = new StreamWriter(fileName))
@@ -107,6 +106,7 @@ namespace ObvaVo
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
