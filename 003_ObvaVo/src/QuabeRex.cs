@@ -33,7 +33,7 @@ namespace ObvaVo
 
         internal static byte SetSubByte(byte b, int offset, int count, byte value)
         {
-            return (byte)((b) | ((value) & (((1 << count) - 1) << offset)));
+            return (byte)((b & ~(((1 << count) - 1) << offset)) | ((value << offset) & (((1 << count) - 1) << offset)));
         }
 
 
