@@ -367,10 +367,11 @@ namespace ObvaVo.Scaler
                                 #region Compression
                                 // High compression transform
                                 highCompress = true;
-                                // When the last character is odd, the tail of 1 to 8 characters is
-                                // held back from the 8-to-1 packing. A length of 64 holds back 8
-                                // and packs 56; a length of 61 holds back 5 and packs 56.
-                                endStreamHasOne = (txtFilen[txtFilen.Count() - 1] & 1) == 1;
+                                // When the last character is odd, or the length is not a multiple
+                                // of 8, the tail of 1 to 8 characters is held back from the 8-to-1
+                                // packing. A length of 64 with an odd end holds back 8 and packs 56;
+                                // a length of 61 holds back 5 and packs 56.
+                                endStreamHasOne = (txtFilen[txtFilen.Count() - 1] & 1) == 1 || arrLength % 8 != 0;
                                 if (endStreamHasOne)
                                 {
                                     #region Statistics
@@ -386,9 +387,8 @@ namespace ObvaVo.Scaler
                                 }
 
 
-                                // After any trim, arrLength is a multiple of 8 only when the trim
-                                // was taken. If the last character is even and the length is not a
-                                // multiple of 8, i + 7 runs past the array.
+                                // After any trim, arrLength is a multiple of 8, so i + 7 stays
+                                // inside the array.
                                 for (int i = 0; i < arrLength; i += 8)
                                 {
                                     var byte8 = (byte)(txtFilen[i] - 0x30);
