@@ -614,14 +614,14 @@ namespace ObvaVo.Scripts
                         // to the count and direction attributes.
                         if (count == 1)
                         {
-                            count = (int)(Attributes[AttributeCount]); ;
+                            count = (int)(Attributes[AttributeCount]) / HardwareComponent.RegisterDataSize;
                             direction = (EDirection)(Attributes[AttributeDirection]);
                         }
                     }
                     else
                     {
                         baseAddress = (short)(int)variables[AddressVariableName];
-                        count = (int)(Attributes[AttributeCount]);
+                        count = (int)(Attributes[AttributeCount]) / HardwareComponent.RegisterDataSize;
                         direction = EDirection.Right;
                     }
                 }
@@ -630,7 +630,7 @@ namespace ObvaVo.Scripts
                     NormalizeAddress(0, Name, AddressVariableName, out baseAddress, out count, out direction);
                     if (count == 1)
                     {
-                        count = (int)(Attributes[AttributeCount]);
+                        count = (int)(Attributes[AttributeCount]) / HardwareComponent.RegisterDataSize;
                         direction = (EDirection)(Attributes[AttributeDirection]);
                     }
                 }
@@ -723,7 +723,10 @@ namespace ObvaVo.Scripts
                 return;
             }
 
-            Pack();
+            if (!Pack())
+            {
+                return;
+            }
 
             HidCommand packetCommand = new HidCommand(Product.Hid, DataOut.ToArray(), 0, WaitOverride);
             packetCommand.Compile();
@@ -739,11 +742,15 @@ namespace ObvaVo.Scripts
             Log = packetCommand.TxtLog;
             DataIn = new List<byte>(packetCommand.Input);
 
-            Unpack();
-
-            if (ValueVariableName.Count() > 0 && variables != null)
+            if (!Unpack())
             {
-                if (CommandId == ECommandId.Read)
+                LogAndReport(worker, EScriptStatus.CommandCompleted, EMessageOutput.Log, null, Log);
+                return;
+            }
+
+            if ((ValueVariableName.Count() > 0 && variables != null) || CommandId == ECommandId.Read)
+            {
+                if (CommandId == ECommandId.Read && ValueVariableName.Count() > 0 && variables != null)
                 {
                     // Read results of 1 to 4 bytes are stored as byte, short or int, honouring
                     // direction. Longer reads are not stored into the variable.
