@@ -270,9 +270,12 @@ namespace ObvaVo.Scripts
             this.DataIn.Clear();
             this.DataIn.AddRange(command.Input);
 
-            // Unpack's return value is ignored, so an address or error-byte failure is only
-            // visible in the log and Success still becomes true.
-            this.Unpack();
+            // An address or error-byte failure in Unpack is reported and leaves Success false.
+            if (this.Unpack() == false)
+            {
+                ReportProgress(this.progress++, "Unable to unpack the device reply");
+                return;
+            }
 
             string data;
 
