@@ -73,7 +73,7 @@ namespace ObvaVo.Scripts
     {
       if (OpenAtRun && _Port.Connected)
       {
-        _Port.Close();
+        Refresh();
         LogAndReport(worker, EScriptStatus.InProgress, EMessageOutput.Log, null, "Port '{0}' is now closed", _EndPoint.ToString());
       }
     }
@@ -160,8 +160,6 @@ namespace ObvaVo.Scripts
           _Port = null;
         }
       _Port = new TcpClient();
-      // These timeouts apply only to this client; Restart creates a new TcpClient without them, so
-      // they are lost after a restart.
       _Port.ReceiveTimeout = 1000; // Only 1 second is required to detect if the port is available or not
       _Port.SendTimeout = 1000; // Only 1 second is required to detect if the port is available or not
 
@@ -183,7 +181,10 @@ namespace ObvaVo.Scripts
     public void Open()
     {
       if(!_Port.Connected)
+      {
+        Refresh();
         _Port.Connect(_EndPoint);
+      }
     }
 
     /// <summary>
@@ -192,16 +193,15 @@ namespace ObvaVo.Scripts
     /// </summary>
     public void Restart()
     {
-      if (_Port.Connected)
-        _Port.Close();
-      _Port = new TcpClient();
+      Refresh();
       _Port.Connect(_EndPoint);
     }
 
     public void Close()
     {
+      // A closed TcpClient cannot connect again, so Refresh puts a new one in its place.
       if (_Port.Connected)
-        _Port.Close();
+        Refresh();
     }
 
     public int Available
