@@ -620,7 +620,7 @@ namespace ObvaVo.Scripts
                     }
                     else
                     {
-                        baseAddress = (short)(int)variables[AddressVariableName];
+                        baseAddress = (short)Convert.ToInt32(variables[AddressVariableName]);
                         count = (int)(Attributes[AttributeCount]) / HardwareComponent.RegisterDataSize;
                         direction = EDirection.Right;
                     }

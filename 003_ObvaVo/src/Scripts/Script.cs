@@ -61,10 +61,9 @@ namespace ObvaVo.Scripts
                 var ints = new List<int>();
                 foreach (var v in Variables.Values)
                 {
-                    // Unboxing with (int) works only for a boxed int; a boxed byte or short here
-                    // throws InvalidCastException.
+                    // Byte, short and int values are all converted to int.
                     if (v is byte || v is short || v is int)
-                        ints.Add((int) v);
+                        ints.Add(Convert.ToInt32(v));
                 }
                 return ints;
             }
@@ -807,12 +806,14 @@ namespace ObvaVo.Scripts
             // sleep keeps the loop from spinning while the queue is empty.
             while (!Worker.CancellationPending)
             {
-                if (Scripts.Count() > 0)
+                Script script = null;
+                lock (Scripts)
                 {
-                    // The queue is locked when enqueuing but read here without the lock.
-                    Script script = Scripts.Dequeue();
-                    script.Run();
+                    if (Scripts.Count() > 0)
+                        script = Scripts.Dequeue();
                 }
+                if (script != null)
+                    script.Run();
                 Thread.Sleep(10);
             }
         }
@@ -1051,10 +1052,10 @@ namespace ObvaVo.Scripts
                 try
                 {
 
-                    // Operators are tried in the order -, +, /, *, and the split is at the first
-                    // match only, so "a-b+c" splits on "-" into "a" and "b+c", and the right part
-                    // is evaluated further. Any expression with a dot, a bare comma or a doubled
-                    // operator skips arithmetic entirely.
+                    // Operators are tried in the order -, +, /, *, and the split is at the last
+                    // operator of the same rank, so "a-b+c" splits into "a-b" and "c", and both
+                    // parts are evaluated further. Any expression with a dot, a bare comma or a
+                    // doubled operator skips arithmetic entirely.
                     if (expression.Contains("-") && !expression.Contains(".") && !containsComma && !expression.Contains("--"))
                         return ProcessOperant(line, commandName, expression, format, "-");
                     if (expression.Contains("+") && !expression.Contains(".") && !containsComma && !expression.Contains("++"))
@@ -1165,7 +1166,14 @@ namespace ObvaVo.Scripts
             object rightexp = null;
             // With at most two parts a leading operator leaves one part, so "-5" becomes 0 - 5 and
             // "+5" becomes 0 + 5.
-            left = expression.Split(new[] {operant}, 2, StringSplitOptions.RemoveEmptyEntries);
+            var splitAt = expression.LastIndexOf(operant);
+            if (operant == "-" || operant == "/")
+            {
+                // "+" and "*" are tried later, so one of them may be the last of its rank.
+                splitAt = Math.Max(splitAt, expression.LastIndexOf(operant == "-" ? "+" : "*"));
+                operant = expression.Substring(splitAt, 1);
+            }
+            left = new[] { expression.Substring(0, splitAt), expression.Substring(splitAt + operant.Length) }.Where(s => s.Length > 0).ToArray();
             if (left.Count() == 1)
             {
                 value = 0;
@@ -1178,6 +1186,12 @@ namespace ObvaVo.Scripts
             }
             else
                 throw new ScriptException(string.Format("Unknown expression (can't divide left and right of operant {0} in expression {1})", operant, expression));
+
+            // A register read stores byte and short values; they count as ints here.
+            if (value is byte || value is short)
+                value = Convert.ToInt32(value);
+            if (rightexp is byte || rightexp is short)
+                rightexp = Convert.ToInt32(rightexp);
 
             // Only "+" accepts strings, and it concatenates them: "ab" + 1 gives "ab1". The other
             // operators require ints on both sides.
