@@ -257,6 +257,7 @@ namespace ObvaVo.Scripts
 
             /* Receive message */
             string inputStringReceivedSoFar = "";
+            string inputStringFormattedSoFar = "";
             bool endTokenFound = false;
             // Uses wall clock time, so a change to the system clock during the read shortens or
             // stretches the wait.
@@ -295,8 +296,13 @@ namespace ObvaVo.Scripts
                             byte[] bytes = null;
                             ConversionHelper.StringAsciiToBytesArray(inputStringReadAfterWrite, ref bytes);
                             inputStringReadAfterWriteFormatted = ConversionHelper.BytesArrayToString(bytes, 0, 0, " ");
+                            if (inputStringFormattedSoFar != "")
+                                inputStringFormattedSoFar += " ";
                         }
+                        else
+                            inputStringReadAfterWriteFormatted = inputStringReadAfterWrite;
 
+                        inputStringFormattedSoFar += inputStringReadAfterWriteFormatted;
                         inputStringReceivedSoFar += inputStringReadAfterWrite;
 
                         //Check if we found the end token:
@@ -312,10 +318,11 @@ namespace ObvaVo.Scripts
                 }
             }
 
+            // The reply is stored as read, as SerialRead does; formatIn only changes the log.
             InputString = inputStringReceivedSoFar;
 
             // Display debug info
-            InputStringFormatted = inputStringReceivedSoFar.Replace("\n", "<n>");
+            InputStringFormatted = inputStringFormattedSoFar.Replace("\n", "<n>");
             InputStringFormatted = InputStringFormatted.Replace("\r", "<r>");
             LogAndReport(worker, EScriptStatus.InProgress, EMessageOutput.Log, null, "Data read: '{0}'", InputStringFormatted);
 
