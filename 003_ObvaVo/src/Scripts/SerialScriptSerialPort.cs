@@ -254,6 +254,10 @@ namespace ObvaVo.Scripts
                 // A fresh SerialPort is built on every Refresh, so attribute changes made after
                 // parsing take effect at the next Init. The 1000 ms read and write timeouts are
                 // fixed here; WaitTime is not applied to the port.
+                if (_Port != null)
+                {
+                    _Port.Dispose();
+                }
                 _Port = new SerialPort(ComPort, Baud, Parity, DataBits, StopBits)
                 {
                     ReadTimeout = 1000,
