@@ -771,7 +771,7 @@ namespace ObvaVo.Switch
                     if (tcpClient.Available > 0)
                     {
                         byte[] buffer = new byte[tcpClient.Available];
-                        stream.Read(buffer, 0, tcpClient.Available);
+                        stream.Read(buffer, 0, buffer.Length);
                         
                         response += ConversionHelper.BytesArrayToStringAscii(buffer);
 
