@@ -92,6 +92,8 @@ namespace ObvaVo.Switch
                {
                    TcpClient = new TcpClient();
                }
+               TcpClient.ReceiveTimeout = 3000;
+               TcpClient.SendTimeout = 3000;
 
 
                TcpClient.Connect(RemoteIpEndPoint);
@@ -107,6 +109,8 @@ namespace ObvaVo.Switch
                TcpClient.Close();
            }
            TcpClient = new TcpClient();
+           TcpClient.ReceiveTimeout = 3000;
+           TcpClient.SendTimeout = 3000;
            TcpClient.Connect(RemoteIpEndPoint);
        }
 
