@@ -764,9 +764,9 @@ namespace ObvaVo.Switch
         {
             Rs232Connections = rs232ConnectionsInfo.MapOutputToInput;
 
-            if (this.DeviceInfo.TotalPortInstalled != this.Connections.Count())
+            if (this.DeviceInfo.TotalPortInstalled != this.Rs232Connections.Count())
             {
-                int lastPort = this.Connections.Last().Key;
+                int lastPort = this.Rs232Connections.Count() > 0 ? this.Rs232Connections.Last().Key : -1;
                 for (int currentPort = lastPort + 1; currentPort < this.DeviceInfo.TotalPortInstalled; currentPort++)
                     Rs232Connections.Add(currentPort, ERs232RoutingSource.None);
             }
