@@ -54,9 +54,9 @@ namespace ObvaVo.Switch
             
             manager.SendCommand(command);
 
-            // Waits a fixed 3000 ms whatever timeOut is; timeOut only sets CommandTimeOut on the
+            // Waits up to timeOut ms; timeOut also sets CommandTimeOut on the
             // command.
-            if (!infoObtained.WaitOne(3000))
+            if (!infoObtained.WaitOne(timeOut))
             {
                 command = default(CommandType);
                 return false;
