@@ -25,13 +25,13 @@ namespace ObvaVo.Switch
 
 
         /// <summary>
-        /// Simulation records the demo mode but always leaves Success false.
+        /// Simulation records the demo mode and reports success.
         /// </summary>
         public override void Simulate(VirtualSwitch matrix)
         {
             matrix.DemoMode = this.Mode;
 
-            this.Success = false;
+            this.Success = true;
         }
 
         /// <summary>
