@@ -84,8 +84,8 @@ namespace ObvaVo.Switch
 				case SwitchConfigAttributes.MacAddress:
 					MacAddress = (MacAddress) data;
 					// The six MAC octets are joined with colons in the order A to F.
-					OutputText += MacAddress.A + ":" + MacAddress.B + ":" + MacAddress.C + ":" + MacAddress.D + ":" +
-					              MacAddress.E + ":" + MacAddress.F;
+					OutputText += MacAddress.A.ToString("X2") + ":" + MacAddress.B.ToString("X2") + ":" + MacAddress.C.ToString("X2") + ":" + MacAddress.D.ToString("X2") + ":" +
+					              MacAddress.E.ToString("X2") + ":" + MacAddress.F.ToString("X2");
 					break;
 				case SwitchConfigAttributes.DhcpEnable:
 					DhcpEnable = (bool) data;
