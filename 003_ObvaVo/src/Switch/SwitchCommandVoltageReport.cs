@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace ObvaVo.Switch
@@ -77,13 +78,13 @@ namespace ObvaVo.Switch
             }
 
             // Order is fixed: 12 V, 5 V, 3.3 V, 2.5 V, 1.2 V, then the 3.3 V MGT rail. Parsing
-            // uses the current culture.
-            Voltage12 = double.Parse(inputs[0]);
-            Voltage5 = double.Parse(inputs[1]);
-            Voltage3p3 = double.Parse(inputs[2]);
-            Voltage2p5 = double.Parse(inputs[3]);
-            Voltage1p2 = double.Parse(inputs[4]);
-            Voltage3p3MGT = double.Parse(inputs[5]);
+            // uses the invariant culture.
+            Voltage12 = double.Parse(inputs[0], CultureInfo.InvariantCulture);
+            Voltage5 = double.Parse(inputs[1], CultureInfo.InvariantCulture);
+            Voltage3p3 = double.Parse(inputs[2], CultureInfo.InvariantCulture);
+            Voltage2p5 = double.Parse(inputs[3], CultureInfo.InvariantCulture);
+            Voltage1p2 = double.Parse(inputs[4], CultureInfo.InvariantCulture);
+            Voltage3p3MGT = double.Parse(inputs[5], CultureInfo.InvariantCulture);
 
             // Green needs every rail inside its tight band, for example 12 V within 1 V and 1.2 V
             // within 0.25 V; 11.5 V is green.
