@@ -180,7 +180,10 @@ namespace ObvaVo.Switch //created for TesterGUI
                                              if (PendingCommandQueue.Count() > 0)
                                              {
                                                  SwitchCommand curCommand = null;
-                                                 curCommand = PendingCommandQueue.Dequeue();
+                                                 lock (PendingCommandQueue)
+                                                 {
+                                                     curCommand = PendingCommandQueue.Dequeue();
+                                                 }
                                                  if (curCommand != null)
                                                  {
                                                      curCommand.TimeReceived = DateTime.Now;
@@ -203,7 +206,10 @@ namespace ObvaVo.Switch //created for TesterGUI
                                                  SwitchCommand curCommand = null;
                                                  try
                                                  {
-                                                     curCommand = PendingCommandQueue.Dequeue();
+                                                     lock (PendingCommandQueue)
+                                                     {
+                                                         curCommand = PendingCommandQueue.Dequeue();
+                                                     }
                                                      GenericUsbComm gUc = Connection as GenericUsbComm;
                                                      string out1 = Msm.SendSwitchReport(gUc.Product, curCommand.OutputText, false, 5000);
                                                      // The USB reply has its line feeds removed, so it
@@ -781,7 +787,7 @@ namespace ObvaVo.Switch //created for TesterGUI
             {
                 if (CommError != null)
                 {
-                    CommError(cmd, new SwitchException(String.Format("{0} not responding: Ignoring command.", this.Connection.ToString())));
+                    CommError(cmd, new SwitchException(String.Format("{0} not responding: Ignoring command.", this.Connection)));
                 }
                 return false;
             }
@@ -808,13 +814,13 @@ namespace ObvaVo.Switch //created for TesterGUI
 
         public void SendCommands(SwitchCommand[] commands, AllCommandsSendDelegate allCommandSendCallback)
         {
-            // Reads Connection.ToString() before the null check below, so a batch sent with
-            // commands refused and no connection throws instead of returning.
+            // Formats the connection before the null check below; a missing connection is
+            // formatted as an empty string.
             if (!this.AcceptCommands)
             {
                 if (CommError != null)
                 {
-                    CommError(null, new SwitchException(String.Format("{0} not responding: Ignoring command.", this.Connection.ToString())));
+                    CommError(null, new SwitchException(String.Format("{0} not responding: Ignoring command.", this.Connection)));
                 }
                 return;
             }
