@@ -74,9 +74,9 @@ namespace ObvaVo.Switch
                     data.PortNumber = port;
 
                 ESFPType type;
-                if (!Enum.TryParse<ESFPType>(prms[2], out type))
+                if (!Enum.TryParse<ESFPType>(prms[1], out type))
                 {
-                    Exception = new SwitchCommandException(CommandDescription, String.Format("Invalid SFP Type: {0}",prms[2]), OutputText, InputText);
+                    Exception = new SwitchCommandException(CommandDescription, String.Format("Invalid SFP Type: {0}",prms[1]), OutputText, InputText);
                     return;
                 }
                 else
