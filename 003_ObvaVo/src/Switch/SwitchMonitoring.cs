@@ -155,7 +155,7 @@ namespace ObvaVo.Switch {
 				// The due time and period are both set to the delay for the status, e.g. Yellow
 				// waits Temperature_YellowDelay and then repeats at that delay. Any status other
 				// than Green, Yellow or Red keeps the current schedule.
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						SystemTemperatureMonitoring.Change(Temperature_GreenDelay, Temperature_GreenDelay);
 						break;
@@ -183,7 +183,7 @@ namespace ObvaVo.Switch {
 			var report = new SwitchCommandVoltageReport();
 			report.CommandCompleted += () => {
 				Voltage_History.Add(report.HistoryEntry);
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						SystemVoltageMonitoring.Change(Voltage_GreenDelay, Voltage_GreenDelay);
 						break;
@@ -207,7 +207,7 @@ namespace ObvaVo.Switch {
 			var report = new SwitchCommandPowerSupplyReport();
 			report.CommandCompleted += () => {
 				PowerSupply_History.Add(report.HistoryEntry);
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						PowerSupplyMonitoring.Change(PowerSupply_GreenDelay, PowerSupply_GreenDelay);
 						break;
@@ -231,7 +231,7 @@ namespace ObvaVo.Switch {
 			var report = new SwitchCommandFanReport();
 			report.CommandCompleted += () => {
 				Fan_History.Add(report.HistoryEntry);
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						FanMonitoring.Change(Fan_GreenDelay, Fan_GreenDelay);
 						break;
@@ -255,7 +255,7 @@ namespace ObvaVo.Switch {
 			var report = new SwitchCommandAirFilterReport();
 			report.CommandCompleted += () => {
 				AirFilter_History.Add(report.HistoryEntry);
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						AirFilterMonitoring.Change(AirFilter_GreenDelay, AirFilter_GreenDelay);
 						break;
@@ -279,7 +279,7 @@ namespace ObvaVo.Switch {
 			var report = new SwitchCommandAlarmReport();
 			report.CommandCompleted += () => {
 				Alarm_History.Add(report.HistoryEntry);
-				switch (report.Status) {
+				if (MonitoringStarted) switch (report.Status) {
 					case EMonitoringStatus.Green:
 						AlarmMonitoring.Change(Alarm_GreenDelay, Alarm_GreenDelay);
 						break;
