@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace ObvaVo.Switch
 {
@@ -137,7 +138,7 @@ namespace ObvaVo.Switch
             switch (lines[0])
             {
                 case "%DG0":
-                    return "+12.10,+5.11,+3.29.+2.51,+1.20,+3.30" + "\r" + "OK>\r";
+                    return "+12.10,+5.11,+3.29,+2.51,+1.20,+3.30" + "\r" + "OK>\r";
                 case "%DG1":
                     return "1,0,1,0" + "\r" + "OK>\r";
                 case "%DG2":
@@ -256,9 +257,13 @@ namespace ObvaVo.Switch
                         // Any command containing %PC is accepted without looking at its arguments.
                         if (lines[0].Contains("%PC")) return "OK>\r";
                         // The lookup uses the whole raw input, CR included. The keys with {0}
-                        // placeholders only match if that text is sent literally.
+                        // placeholders match any value in the place of each placeholder.
                         if (Simulator.ContainsKey(output))
                             return Simulator[output];
+                        var template = Simulator.Keys.FirstOrDefault(k => k.Contains("{") &&
+                            Regex.IsMatch(output, "^" + Regex.Replace(Regex.Escape(k), @"\\\{\d+}", @"[^,\r]+") + "$"));
+                        if (template != null)
+                            return Simulator[template];
                         // Unknown commands are kept so that %RE can report them.
                         LastErrorCommand = output;
                         return "ER01>\r";
