@@ -106,6 +106,8 @@ namespace ObvaVo.Switch.ViewModel
                             // The command parameter must be a PortViewModel or null; any other
                             // type throws InvalidCastException.
                             PortViewModel portFrom = (PortViewModel)param;
+                            if (portFrom == null)
+                                return;
                             Msvm.SetConnection(portFrom?? null, PortTo);
                             PortFrom = portFrom;
 
