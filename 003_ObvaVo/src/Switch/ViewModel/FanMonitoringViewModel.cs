@@ -22,7 +22,7 @@ namespace ObvaVo.Switch.ViewModel
             Fans = new System.Collections.ObjectModel.ObservableCollection<SwitchFanViewModel>();
             SwitchMonitoring monitoring = Svm.Product.PrimaryMonitoring;
             // The handler writes to Fans[0] through Fans[3], so it relies on Sync having created
-            // at least four fans; every frame-size branch with fewer fans would throw here.
+            // at least four fans.
             monitoring.FanUpdate += new SwitchMonitoring.FanReportDelegate((SwitchCommandFanReport fanInfo) =>
             {
                 // Skips reports that arrive before Sync has filled the list.
@@ -82,6 +82,12 @@ namespace ObvaVo.Switch.ViewModel
                     for (int i = 0; i < (int)Svm.Product.DeviceInfo.FrameSize / 40; i++)
                     {
                         Fans.Add(new SwitchFanViewModel(this, i.ToString(), 5000, 8000));
+                    }
+                    // Placeholders keep at least four entries, which the report handler indexes
+                    // unconditionally.
+                    while (Fans.Count < 4)
+                    {
+                        Fans.Add(new SwitchFanViewModel(this, "<not supported>", 5000, 8000));
                     }
                     break;
             }
