@@ -235,10 +235,10 @@ namespace ObvaVo.Switch.ViewModel
                     takeCommand = new RelayCommand(param =>
                     {
                         bool connectionSucceeded = true;
-                        // Change(-1, -1) halts the periodic connection refresh, so polling does
+                        // StopConnectionRefresh halts the pending connection refresh, so polling does
                         // not run while connections are changed. Nothing in this handler restarts
                         // it.
-                        Msvm.RefreshConnections.Change(-1, -1);
+                        Msvm.StopConnectionRefresh();
 
                         // Reads the destination marks again right before acting, so the Take uses
                         // the current user selection.

@@ -17,10 +17,13 @@ namespace ObvaVo.Switch.ViewModel
 {
     public class MultiSwitchViewModel : BasicViewModel
     {
-        public Timer RefreshConnections;
+        /// <summary>
+        /// One layout refresh timer per registered switch, and the switches with a pending refresh.
+        /// </summary>
+        private readonly Dictionary<SwitchViewModel, Timer> SwitchRefreshTimers = new Dictionary<SwitchViewModel, Timer>();
+        private readonly HashSet<SwitchViewModel> SwitchRefreshRequested = new HashSet<SwitchViewModel>();
 
         #region Properties
-        private bool ConnectionRefreshRequested { get; set; }
         public ValvalinViewModel Mvm { get; set; }
 
         public SwitchTabsViewModel Tabs { get; protected set; }
@@ -447,6 +450,8 @@ namespace ObvaVo.Switch.ViewModel
                         worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                             (object s, RunWorkerCompletedEventArgs arg) =>
                             {
+                                IsBusy = false;
+                                Progress = 0;
                                 if (arg.Error != null)
                                 {
                                     Logger.SetMessage("An error occurred", iconType: EIconType.IconError, logDetails: arg.Error.Message);
@@ -463,9 +468,8 @@ namespace ObvaVo.Switch.ViewModel
                                     try{
                                         ConnectionToSwitchVM.Sync();
                                         Logger.SetMessage("Multi-switch engine initialized.", iconType: EIconType.IconOk);
-                                        // Sync ends by starting the ActivateNewSwitches worker, so
-                                        // IsBusy is set to false below while that second phase may
-                                        // already have set it to true. The two can overlap.
+                                        // Sync ends by starting the ActivateNewSwitches worker,
+                                        // which sets IsBusy again until that second phase ends.
                                         Sync();
                                     }
                                     catch (Exception ex) {
@@ -473,8 +477,6 @@ namespace ObvaVo.Switch.ViewModel
                                     }
                                 }
 
-                                IsBusy = false;
-                                Progress = 0;
                             }
                         );
 
@@ -839,7 +841,7 @@ namespace ObvaVo.Switch.ViewModel
                         command.InputTextShort,
                         command.Exception == null ? "(none)" : command.Exception.Message,
                         Environment.NewLine,
-                        svm.Product.PrimaryManager.Connection.ToString()
+                        svm.Product.PrimaryManager.Connection == null ? "connection lost" : svm.Product.PrimaryManager.Connection.ToString()
                     );
                     NotifyPropertyChanged("Log");
                 }
@@ -856,7 +858,7 @@ namespace ObvaVo.Switch.ViewModel
                         e.Message,
                         command.Exception == null ? "" : command.Exception.Message,
                         Environment.NewLine,
-                        svm.Product.PrimaryManager.Connection.ToString()
+                        svm.Product.PrimaryManager.Connection == null ? "connection lost" : svm.Product.PrimaryManager.Connection.ToString()
                     );
                     NotifyPropertyChanged("Log");
                 }
@@ -871,7 +873,7 @@ namespace ObvaVo.Switch.ViewModel
                         command.OutputTextShort,
                         command.InputTextShort,
                         Environment.NewLine,
-                        svm.Product.PrimaryManager.Connection.ToString()
+                        svm.Product.PrimaryManager.Connection == null ? "connection lost" : svm.Product.PrimaryManager.Connection.ToString()
                     );
                     NotifyPropertyChanged("Log");
                 }
@@ -885,7 +887,7 @@ namespace ObvaVo.Switch.ViewModel
                         svm.Product.DeviceInfo != null ? svm.SwitchInfoVM.SerialNumber : "(not yet found)",
                         commandStr,
                         Environment.NewLine,
-                        svm.Product.PrimaryManager.Connection.ToString()
+                        svm.Product.PrimaryManager.Connection == null ? "connection lost" : svm.Product.PrimaryManager.Connection.ToString()
                     );
                     NotifyPropertyChanged("Log");
                 }
@@ -902,7 +904,7 @@ namespace ObvaVo.Switch.ViewModel
                             command.OutputTextShort,
                             command.InputTextShort,
                             Environment.NewLine,
-                            svm.Product.PrimaryManager.Connection.ToString()
+                            svm.Product.PrimaryManager.Connection == null ? "connection lost" : svm.Product.PrimaryManager.Connection.ToString()
                         );
                         NotifyPropertyChanged("Log");
                     }
@@ -967,17 +969,15 @@ namespace ObvaVo.Switch.ViewModel
                 }
             });
 
-            // One timer is shared by the whole view model, yet each registered switch builds a new
-            // one and overwrites this field. Only the timer from the last registration can fire,
-            // and its callback refreshes only the switch that registration captured.
-            RefreshConnections = new Timer((object arg) => {
+            // Each registered switch gets its own timer, kept per switch.
+            Timer refreshTimer = null;
+            refreshTimer = new Timer((object arg) => {
                 // The timer is disarmed first, so the refresh runs once per request, and a Change
                 // call from a new layout event during the refresh re-arms it.
-                RefreshConnections.Change(Timeout.Infinite, Timeout.Infinite);
-                // The flag is cleared before the refresh so that a layout event arriving while the
+                refreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                // The request is cleared before the refresh so that a layout event arriving while the
                 // refresh runs sets it again and causes one more pass.
-                if (ConnectionRefreshRequested) {
-                    ConnectionRefreshRequested = false;
+                if (TakeRefreshRequest(svm)) {
                     Logger.Log = String.Format("Refreshing connections") + Environment.NewLine;
                     NotifyPropertyChanged("Log");
                     svm.RefreshConnections.Execute(null);
@@ -1002,7 +1002,25 @@ namespace ObvaVo.Switch.ViewModel
                     
                 }
             }, null, Timeout.Infinite, Timeout.Infinite);
+            lock (SwitchRefreshTimers)
+            {
+                SwitchRefreshTimers[svm] = refreshTimer;
+            }
         } // end RegisterSwitchEvents()
+
+        /// <summary>
+        /// Halts every pending layout refresh; the next layout event of a switch arms its timer again.
+        /// </summary>
+        public void StopConnectionRefresh()
+        {
+            lock (SwitchRefreshTimers)
+            {
+                foreach (Timer timer in SwitchRefreshTimers.Values)
+                {
+                    timer.Change(Timeout.Infinite, Timeout.Infinite);
+                }
+            }
+        }
 
         /// <summary>
         /// Handles events that were not in response to a specific command.
@@ -1021,8 +1039,15 @@ namespace ObvaVo.Switch.ViewModel
                 // The switch needs time to settle after a layout change, so the refresh runs 3 s
                 // later instead of at once. Each new layout event resets this one-shot timer, so a
                 // burst of events results in a single refresh 3 s after the last one.
-                RefreshConnections.Change(3000, Timeout.Infinite); // delay updating connections for a bit, the fw needs a bit of time to stabilize
-                ConnectionRefreshRequested = true;
+                lock (SwitchRefreshTimers)
+                {
+                    Timer timer;
+                    if (SwitchRefreshTimers.TryGetValue(svm, out timer))
+                    {
+                        timer.Change(3000, Timeout.Infinite); // delay updating connections for a bit, the fw needs a bit of time to stabilize
+                        SwitchRefreshRequested.Add(svm);
+                    }
+                }
             }
             else if (command is ShutDownCommand)
             {
@@ -1031,6 +1056,14 @@ namespace ObvaVo.Switch.ViewModel
                 Process.Start("Shutdown", "-s -f -t 1");
             }
         } // end HandleUnexpectedCommand()
+
+        private bool TakeRefreshRequest(SwitchViewModel svm)
+        {
+            lock (SwitchRefreshTimers)
+            {
+                return SwitchRefreshRequested.Remove(svm);
+            }
+        }
 
         private void UpdateConnections(SwitchViewModel svm)
         {
