@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using System.Threading;
+using System.Windows.Threading;
 using System.ComponentModel;
 
 using ObvaVo.UI;
@@ -378,8 +379,9 @@ namespace ObvaVo.Switch.ViewModel
                                 {
                                     // Port numbers are 1-based with eight ports per card: port 11
                                     // maps to row 1, column 2. A destination beyond the built grid
-                                    // throws here, unlike the row check used in RefreshPreset.
-                                    IoCards[(conDest.Port - 1) / 8].Ports[(conDest.Port - 1) % 8].IsConnectedToSelectedSource = true;
+                                    // is skipped, as in RefreshPreset.
+                                    if ((conDest.Port - 1) / 8 < IoCards.Count())
+                                        IoCards[(conDest.Port - 1) / 8].Ports[(conDest.Port - 1) % 8].IsConnectedToSelectedSource = true;
                                 });
                             }
                         });
@@ -415,12 +417,15 @@ namespace ObvaVo.Switch.ViewModel
                     ?? (_RefreshPreset = new RelayCommand(
                     param =>
                     {
-                        // This loop blocks the calling thread, normally the UI thread, polling
-                        // every 100 ms until another operation clears IsBusy.
-                        while (Psvm.IsBusy) //we need to wait for a potential "SaveAll" that must be swiftly executed before a refresh of the preset...
+                        // While another operation holds IsBusy, the refresh is retried every 100 ms
+                        // by a timer on the UI dispatcher, leaving the calling thread free.
+                        if (Psvm.IsBusy) //we need to wait for a potential "SaveAll" that must be swiftly executed before a refresh of the preset...
                         {
                             Msvm.Logger.SetMessage("Waiting for command to finish...", EIconType.IconRefresh, "");
-                            Thread.Sleep(100);
+                            DispatcherTimer retry = new DispatcherTimer(DispatcherPriority.Normal, System.Windows.Application.Current.Dispatcher) { Interval = TimeSpan.FromMilliseconds(100) };
+                            retry.Tick += (ts, targ) => { retry.Stop(); RefreshPreset.Execute(param); };
+                            retry.Start();
+                            return;
                         }
 
                         BackgroundWorker worker = new BackgroundWorker();
@@ -485,8 +490,8 @@ namespace ObvaVo.Switch.ViewModel
                                     //now let's update both views
                                     foreach (PresetConnection source in Data.Connections)
                                     {
-                                        // Sources outside the built rows are skipped, but their
-                                        // destinations are not range checked.
+                                        // Sources and destinations outside the built rows
+                                        // are skipped.
                                         int piL = (int)(source.Port - 1) / 8; //port index list (row)
 
                                         if (piL < IoCards.Count())
@@ -496,8 +501,11 @@ namespace ObvaVo.Switch.ViewModel
 
                                             foreach (PresetDestination dest in source.Destinations)
                                             {
-                                                PortPresetInfoViewModel pvidest = IoCards[(dest.Port - 1) / 8].Ports[(dest.Port - 1) % 8];
-                                                pvidest.IsActiveAsDestination = true;
+                                                if ((dest.Port - 1) / 8 < IoCards.Count())
+                                                {
+                                                    PortPresetInfoViewModel pvidest = IoCards[(dest.Port - 1) / 8].Ports[(dest.Port - 1) % 8];
+                                                    pvidest.IsActiveAsDestination = true;
+                                                }
                                             }
                                         }
                                     }
