@@ -116,7 +116,7 @@ namespace ObvaVo.Switch.ViewModel
             Msvm = msvm;
 
             // PortRs232Status changes re-read the ticked ports; a product change rebuilds the zone
-            // view.
+            // view and the current destinations.
             Msvm.PropertyChanged += (s, arg) =>
             {
                 if (arg.PropertyName == "PortRs232Status")
@@ -126,6 +126,7 @@ namespace ObvaVo.Switch.ViewModel
                 else if (arg.PropertyName == "SelectedSwitchProduct")
                 {
                     RefreshZones.Execute(null);
+                    RefreshDestinations();
                 }
             };
 
