@@ -393,14 +393,21 @@ namespace ObvaVo.Switch.ViewModel
                     }
                 }
                 if (!confirmed) { return; }
+                bool previous = Settings.IsDhcpEnabled;
                 // Settings is updated before ToggleDhcp runs, because ToggleDhcp reads
                 // IsDhcpEnabled back from Settings.
                 Settings.IsDhcpEnabled = value;
                 try
                 {
                     // ToggleDhcp asks for its own OK/Cancel. If the user cancels there, Settings
-                    // already holds the new value and the code below still runs.
+                    // gets its old value back and the code below does not run.
                     this.ToggleDhcp.Execute(null);
+                    if (_DhcpToggleCancelled)
+                    {
+                        Settings.IsDhcpEnabled = previous;
+                        this.NotifyPropertyChanged("IsDhcpEnabled");
+                        return;
+                    }
                 }
                 catch (Exception exc)
                 {
@@ -639,6 +646,7 @@ namespace ObvaVo.Switch.ViewModel
         }
         private RelayCommand _RefreshDhcp;
         private RelayCommand _ToggleDhcp;
+        private bool _DhcpToggleCancelled;
         /// <summary>
         /// Rereads the settings in the background. Over Svm only the DHCP data is fetched.
         /// </summary>
@@ -927,6 +935,7 @@ namespace ObvaVo.Switch.ViewModel
                     param =>
                     {
                         this.IsIdle = false;
+                        _DhcpToggleCancelled = false;
                         try
                         {
                             // USB sends the full IP block (address, mask, gateway, DHCP flag, both
@@ -935,6 +944,7 @@ namespace ObvaVo.Switch.ViewModel
                             if (this.UsbProduct != null)
                             {
                                 MessageBoxResult mbr = MessageBox.Show("Changing those settings will break any current Ethernet connections to the switch. Press OK to continue.", "Valvalin Control", MessageBoxButton.OKCancel);
+                                _DhcpToggleCancelled = (mbr != MessageBoxResult.OK);
                                 System.Diagnostics.Debug.WriteLine(mbr.ToString());
                                 if (mbr == MessageBoxResult.OK)
                                 {
@@ -958,6 +968,7 @@ namespace ObvaVo.Switch.ViewModel
                             {
 
                                 MessageBoxResult mbr = MessageBox.Show("Changing those settings will break any current Ethernet connections to the switch. Press OK to continue.", "Valvalin Control", MessageBoxButton.OKCancel);
+                                _DhcpToggleCancelled = (mbr != MessageBoxResult.OK);
                                 if (mbr == MessageBoxResult.OK)
                                 {
                                     this.Svm.Product.PrimaryManager.SendCommands(
@@ -1238,7 +1249,7 @@ namespace ObvaVo.Switch.ViewModel
                 if (arg.Error != null)
                 {
                     //refresh error!
-                    this.Svm.Msvm.Logger.SetMessage("An error occurred while enabling DHCP", ObvaVo.UI.EIconType.IconError, arg.Error.Message);
+                    this.Mvm.Msvm.Logger.SetMessage("An error occurred while enabling DHCP", ObvaVo.UI.EIconType.IconError, arg.Error.Message);
                     IsIdle = true;
                     return;
                 }
@@ -1316,6 +1327,7 @@ namespace ObvaVo.Switch.ViewModel
                         if (mbr == MessageBoxResult.OK)
                         {
                             this.IsIdle = false;
+                            LandeNex resetProduct = UsbProduct;
                             BackgroundWorker worker = new BackgroundWorker();
                             worker.WorkerReportsProgress = true;
                             worker.DoWork += (s, arg) =>
@@ -1323,7 +1335,7 @@ namespace ObvaVo.Switch.ViewModel
                                     // The settings reset and the FPGA reset both run on the worker
                                     // thread, in that order, so the FPGA restarts on the cleared
                                     // settings.
-                                    SwitchResetSettingsCommand resetSw = new SwitchResetSettingsCommand(UsbProduct);
+                                    SwitchResetSettingsCommand resetSw = new SwitchResetSettingsCommand(resetProduct);
                                     resetSw.Compile();
                                     resetSw.Execute();
                                     // Progress 25 carries the reset log entry to
@@ -1333,7 +1345,7 @@ namespace ObvaVo.Switch.ViewModel
 
                                     // The FPGA reset is local, uses index 0 and is given the
                                     // worker so it can report progress.
-                                    ActionCommandResetFPGA actionFpgaReset = new ActionCommandResetFPGA(Mvm, new Actor(UsbProduct), EDestination.Local, 0, worker, false);
+                                    ActionCommandResetFPGA actionFpgaReset = new ActionCommandResetFPGA(Mvm, new Actor(resetProduct), EDestination.Local, 0, worker, false);
                                     actionFpgaReset.Run();
                                 };
                             worker.ProgressChanged += Mvm.DefaultProgressChanged;
@@ -1341,9 +1353,9 @@ namespace ObvaVo.Switch.ViewModel
                             {
                                 if (arg.Error != null)
                                 {
-                                    // UsbProduct is read here, after the worker ends. If the
-                                    // selection changed meanwhile, it can be null.
-                                    Mvm.Logger.Log = new LogEntry("Switch Settings", LogEntryStatus.Error, "Unable to reset {0} to manufacturer settings ({1}).", UsbProduct.Description, arg.Error.Message);
+                                    // The product captured at start is used, since UsbProduct
+                                    // can be null if the selection changed meanwhile.
+                                    Mvm.Logger.Log = new LogEntry("Switch Settings", LogEntryStatus.Error, "Unable to reset {0} to manufacturer settings ({1}).", resetProduct.Description, arg.Error.Message);
                                 }
                                 else
                                 {
