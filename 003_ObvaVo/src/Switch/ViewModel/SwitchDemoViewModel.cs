@@ -101,11 +101,11 @@ namespace ObvaVo.Switch.ViewModel
                   param =>
                   {
                      // Every demo entry, this one included, is assigned in the same pass, so the
-                     // clicked entry ends up with IsActive set to false and all the others with
-                     // true.
+                     // clicked entry ends up with IsActive set to true and all the others with
+                     // false.
                      foreach (var preset in Psvm.DemoPresets)
                      {
-                        IsActive = preset != this;
+                        preset.IsActive = preset == this;
                      }
 
                      // make and send demo command
