@@ -272,9 +272,8 @@ namespace ObvaVo.Switch.ViewModel
                     string dateString = tokens[0] + '/' + tokens[1] + '/' + tokens[2] + " 12:00:00.0";
                     if (System.DateTime.TryParse(dateString, enUS, styles, out dateTime))
                     {
-                        // The age in days is multiplied by 7 before it is compared with
-                        // LogFileLifeTime.
-                        if ((System.DateTime.Now - dateTime).TotalDays * 7 > LogFileLifeTime)
+                        // LogFileLifeTime counts weeks, as in LoggerUtil.CheckLogFileLifeTime.
+                        if ((System.DateTime.Now - dateTime).TotalDays > LogFileLifeTime * 7)
                         {
                             files2Delete.Add(filePath);
                         }
