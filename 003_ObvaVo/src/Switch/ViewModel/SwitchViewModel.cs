@@ -245,8 +245,9 @@ namespace ObvaVo.Switch.ViewModel
 
             // Sync IO Cards
             IoCardDict.Clear();
-            // IoCardDict is cleared, but the IoCards collection is not, so calling Synch again
-            // appends duplicate card view models.
+            IoCards.Clear();
+            // IoCardDict and the IoCards collection are both cleared, so calling Synch again
+            // rebuilds the card view models.
             foreach (LorroRelIoCard mio in Product.IoCards)
             {
                 var iocardvm = new IoCardViewModel(this, mio);
@@ -469,12 +470,15 @@ namespace ObvaVo.Switch.ViewModel
                 }
 
                 // A SwitchConnection object is reused across syncs per output id, so bindings hold
-                // the same instance. Because of that, an existing entry keeps the input port it
-                // had when first created, and the new input port computed above is not written
-                // into it.
+                // the same instance. Because of that, an existing entry is kept and the new
+                // input port computed above is written into it.
                 if (!ConnectionsDict.ContainsKey(outputId))
                 {
                     ConnectionsDict[outputId] = new SwitchConnection(this, inputPort, outputPort, inputId != 0);
+                }
+                else
+                {
+                    ConnectionsDict[outputId].InputPort = inputPort;
                 }
                 Connections.Add(ConnectionsDict[outputId]);
             }
@@ -493,11 +497,14 @@ namespace ObvaVo.Switch.ViewModel
                 outputPort.IsRs232ConnectedAsDestination = source != ERs232RoutingSource.None;
 
                 // RS-232 connection objects are kept per output id, just like crosspoint
-                // connections. A reused entry keeps its original source here, and
-                // RefreshRs232Connections updates it.
+                // connections. A reused entry gets the new source written into it.
                 if (!Rs232ConnectionsDict.ContainsKey(outputId))
                 {
                     Rs232ConnectionsDict[outputId] = new SwitchRs232Connection(this, source, outputPort);
+                }
+                else
+                {
+                    Rs232ConnectionsDict[outputId].Rs232Source = source;
                 }
                 Rs232Connections.Add(Rs232ConnectionsDict[outputId]);
             }
