@@ -323,8 +323,8 @@ namespace ObvaVo.Switch.ViewModel
         }
 
         /// <summary>
-        /// Replaces Ports with a new collection instead of clearing it, and raises no change
-        /// notification, so bindings to the old collection keep showing it. Membership is by zone
+        /// Replaces Ports with a new collection and raises a change notification for it, so
+        /// bindings pick up the new collection. Membership is by zone
         /// name: in dual switching a port's duplex zone is used, otherwise the TX zone for source
         /// zones and the RX zone for the rest.
         /// </summary>
@@ -346,6 +346,7 @@ namespace ObvaVo.Switch.ViewModel
                 else if (p.ZoneSimplexRX != null && p.ZoneSimplexRX.Name == Name)
                     Ports.Add(p);
             }
+            NotifyPropertyChanged("Ports");
         }
         public void SynchToDatabase()
         {
