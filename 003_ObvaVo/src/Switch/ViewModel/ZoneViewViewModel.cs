@@ -372,10 +372,11 @@ namespace ObvaVo.Switch.ViewModel
         {
 
           PortViewModel port = (PortViewModel)param;
+          if (port == null) return;
 
-          // At most one side is disconnected: when the port is connected as a source, its
-          // destination role is left alone.
-          if (port.IsConnectedAsSource) // ~~ in a Sources -> Destinations zone set
+          // At most one side is disconnected: outside a Destinations zone, when the port is
+          // connected as a source, its destination role is left alone.
+          if (port.IsConnectedAsSource && SelectedZone.ZoneType != EZoneType.Destinations) // ~~ in a Sources -> Destinations zone set
           {
             Svm.Msvm.SetConnection(port, null);
           }
