@@ -444,11 +444,11 @@ namespace ObvaVo.SydaLix.ViewModel
 				return _ApplyLogFilter ?? (_ApplyLogFilter = new RelayCommand(param =>
 				{
 					// Rebuilds the pending queue from the full history under the new filter; the
-					// visible list is only replaced at the next flush, which appends to what is
-					// already shown unless a limit is exceeded.
+					// visible list is emptied now and refilled at the next flush.
 					lock (FilteredLogCache)
 					{
 						FilteredLogCache.Clear();
+						FilteredLog.Clear();
 						foreach (LogEntry item in LogUtil.History)
 						{
 							if (IsFilterOk(item))
