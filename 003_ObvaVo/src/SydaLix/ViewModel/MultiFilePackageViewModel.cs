@@ -129,8 +129,8 @@ namespace ObvaVo.SydaLix.ViewModel
 
                                         bool fileCopyComplete = false;
                                         // Retries until the copy succeeds or the user presses
-                                        // Cancel; on Cancel the file is left out of the package
-                                        // and packaging still goes on with the rest.
+                                        // Cancel; on Cancel packaging is aborted and no package
+                                        // is created.
                                         while (!fileCopyComplete)
                                         {
                                             try
@@ -147,7 +147,7 @@ namespace ObvaVo.SydaLix.ViewModel
                                                 MessageBoxResult result = MessageBox.Show("Unable to copy file to destination: (" + ex.Message + ")." + Environment.NewLine + "Press OK to retry or Cancel to abort.", "MagUI", MessageBoxButton.OKCancel);
                                                 if (result == MessageBoxResult.Cancel)
                                                 {
-                                                    break;
+                                                    return;
                                                 }
                                             }
                                         }
