@@ -249,6 +249,11 @@ namespace ObvaVo.UI
             {
                 outputFile += ".txt";
             }
+            // The section files and the Open buttons replace ".txt" in lower case.
+            else if (outputFile.EndsWith(".txt", StringComparison.InvariantCultureIgnoreCase))
+            {
+                outputFile = outputFile.Substring(0, outputFile.Length - 4) + ".txt";
+            }
             string outDirectory = Path.GetDirectoryName(outputFile);
 
             // A bare file name, or one whose folder is missing, is redirected into a Dump folder
@@ -257,7 +262,7 @@ namespace ObvaVo.UI
             {
                 string dumpPath = Constants.ApplicationPath + "Dump\\";
                 Directory.CreateDirectory(dumpPath);
-                outputFile = dumpPath + outputFile;
+                outputFile = dumpPath + Path.GetFileName(outputFile);
             }
 
             // The adjusted path is written back to the text box because the Open buttons derive
