@@ -208,6 +208,11 @@ namespace ObvaVo
               };
               worker.RunWorkerCompleted += (s, ar) =>
               {
+                if (ar.Error != null)
+                {
+                  Mvm.Logger.Log = new LogEntry("Hardware Components", LogEntryStatus.Error, "Refresh failed: {0}", ar.Error.Message);
+                  return;
+                }
                 Mvm.Logger.Log = new LogEntry("Hardware Components", LogEntryStatus.Ok, "Section successfully refreshed.");
               };
               worker.RunWorkerAsync();

@@ -144,6 +144,7 @@ namespace ObvaVo.UI
                 // Value must be re-notified too, because the hex text is derived from the same
                 // bits.
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -171,6 +172,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x02; } //~ = not
                 NotifyPropertyChanged("B1");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -195,6 +197,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x04; } //~ = not
                 NotifyPropertyChanged("B2");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -219,6 +222,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x08; } //~ = not
                 NotifyPropertyChanged("B3");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -243,6 +247,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x10; } //~ = not
                 NotifyPropertyChanged("B4");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -267,6 +272,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x20; } //~ = not
                 NotifyPropertyChanged("B5");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -291,6 +297,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x40; } //~ = not
                 NotifyPropertyChanged("B6");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -315,6 +322,7 @@ namespace ObvaVo.UI
                 { Data.Value &= ~0x80; } //~ = not
                 NotifyPropertyChanged("B7");
                 NotifyPropertyChanged("Value");
+                NotifyPropertyChanged("ValueDecimal");
             }
         }
 
@@ -515,6 +523,8 @@ namespace ObvaVo.UI
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                     (s, ar) =>
                     {
+                        if (ar.Error != null)
+                        { Mvm.Logger.Log = new LogEntry("RegisterEditor", LogEntryStatus.Error, "Write failed: {0}", ar.Error.Message); }
                         NotifyValueChanged();
                     }
                 );
@@ -540,6 +550,8 @@ namespace ObvaVo.UI
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                     (s, ar) =>
                     {
+                        if (ar.Error != null)
+                        { Mvm.Logger.Log = new LogEntry("RegisterEditor", LogEntryStatus.Error, "Read failed: {0}", ar.Error.Message); }
                         NotifyValueChanged();
                     }
                 );
