@@ -626,7 +626,7 @@ namespace ObvaVo.UI
                         // A line such as "constant FIRMWARE_VERSION_MAJ : std_logic_vector :=
                         // x"12";" must have the type as token 2 and the value as token 3. The
                         // value is parsed as hexadecimal.
-                        var values = line.Split(new[] { " ", ":=", ":", ";", "--" }, StringSplitOptions.RemoveEmptyEntries);
+                        var values = line.Split(new[] { " ", ":=", ":", ";", "--", "x\"", "X\"", "\"" }, StringSplitOptions.RemoveEmptyEntries);
                         if (values.Count() >= 4 && values[0] == "constant")
                         {
                             if (values[1] == "FIRMWARE_VERSION_PROD")
