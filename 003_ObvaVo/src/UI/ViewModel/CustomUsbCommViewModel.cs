@@ -53,6 +53,8 @@ namespace ObvaVo.UI.ViewModel
             // back on the next start.
             this.UsbReportWaitTimeText = ObvaVo.Properties.Settings.Default.UsbInputOutputWaitTime.ToString();
             this.UsbReportOutputData = "00";
+            this.VlcpReportOutputData = "";
+            this.SwitchReportOutputData = "";
 
             this.AddVlcpAutoCR = false;
             this.AddSwitchAutoCR = true;
