@@ -492,7 +492,16 @@ namespace ObvaVo.UI.ViewModel
                 this.NewFirmwareVersion = "###";
                 this.NewEepromVersion = "###";
                 this.NewFirmwareProduct = "Multi Files Package";
-                this.IsFirmwareValid = UpdateMfp();
+                try
+                {
+                    this.IsFirmwareValid = UpdateMfp();
+                }
+                catch (Exception ex)
+                {
+                    Mvm.Logger.Log = new LogEntry("FirmwareUpdate", LogEntryStatus.Error, ex.Message);
+                    Mvm.FirmwarePackage = null;
+                    this.IsFirmwareValid = false;
+                }
                 this.IsFirmwareValidForRemote = this.IsFirmwareValid;
             }
             else // this is a firmware file
