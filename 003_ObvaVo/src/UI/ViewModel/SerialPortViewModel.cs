@@ -191,6 +191,11 @@ namespace ObvaVo.UI.ViewModel
         {
             if (!Port.IsOpen) {
                 Port.Open();
+                if (IsListening)
+                {
+                    Port.DataReceived -= ReceiveDataHandler;
+                    Port.DataReceived += ReceiveDataHandler;
+                }
                 NotifyPropertyChanged("IsOpen");
             }
         }
