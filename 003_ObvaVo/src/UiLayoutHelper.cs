@@ -78,6 +78,8 @@ namespace ObvaVo
                 if (maxVal > 0)
                 {
                     char pressNum = '0';
+                    if (k >= Key.NumPad0 && k <= Key.NumPad9)
+                        k = Key.D0 + (k - Key.NumPad0);
                     switch (k)
                     {
                         case Key.D0: pressNum = '0'; break;
