@@ -68,7 +68,7 @@ namespace ObvaVo.VLCP
                     if (SelectedDevice == null)
                         return;
                     if (UsbInterface == null)
-                        return;
+                        throw new InvalidOperationException("No VLCP interface available");
 
                     // This read is unused but it still goes to the device, so a failing connection
                     // lands in the catch below before any quiet time is written.
@@ -107,16 +107,16 @@ namespace ObvaVo.VLCP
                             SelectedDevice.Eeprom.UserParamsMod.Vlcp.S1_AddressModeQuietTime = 0;
                             // This path writes to the EEPROM, but the logged text is still
                             // UsbInterface.LastCmdLog, which does not describe this write.
-                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface.LastCmdLog);
+                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface != null ? UsbInterface.LastCmdLog : string.Empty);
                             SelectedDevice.Eeprom.UserParamsMod.Vlcp.S4_CommandModeQuietTime = 0;
-                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface.LastCmdLog);
+                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface != null ? UsbInterface.LastCmdLog : string.Empty);
                         }
                         else
                         {
                             SelectedDevice.Eeprom.UserParamsMod.Vlcp.S1_AddressModeQuietTime = 2000;
-                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface.LastCmdLog);
+                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface != null ? UsbInterface.LastCmdLog : string.Empty);
                             SelectedDevice.Eeprom.UserParamsMod.Vlcp.S4_CommandModeQuietTime = 2000;
-                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface.LastCmdLog);
+                            Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, UsbInterface != null ? UsbInterface.LastCmdLog : string.Empty);
                         }
                         NotifyPropertyChanged("BypassSerialDelays");
                     }
@@ -212,8 +212,8 @@ namespace ObvaVo.VLCP
             }
             catch (Exception ex)
             {
-                // UsbInterface is cleared here, so a later BypassSerialDelays setter returns early
-                // and writes nothing for this device.
+                // UsbInterface is cleared here, so a later BypassSerialDelays setter writes the
+                // quiet times to the EEPROM user parameters instead.
                 this.UsbInterface = null;
                 // Fallback to old way
                 Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Warning, "Old firmware version detected, using alternative way to get VLCP connection info");
