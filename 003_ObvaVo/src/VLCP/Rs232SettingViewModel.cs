@@ -70,11 +70,16 @@ namespace ObvaVo.VLCP
                                                                                          {
                                                                                              Vlcp.VlcpBegin(bw);
 
-                                                                                             // If Refresh throws, VlcpEnd is skipped; the error
+                                                                                             // If Refresh throws, VlcpEnd still runs; the error
                                                                                              // then arrives in RunWorkerCompleted.
-                                                                                             Setting.Refresh(bw);
-
-                                                                                             Vlcp.VlcpEnd(bw);
+                                                                                             try
+                                                                                             {
+                                                                                                 Setting.Refresh(bw);
+                                                                                             }
+                                                                                             finally
+                                                                                             {
+                                                                                                 Vlcp.VlcpEnd(bw);
+                                                                                             }
                                                                                          };
                                                                         bw.ProgressChanged += Mvm.DefaultProgressChanged;
                                                                         bw.RunWorkerCompleted += (s, arg) =>
@@ -129,8 +134,8 @@ namespace ObvaVo.VLCP
         {
             get
             {
-                // Apply sends the current value in the background. If Apply throws, VlcpEnd is
-                // skipped, and no success or failure message is logged here.
+                // Apply sends the current value in the background. If Apply throws, VlcpEnd still
+                // runs, but no success or failure message is logged here.
                 return _Apply ?? (_Apply = new RelayCommand(param =>
                                                                     {
                                                                         Vvm.IsBusy = true;
@@ -140,9 +145,14 @@ namespace ObvaVo.VLCP
                                                                                          {
                                                                                              Parent.Vlcp.VlcpBegin(bw);
 
-                                                                                             Setting.Apply(bw);
-
-                                                                                             Parent.Vlcp.VlcpEnd(bw);
+                                                                                             try
+                                                                                             {
+                                                                                                 Setting.Apply(bw);
+                                                                                             }
+                                                                                             finally
+                                                                                             {
+                                                                                                 Parent.Vlcp.VlcpEnd(bw);
+                                                                                             }
                                                                                          };
                                                                         bw.ProgressChanged += Mvm.DefaultProgressChanged;
                                                                         bw.RunWorkerCompleted += (s, arg) =>

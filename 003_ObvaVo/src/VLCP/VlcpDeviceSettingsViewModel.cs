@@ -124,9 +124,15 @@ namespace ObvaVo.VLCP
                                     // begin/end pair. SetAddress runs only afterwards, so later
                                     // traffic goes to the new address.
                                     Vlcp.VlcpBegin(bw);
-                                    Device.DeviceUserAddress = NewUserAddress;
-                                    Device.SaveUserAddress(bw);
-                                    Vlcp.VlcpEnd(bw);
+                                    try
+                                    {
+                                        Device.DeviceUserAddress = NewUserAddress;
+                                        Device.SaveUserAddress(bw);
+                                    }
+                                    finally
+                                    {
+                                        Vlcp.VlcpEnd(bw);
+                                    }
                                     Vlcp.SetAddress(NewUserAddress, bw);
                                 };
 
@@ -207,12 +213,18 @@ namespace ObvaVo.VLCP
                                 bw.DoWork += (s, arg) =>
                                 {
                                     Vlcp.VlcpBegin(bw);
-                                    // Restoring means setting the user address back to the
-                                    // physical address. The same begin/save/end then SetAddress
-                                    // order as the apply command applies here.
-                                    Device.DeviceUserAddress = DeviceVM.PhysicalAddress;
-                                    Device.SaveUserAddress(bw);
-                                    Vlcp.VlcpEnd(bw);
+                                    try
+                                    {
+                                        // Restoring means setting the user address back to the
+                                        // physical address. The same begin/save/end then SetAddress
+                                        // order as the apply command applies here.
+                                        Device.DeviceUserAddress = DeviceVM.PhysicalAddress;
+                                        Device.SaveUserAddress(bw);
+                                    }
+                                    finally
+                                    {
+                                        Vlcp.VlcpEnd(bw);
+                                    }
                                     Vlcp.SetAddress(DeviceVM.PhysicalAddress, bw);
                                 };
 

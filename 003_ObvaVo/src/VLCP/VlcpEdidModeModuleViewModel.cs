@@ -149,13 +149,19 @@ namespace ObvaVo.VLCP
                                 // pair; the follow-up calls open a new pair after the first one
                                 // closes.
                                 this.Device.Vlcp.VlcpBegin(bw);
-                                // The parameter must be a numeric string; a null or non-numeric
-                                // parameter throws here, and the worker reports it as a failed
-                                // selection.
-                                this.EdidModes.SetAsActive(
-                                    (EEdidMode)int.Parse(param as string),
-                                    bw);
-                                this.Device.Vlcp.VlcpEnd(bw);
+                                try
+                                {
+                                    // The parameter must be a numeric string; a null or non-numeric
+                                    // parameter throws here, and the worker reports it as a failed
+                                    // selection.
+                                    this.EdidModes.SetAsActive(
+                                        (EEdidMode)int.Parse(param as string),
+                                        bw);
+                                }
+                                finally
+                                {
+                                    this.Device.Vlcp.VlcpEnd(bw);
+                                }
                                 // Parameter "3" stores the local monitor data, so the user is
                                 // asked before it is switched to Stored and then Apply; "4" leaves
                                 // activation to the unit, and every other mode is applied at once.
@@ -167,16 +173,22 @@ namespace ObvaVo.VLCP
                                     if (answer == MessageBoxResult.Yes)
                                     {
                                         this.Device.Vlcp.VlcpBegin(bw);
-                                        this.EdidModes.SetAsActive(
-                                            EEdidMode.Stored,
-                                            bw);
-                                        // Short pause between selecting Stored and sending Apply,
-                                        // kept in the same order as the sequence below.
-                                        Thread.Sleep(100);
-                                        this.EdidModes.SetAsActive(
-                                            EEdidMode.Apply,
-                                            bw);
-                                        this.Device.Vlcp.VlcpEnd(bw);
+                                        try
+                                        {
+                                            this.EdidModes.SetAsActive(
+                                                EEdidMode.Stored,
+                                                bw);
+                                            // Short pause between selecting Stored and sending Apply,
+                                            // kept in the same order as the sequence below.
+                                            Thread.Sleep(100);
+                                            this.EdidModes.SetAsActive(
+                                                EEdidMode.Apply,
+                                                bw);
+                                        }
+                                        finally
+                                        {
+                                            this.Device.Vlcp.VlcpEnd(bw);
+                                        }
                                     }
                                 }
                                 else if ((param as string) == "4")
@@ -186,10 +198,16 @@ namespace ObvaVo.VLCP
                                 else
                                 {
                                     this.Device.Vlcp.VlcpBegin(bw);
-                                    this.EdidModes.SetAsActive(
-                                        EEdidMode.Apply,
-                                        bw);
-                                    this.Device.Vlcp.VlcpEnd(bw);
+                                    try
+                                    {
+                                        this.EdidModes.SetAsActive(
+                                            EEdidMode.Apply,
+                                            bw);
+                                    }
+                                    finally
+                                    {
+                                        this.Device.Vlcp.VlcpEnd(bw);
+                                    }
                                 }
                             };
 
@@ -288,14 +306,20 @@ namespace ObvaVo.VLCP
                                 if (answer == MessageBoxResult.Yes)
                                 {
                                     this.Device.Vlcp.VlcpBegin(bw);
-                                    this.EdidModes.SetAsActive(
-                                        EEdidMode.Stored,
-                                        bw);
+                                    try
+                                    {
+                                        this.EdidModes.SetAsActive(
+                                            EEdidMode.Stored,
+                                            bw);
 
-                                    this.EdidModes.SetAsActive(
-                                        EEdidMode.Apply,
-                                        bw);
-                                    this.Device.Vlcp.VlcpEnd(bw);
+                                        this.EdidModes.SetAsActive(
+                                            EEdidMode.Apply,
+                                            bw);
+                                    }
+                                    finally
+                                    {
+                                        this.Device.Vlcp.VlcpEnd(bw);
+                                    }
                                 }
 
                                 // set to 0 progress so the control disappear

@@ -153,20 +153,24 @@ namespace ObvaVo.VLCP
 							bw.DoWork += (s, arg) =>
 							{
 								// Every device call runs between VlcpBegin and VlcpEnd; if one
-								// throws, VlcpEnd is skipped and the error reaches the completed
+								// throws, VlcpEnd still runs and the error reaches the completed
 								// handler.
 								Device.Vlcp.VlcpBegin(bw);
-
-								Port.Activate(bw);
-								// Short pause after activation before the port, LED, system and
-								// video status are read back.
-								System.Threading.Thread.Sleep(100);
-								Device.UpdateOpticalPorts(bw);
-								Device.UpdateLedStatus(bw);
-								Device.UpdateSystemStatus(bw);
-								Device.UpdateVideo(bw);
-
-								Device.Vlcp.VlcpEnd(bw);
+								try
+								{
+									Port.Activate(bw);
+									// Short pause after activation before the port, LED, system and
+									// video status are read back.
+									System.Threading.Thread.Sleep(100);
+									Device.UpdateOpticalPorts(bw);
+									Device.UpdateLedStatus(bw);
+									Device.UpdateSystemStatus(bw);
+									Device.UpdateVideo(bw);
+								}
+								finally
+								{
+									Device.Vlcp.VlcpEnd(bw);
+								}
 							};
 							bw.ProgressChanged += Mvm.DefaultProgressChanged;
 							bw.RunWorkerCompleted += (s, arg) =>
