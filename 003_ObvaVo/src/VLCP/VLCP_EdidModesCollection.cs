@@ -89,7 +89,7 @@ namespace ObvaVo.VLCP
                     var edidValvalinEdidBin = ExtractEdid(edidDataForValvalinEdid);
                     // An EDID is kept only if it starts with 00 FF, the standard EDID header
                     // start.
-                    if (edidValvalinEdidBin.Count() > 0)
+                    if (edidValvalinEdidBin != null && edidValvalinEdidBin.Count() > 0)
                         if (edidValvalinEdidBin[0] == 0x00)
                             if (edidValvalinEdidBin[1] == 0xff) // Check format...
                             {
@@ -104,7 +104,7 @@ namespace ObvaVo.VLCP
                 {
                     var edidDataForLocalEdid = re["I8,1"];
                     var edidLocalEdidBin = ExtractEdid(edidDataForLocalEdid);
-                    if (edidLocalEdidBin.Count() > 0)
+                    if (edidLocalEdidBin != null && edidLocalEdidBin.Count() > 0)
                         if (edidLocalEdidBin[0] == 0x00)
                             if (edidLocalEdidBin[1] == 0xff) // Check format...
                             {
@@ -120,7 +120,7 @@ namespace ObvaVo.VLCP
                 {
                     var edidDataForSaveEdid = re["I8,4"];
                     var edidSavedEdidBin = ExtractEdid(edidDataForSaveEdid);
-                    if (edidSavedEdidBin.Count() > 0)
+                    if (edidSavedEdidBin != null && edidSavedEdidBin.Count() > 0)
                         if (edidSavedEdidBin[0] == 0x00)
                             if (edidSavedEdidBin[1] == 0xff) // Check format...
                             {
@@ -174,7 +174,7 @@ namespace ObvaVo.VLCP
                 {
                     var edidDataForRemoteEdid = re["I8,3"];
                     var edidRemoteEdidBin = ExtractEdid(edidDataForRemoteEdid);
-                    if (edidRemoteEdidBin.Count() > 0)
+                    if (edidRemoteEdidBin != null && edidRemoteEdidBin.Count() > 0)
                         if (edidRemoteEdidBin[0] == 0x00)
                             if (edidRemoteEdidBin[1] == 0xff) // Check format...
                             {
@@ -300,11 +300,12 @@ namespace ObvaVo.VLCP
                 // The mode is checked against read EDIDs, with one refresh before giving up.
                 EEdidType edidType = ConvertFromEdidModeToEdidType(edidMode);
 
-                if (EdidModes.ContainsKey(edidType) == false)
+                if (EdidModes.ContainsKey(edidType) == false || ((edidMode == EEdidMode.Stored || edidMode == EEdidMode.Local) && edidType == EEdidType.ValvalinEdid))
                 {
                     bw.ReportLog("VLCP", LogEntryStatus.Error, "Searching for EDID...");
                     Refresh(bw);
-                    if (EdidModes.ContainsKey(edidType) == false)
+                    edidType = ConvertFromEdidModeToEdidType(edidMode);
+                    if (EdidModes.ContainsKey(edidType) == false || ((edidMode == EEdidMode.Stored || edidMode == EEdidMode.Local) && edidType == EEdidType.ValvalinEdid))
                     {
                         bw.ReportLog("VLCP", LogEntryStatus.Error, "Desired EDID not found");
                         return false;
