@@ -347,12 +347,12 @@ namespace ObvaVo.VLCP
             {
                 return EChannelOutput.Mute;
             }
-            // Only the prefixes are stripped and the rest is always read as hex, so "d#10" gives
-            // 0x10 and not ten.
+            // A "d#" prefix is read as decimal and anything else as hex, so "d#10" gives ten.
+            var style = token.StartsWith("d#", StringComparison.Ordinal) ? System.Globalization.NumberStyles.Integer : System.Globalization.NumberStyles.HexNumber;
             token = token.Replace("d#", "");    // remove radix
             token = token.Replace("h#", "");    // remove radix
             byte result = 0x0;
-            if(byte.TryParse(token, System.Globalization.NumberStyles.HexNumber, null, out result))
+            if(byte.TryParse(token, style, null, out result))
             {
                 // The cast is not range-checked, so a number with no enum member gives an unnamed
                 // enum value.
