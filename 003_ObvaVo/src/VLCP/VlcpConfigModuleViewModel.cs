@@ -156,9 +156,12 @@ namespace ObvaVo.VLCP
                                 }
                                 catch (Exception ex)
                                 {
+                                    //restore
+                                    Setting.FromString(oldValue);
                                     // Any failure is shown to the user instead of faulting the
                                     // task, so the continuation still runs.
                                     MessageBox.Show(ex.Message, "MagUI");
+                                    Device.Vlcp.VlcpEnd();
                                 }
                             }).ContinueWith((t) =>
                                 {
@@ -374,12 +377,18 @@ namespace ObvaVo.VLCP
                                     Device.Vlcp.VlcpEnd();
                                 }).ContinueWith((t) =>
                                     {
+                                        if (t.IsFaulted)
+                                        {
+                                            Vvm.IsBusy = false;
+                                            Vvm.Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Warning, "VLCP Settings could not be loaded: " + t.Exception.GetBaseException().Message);
+                                            return;
+                                        }
                                         // Copies the values just read from the device into the
                                         // edit boxes, replacing any unsaved edits.
                                         foreach (VlcpConfigSettingViewModel v in ConfigSettings) { v.Value = v.EffectiveValue; }
                                         UpdateValues();
-                                        // Writes all settings to the config file even if the
-                                        // device exchange failed.
+                                        // Writes all settings to the config file once the
+                                        // device exchange has succeeded.
                                         Device.Config.SaveAllValueToConfigFile();
                                         Vvm.IsBusy = false;
                                         Vvm.Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, "VLCP Settings loaded successfully.");
