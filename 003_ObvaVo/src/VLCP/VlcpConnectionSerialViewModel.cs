@@ -272,6 +272,8 @@ namespace ObvaVo.VLCP
             if (ConnectionVm.Mvm == null)
                 return;
 
+            SelectedSerialPort = Mvm.SerialPortSelectorVM.SelectedSerialPort;
+
             if (SelectedSerialPort == null)
             {
                 Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Error, "No serial port selected/detected");
@@ -731,9 +733,9 @@ namespace ObvaVo.VLCP
             Mvm.DefaultRunWorkerCompleted(sender, arg);
             Vvm.IsIdle = true;
 
-            if (arg.Error == null && !arg.Cancelled)
+            if (arg.Error == null && !arg.Cancelled && arg.Result != null)
             {
-                // A successful worker can still return null, so the indexing below may throw.
+                // A worker that returned null is handled as a failure, so the result is set here.
                 Dictionary<string, string> result = arg.Result as Dictionary<string, string>;
                 Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, "Command {0} result: {1}", "I0", result["I0"].ToString());
                 Mvm.Logger.Log = new LogEntry("VLCP", LogEntryStatus.Ok, "Command {0} result: {1}", "I2", result["I2"].ToString());
