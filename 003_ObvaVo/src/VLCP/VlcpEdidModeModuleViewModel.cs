@@ -275,12 +275,20 @@ namespace ObvaVo.VLCP
                             }
 
                             // The file is read and parsed on the UI thread before the worker
-                            // starts, so read or parse errors are not caught by the worker's error
-                            // handling.
-                            fileContents = System.IO.File.ReadAllText(openFileDialog1.FileName);
+                            // starts; a read or parse error is logged here and nothing is sent.
+                            Edid newEdid;
+                            try
+                            {
+                                fileContents = System.IO.File.ReadAllText(openFileDialog1.FileName);
+                                newEdid = new Edid(fileContents);
+                            }
+                            catch (Exception)
+                            {
+                                this.Vvm.DisplayAndLog(LogEntryStatus.Ok, "Unable to copy EDID");
+                                return;
+                            }
 
                             this.Vvm.IsBusy = true;
-                            Edid newEdid = new Edid(fileContents);
 
                             // update init progress
                             this.Vvm.Mvm.InitProgress = 10;
