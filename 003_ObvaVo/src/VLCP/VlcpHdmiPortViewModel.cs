@@ -41,12 +41,12 @@ namespace ObvaVo.VLCP
                 if (Port.RefreshRate == 0)
                     return "Unknown";
 
-                // RefreshRate is divided into 100000000. When RefreshRate is an integer the
-                // division is integer division, so 1666667 gives 60. A zero value is answered with
+                // RefreshRate is divided into 100000000. The division is done in floating point
+                // and the result is rounded, so 1666667 gives 60. A zero value is answered with
                 // "Unknown" above, which also avoids dividing by zero.
-                double refreshRate = 100000000 / Port.RefreshRate;
+                double refreshRate = 100000000.0 / Port.RefreshRate;
                 return string.Format("{0}x{1}@{2}Hz ({3}bpp)", 
-                    Port.HorizontalRes, Port.VerticalRes, (int)refreshRate, Port.Bpp); 
+                    Port.HorizontalRes, Port.VerticalRes, (int)Math.Round(refreshRate), Port.Bpp); 
             } 
         }
         public string ScanMode { get { return ScanModeDict[Port.ScanMode]; } }
