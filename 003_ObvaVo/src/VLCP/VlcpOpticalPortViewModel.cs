@@ -94,13 +94,15 @@ namespace ObvaVo.VLCP
 		}
 
 		/// <summary>
-		/// OpStatusTx and OpStatusRx raise no event of their own here, so a view bound to them is
-		/// not told of changes by this method.
+		/// OpStatusTx and OpStatusRx raise their change events here along with the status text,
+		/// so a view bound to them is told of changes by this method.
 		/// </summary>
 		public void RefreshProperties()
 		{
 			NotifyPropertyChanged("StatusTX");
+			NotifyPropertyChanged("OpStatusTx");
 			NotifyPropertyChanged("StatusRX");
+			NotifyPropertyChanged("OpStatusRx");
 			NotifyPropertyChanged("CanActivatePort");
 		}
 
