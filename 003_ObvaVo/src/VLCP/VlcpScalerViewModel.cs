@@ -39,7 +39,7 @@ namespace ObvaVo.VLCP
                 if (this.Scaler.IsModeAuto != value)
                 {
                     this.Scaler.IsModeAuto = value;
-                    Apply.Execute("ScalerF1_Right");
+                    Apply.Execute(EScalerCommand.SetAuto);
                 }
             }
         }
