@@ -37,17 +37,20 @@ namespace ObvaVo.VLCP
                         Task.Factory.StartNew(() =>
                         {
                             // Every device access is wrapped in VlcpBegin and VlcpEnd on the
-                            // parent's connection; if an exception escapes before VlcpEnd, that
-                            // call is skipped.
+                            // parent's connection; VlcpEnd runs even if an exception escapes.
                             Device.Vlcp.VlcpBegin(Vvm.Comm);
-
-                            //Update root device
-                            Device.TagAddress();
-                            // TagAddress runs before UpdateVideo, so the read goes to this
-                            // device's address.
-                            Device.UpdateVideo();
-
-                            Device.Vlcp.VlcpEnd();
+                            try
+                            {
+                                //Update root device
+                                Device.TagAddress();
+                                // TagAddress runs before UpdateVideo, so the read goes to this
+                                // device's address.
+                                Device.UpdateVideo();
+                            }
+                            finally
+                            {
+                                Device.Vlcp.VlcpEnd();
+                            }
                         }).ContinueWith((t) =>
                         {
                             // The continuation runs on the captured UI synchronization context, so
@@ -417,47 +420,51 @@ namespace ObvaVo.VLCP
                             // One VLCP session covers every target, so VlcpEnd is reached only
                             // after all devices have been written.
                             Device.Vlcp.VlcpBegin(Vvm.Comm);
-
-                            if (devices != null && devices.Count() > 0)
+                            try
                             {
-                                //Set the remote instructions
-                                foreach (VlcpDeviceViewModel d in devices)
+                                if (devices != null && devices.Count() > 0)
                                 {
-                                    //Get the corresponding module
-                                    VlcpVideoModuleViewModel vm =
-                                        (VlcpVideoModuleViewModel)d.Modules.FirstOrDefault(m => { return m is VlcpVideoModuleViewModel; });
-
-                                    if (vm != null)
+                                    //Set the remote instructions
+                                    foreach (VlcpDeviceViewModel d in devices)
                                     {
-                                        // The device's address is tagged before its mute is sent,
-                                        // so MuteVideo goes to that device and not to the last
-                                        // address used.
-                                        d.Device.TagAddress();
+                                        //Get the corresponding module
+                                        VlcpVideoModuleViewModel vm =
+                                            (VlcpVideoModuleViewModel)d.Modules.FirstOrDefault(m => { return m is VlcpVideoModuleViewModel; });
 
-                                        // This module's current mute flag and colour are copied
-                                        // onto each target before sending, so every selected unit
-                                        // gets the same values.
-                                        vm.Device.IsMute = IsMute;
-                                        vm.Device.MuteRed = MuteRed;
-                                        vm.Device.MuteGreen = MuteGreen;
-                                        vm.Device.MuteBlue = MuteBlue;
+                                        if (vm != null)
+                                        {
+                                            // The device's address is tagged before its mute is sent,
+                                            // so MuteVideo goes to that device and not to the last
+                                            // address used.
+                                            d.Device.TagAddress();
 
-                                        vm.Device.MuteVideo();
+                                            // This module's current mute flag and colour are copied
+                                            // onto each target before sending, so every selected unit
+                                            // gets the same values.
+                                            vm.Device.IsMute = IsMute;
+                                            vm.Device.MuteRed = MuteRed;
+                                            vm.Device.MuteGreen = MuteGreen;
+                                            vm.Device.MuteBlue = MuteBlue;
 
-                                        // A 50 ms pause follows each device, so a run over 10
-                                        // targets takes at least 0.5 s.
-                                        Thread.Sleep(50);
+                                            vm.Device.MuteVideo();
+
+                                            // A 50 ms pause follows each device, so a run over 10
+                                            // targets takes at least 0.5 s.
+                                            Thread.Sleep(50);
+                                        }
                                     }
                                 }
+                                else
+                                {
+                                    Device.TagAddress();
+
+                                    Device.MuteVideo();
+                                }
                             }
-                            else
+                            finally
                             {
-                                Device.TagAddress();
-
-                                Device.MuteVideo();
+                                Device.Vlcp.VlcpEnd();
                             }
-
-                            Device.Vlcp.VlcpEnd();
                         }).ContinueWith((t) =>
                         {
                             // The busy flag is cleared even when the background task faults,
