@@ -57,7 +57,7 @@ namespace ObvaVo
             short revision = QuabeRex.ToShort(DataInput[3], DataInput[2]); 
 
             // Only a major version of 5 is accepted; anything else is reported as 0.0.0.0.
-            if(major == 5) MicroVersion = new Version(major, minor, build, revision);
+            if(major == 5) MicroVersion = new Version(major, minor, build, (ushort)revision);
             else MicroVersion = new Version(0, 0, 0, 0);
         }
 

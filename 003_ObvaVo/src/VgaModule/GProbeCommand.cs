@@ -568,8 +568,8 @@ namespace ObvaVo.VgaModule
             byte build = data[4];
             short svnVersion = QuabeRex.ToShort(data[5], data[6]);
 
-            // System.Version throws ArgumentOutOfRangeException if the combined short is negative.
-            FirmwareVersion = new System.Version(major, minor, build, svnVersion);
+            // The combined short is read as unsigned, so revisions above 32767 stay positive.
+            FirmwareVersion = new System.Version(major, minor, build, (ushort)svnVersion);
         }
 
     }
