@@ -484,7 +484,14 @@ namespace ObvaVo.VgaModule
                 }
                 Thread.Sleep(2000);
 
-                SendCommand(gprobeCmd, worker);
+                try
+                {
+                    SendCommand(gprobeCmd, worker);
+                }
+                catch (Exception ex)
+                {
+                    worker.ReportLogProgress(90, "VGA", LogEntryStatus.Warning, string.Format("Error: '{0}'", ex.Message));
+                }
                 if (gprobeCmd.Success)
                 {
                     success = true;
