@@ -97,6 +97,22 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void GenerateMcfErasesEveryFlashBlockItWritesTo()
+        {
+            string mcf = Path.Combine(_Folder, "out.mcf");
+            Run("GenerateMcf", WriteS19(true, 0x81FE), mcf);
+
+            // 0x81FE..0x8201 lies in two 0x200-byte erase blocks.
+            string text = File.ReadAllText(mcf);
+            Assert.Contains("SB 03 45 81 FE\r\nRB 01 FC\r\nSB 06 57 81 FE 02 11 22\r\n", text);
+            Assert.Contains("SB 03 45 82 00\r\nRB 01 FC\r\nSB 06 57 82 00 02 33 44\r\n", text);
+
+            File.WriteAllText(Path.Combine(_Folder, "top.s19"), Record("S1", 0xFF00, 0x01, 0x02) + "\r\n" + Record("S9", 0) + "\r\n");
+            Assert.Contains("successfully generated", Run("GenerateMcf", Path.Combine(_Folder, "top.s19"), mcf));
+            Assert.Contains("SB 06 57 FF 00 02 01 02\r\n", File.ReadAllText(mcf));
+        }
+
+        [Fact]
         public void ErrorsPrintTheMessageAndTheUsage()
         {
             string mcf = Path.Combine(_Folder, "out.mcf");
@@ -106,6 +122,9 @@ namespace ObvaVo.Tests
             Assert.Contains("Freescale Helper Usage", output);
 
             Assert.Contains("S19 file not terminated.", Run("GenerateMcf", WriteS19(false), mcf));
+
+            File.WriteAllText(Path.Combine(_Folder, "bad.s19"), "S107800011223344CF\r\nS90380007C\r\n");
+            Assert.Contains("Checksum mismatch in record at address 0x8000.", Run("GenerateMcf", Path.Combine(_Folder, "bad.s19"), mcf));
 
             Assert.Contains("CheckImage failed.", Run("GenerateMcf", WriteS19(true, 0x7000), mcf));
             Assert.False(File.Exists(mcf));
