@@ -80,6 +80,42 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void TimingWithZeroClockLowByteAndTallBlankingIsWrittenBack()
+        {
+            byte[] raw = MakeEdid();
+            // 3840x2160, 384.00 MHz (0x9600), vertical blanking 1040 (0x410): 30 Hz
+            new byte[] { 0x00, 0x96, 0x00, 0xA0, 0xF0, 0x70, 0x10, 0x84, 0x30, 0x20, 0x35, 0x00, 0xB8, 0x88, 0x21, 0x00, 0x00, 0x1A }.CopyTo(raw, 54);
+            raw[127] = Checksum.CalculateChecksum(raw, 0, 126);
+
+            var edid = new Edid(raw);
+            edid.Parse();
+            var timings = Assert.IsType<DetailedTimingBlock>(edid.BaseBlock.DescriptorBlocks[0]).Timings;
+            Assert.Equal(3200, timings.Vtotal);
+            Assert.Equal(30.0, timings.Vfreq, 6);
+            edid.Generate();
+            Assert.Equal(raw, edid.RawEdid);
+        }
+
+        [Fact]
+        public void CeaDataBlocksWithoutTimingsAreWrittenBack()
+        {
+            byte[] raw = MakeEdid();
+            Array.Clear(raw, 128, 128);
+            // One audio descriptor (LPCM, 2 channels) and 32 video modes, in blocks of 31 and 1
+            var data = new byte[] { 0x23, 0x09, 0x07, 0x07, 0x5F }
+                .Concat(Enumerable.Range(1, 31).Select(i => (byte)i)).Concat(new byte[] { 0x41, 32 }).ToArray();
+            new byte[] { 0x02, 0x03, (byte)(4 + data.Length), 0x40 }.CopyTo(raw, 128);
+            data.CopyTo(raw, 132);
+            raw[255] = Checksum.CalculateChecksum(raw, 128, 254);
+
+            var edid = new Edid(raw);
+            edid.Parse();
+            Assert.Equal(32, edid.CeaBlock.NonDtdData.VideoDataList.Count);
+            edid.Generate();
+            Assert.Equal(raw, edid.RawEdid);
+        }
+
+        [Fact]
         public void BadChecksumIsNotCheckedOnLoad_AndIsRewrittenOnSave()
         {
             byte[] raw = MakeEdid();

@@ -41,6 +41,16 @@ namespace ObvaVo.Tests
             Assert.Equal(1, manager.FindBoardNumber(EFabric.Accutronics));
 
             Assert.Equal(3, new BoardNumberManager().FindBoardNumber(EFabric.LinearHK));
+
+            // A file cut short (a save that did not end) is left as it is, not replaced by an
+            // empty history.
+            var file = Constants.ProductionPath + "BoardNumbers.xml";
+            var cut = File.ReadAllText(file);
+            cut = cut.Substring(0, cut.Length / 2);
+            File.WriteAllText(file, cut);
+            Assert.Throws<System.Xml.XmlException>(() => new BoardNumberManager());
+            Assert.Equal(cut, File.ReadAllText(file));
+            File.Delete(file);
         }
     }
 }
