@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml.Serialization;
 using ObvaVo.SydaLix.ViewModel;
 using Xunit;
 
@@ -8,7 +10,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// The shared pieces every job rests on: the settings keys.
+    /// The shared pieces every job rests on: the settings keys, the product definitions.
     /// </summary>
     public class CoreTests
     {
@@ -24,6 +26,16 @@ namespace ObvaVo.Tests
                 Assert.IsType<string>(info.SvnLocation);
                 Assert.Equal(0, info.SvnRevision);
             }
+        }
+
+        [Fact]
+        public void AComponentWithoutRegisterMapLoadsAsTheFactoryReadsIt()
+        {
+            string xml = "<LandeNex name=\"Board\"><HardwareComponents><HardwareComponent name=\"HDMI receiver\" interface=\"01\" address=\"60\" registerAddressSize=\"01\" /></HardwareComponents></LandeNex>";
+            var product = (LandeNex)new XmlSerializer(typeof(LandeNex)).Deserialize(new StringReader(xml));
+            product.FinalizeDeserialization();
+            product.HardwareComponents[0].LoadRegisterDefinitions(null, product);
+            Assert.Null(product.HardwareComponents[0].RegisterDatabase);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Ionic.Zip;
+using ObvaVo.Properties;
 using Xunit;
 
 namespace ObvaVo.Tests
@@ -110,6 +111,19 @@ namespace ObvaVo.Tests
             Assert.Equal(EFirmwareType.VGA, vga.FirmwareType);
             Assert.Equal("driver", File.ReadAllText(vga.ExtractedVgaDriverPath));
             Assert.Equal("firmware", File.ReadAllText(vga.ExtractedVgaFirmwarePath));
+        }
+
+        [Fact]
+        public void TheMicroControllerFirmwareIsTakenFromAPackageOfTheFirmwareFolder()
+        {
+            // An automated script names the firmware by its type; the micro-controller's has no
+            // file name of its own, so it comes out of an .mfp package.
+            Zip("Rack_1.2.mfp", "vgmatrixmicro_5.1.mcf", "mcf");
+            string location = Settings.Default.Production_FirmwareLocation;
+            Settings.Default.Production_FirmwareLocation = _Folder + "/";
+            Assert.Equal(_Folder + "/vgmatrixmicro_5.1.mcf", FirmwareFile.GetFirmwareFullPathAndFileName(EFirmwareType.VGMATRIX_MICRO));
+            Assert.Equal("mcf", File.ReadAllText(Path.Combine(_Folder, "vgmatrixmicro_5.1.mcf")));
+            Settings.Default.Production_FirmwareLocation = location;
         }
 
         [Fact]
