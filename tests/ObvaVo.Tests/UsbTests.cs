@@ -66,6 +66,14 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void Rs232SettingBitsReplaceOnlyTheirField()
+        {
+            // RsConfig2 bits 2-3 (parity) set to 1 in 0xFF, bit 4 (stop) set to 1 in 0x00
+            Assert.Equal(0xF7, QuabeRex.SetSubByte(0xFF, 2, 2, 1));
+            Assert.Equal(0x10, QuabeRex.SetSubByte(0x00, 4, 1, 1));
+        }
+
+        [Fact]
         public void FrameIsLengthCommandAndInterfaceNibblesDataAndChecksum()
         {
             var product = new LandeNex();
