@@ -109,6 +109,23 @@ namespace ObvaVo.Tests
         }
 
         [Fact]
+        public void TheVoltagesKeepTheirDecimalPointUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var voltage = Reply(new SwitchCommandVoltageReport(), "+12.10,+5.11,+3.29,+2.51,+1.20,+3.30\rOK>\r");
+                Assert.Equal(12.10, voltage.Voltage12, 3);
+                Assert.Equal(EMonitoringStatus.Green, voltage.Status);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void AnUnsolicitedAlarmLineRaisesAndClearsTheAlarm()
         {
             var raised = (AlarmUnexCommand)UnexpectedCommandFactory.Create("!A09");
@@ -143,6 +160,9 @@ namespace ObvaVo.Tests
             var mac = Reply(new SwitchCommandSwitchConfig(SwitchConfigAttributes.MacAddress), "11,F8:35:53:0A:0B:0C\rOK>\r");
             Assert.Equal(new byte[] { 0xF8, 0x35, 0x53, 0x0A, 0x0B, 0x0C }, new[] { mac.MacAddress.A, mac.MacAddress.B, mac.MacAddress.C, mac.MacAddress.D, mac.MacAddress.E, mac.MacAddress.F });
             Assert.False(Reply(new SwitchCommandSwitchConfig(SwitchConfigAttributes.IpAddress), "13,127.0.1\rOK>\r").Success);
+
+            var macSet = new SwitchCommandSwitchConfig(SwitchConfigAttributes.MacAddress, new MacAddress() { A = 0xF8, B = 0x35, C = 0x53, D = 0x0A, E = 0x0B, F = 0x0C });
+            Assert.Equal("%SC11.F8:35:53:0A:0B:0C\r", macSet.OutputText);
         }
 
         [Fact]
@@ -153,6 +173,17 @@ namespace ObvaVo.Tests
             var get = new SwitchCommandSwitchMode();
 
             Assert.Equal(ESystemMode.SingleSwitching, Reply(get, simulation.Simulate(get.OutputText)).SwitchMode);
+        }
+
+        [Fact]
+        public void TheSwitchSimulationAnswersTheVoltagesAndARoute()
+        {
+            var simulation = new SwitchSimulation();
+            var voltage = new SwitchCommandVoltageReport();
+            var route = new SwitchCommandRouteVideoOutput(2, 1);
+
+            Assert.Equal(3.29, Reply(voltage, simulation.Simulate(voltage.OutputText)).Voltage3p3, 3);
+            Assert.True(Reply(route, simulation.Simulate(route.OutputText)).Success);
         }
     }
 }
