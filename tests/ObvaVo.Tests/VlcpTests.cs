@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using ObvaVo.Scripts;
+using ObvaVo.VgaModule;
 using ObvaVo.VLCP;
 using Xunit;
 
@@ -42,6 +43,17 @@ namespace ObvaVo.Tests
             var error = new ScriptArray(null, 0);
             error.ArrayElements.Add("ER>");
             Assert.Throws<NotSupportedException>(() => error.GetArrayElement<CoreModule.EVideoStatus>(0));
+        }
+
+        [Fact]
+        public void VgaModuleVersionKeepsARevisionAbove32767()
+        {
+            // [custom command][GetFirmwareVersion][major][minor][build][revision, high byte first]
+            var version = new GProbeGetFirmwareVersion();
+            version.SetResult(new byte[] { (byte)EGProbeCommand.CustomCommand, (byte)EGProbeCustomCommandId.GetFirmwareVersion, 1, 2, 3, 0x80, 0x10 });
+
+            Assert.True(version.Success);
+            Assert.Equal(new System.Version(1, 2, 3, 0x8010), version.FirmwareVersion);
         }
 
         [Fact]
