@@ -90,7 +90,7 @@ namespace ObvaVo
     {
       MultiRegisters = new List<MultiRegister>();
       Registers = new List<RegisterInfo>();
-
+      SubSections = new List<SubSection>();
     }
 
     [XmlIgnore]
@@ -208,6 +208,11 @@ namespace ObvaVo
               };
               worker.RunWorkerCompleted += (s, ar) =>
               {
+                if (ar.Error != null)
+                {
+                  Mvm.Logger.Log = new LogEntry("Hardware Components", LogEntryStatus.Error, "Refresh failed: {0}", ar.Error.Message);
+                  return;
+                }
                 Mvm.Logger.Log = new LogEntry("Hardware Components", LogEntryStatus.Ok, "Section successfully refreshed.");
               };
               worker.RunWorkerAsync();
