@@ -353,8 +353,8 @@ namespace FreescaleHelper
                     j = p;
                     // Erase blocks step by EraseBlockSize starting from the erase block boundary at
                     // or below m, the first flagged address. Within each block, j moves to the
-                    // first flagged byte and may run
-                    // past the block end, in which case the block is skipped.
+                    // first flagged byte and may run past the block end, in which case the block
+                    // is skipped.
                     while (Flag[(int)j] == 0 & j < 65535L)
                     {
                         // Skip this byte

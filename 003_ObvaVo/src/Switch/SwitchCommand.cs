@@ -54,8 +54,7 @@ namespace ObvaVo.Switch
             
             manager.SendCommand(command);
 
-            // Waits up to timeOut ms; timeOut also sets CommandTimeOut on the
-            // command.
+            // Waits up to timeOut ms; timeOut also sets CommandTimeOut on the command.
             if (!infoObtained.WaitOne(timeOut))
             {
                 command = default(CommandType);
