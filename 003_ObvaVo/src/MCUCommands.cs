@@ -42,6 +42,7 @@ namespace ObvaVo
         private static byte ReadRegister(LandeNex product, short address, ref String log, out MicroControllerCommand command)
         {
             command = null;
+            // With no product, the read returns 0 without any device traffic.
             if (product == null)
                 return 0x00;
 
@@ -60,20 +61,7 @@ namespace ObvaVo
         /// </summary>
         public static byte GetRegisterValue(LandeNex product, short address, ref String log, MicroControllerCommand command = null)
         {
-            // With no product, the read returns 0 without any device traffic.
-            if(product == null)
-                return 0x00;
-
-            var byteRead = new MicroControllerReadCommand(product, address, 1);
-            byteRead.WaitOverride = 1000;
-            byteRead.Compile();
-            byteRead.Execute();
-            log = byteRead.TxtLog;
-
-            if (command != null)
-                command = byteRead;
-
-            return byteRead.RegisterValue;
+            return ReadRegister(product, address, ref log, out command);
         }
 
         public static void SetRegisterValue(LandeNex product, short address, byte regValue, ref String log, MicroControllerCommand command = null)
