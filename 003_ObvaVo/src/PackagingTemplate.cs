@@ -97,16 +97,9 @@ namespace ObvaVo
             }
 
             // Write failures are passed on to the caller.
-            try
+            using (TextWriter writer = new StreamWriter(fileName))
             {
-                using (TextWriter writer = new StreamWriter(fileName))
-                {
-                    xmlPackageTemplatesSerializer.Serialize(writer, aliases);
-                }
-            }
-            catch (Exception)
-            {
-                throw;
+                xmlPackageTemplatesSerializer.Serialize(writer, aliases);
             }
         }
     }
