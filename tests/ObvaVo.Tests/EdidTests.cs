@@ -5,7 +5,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// The EDID editor's model (job 7): parse, generate, DAT text, and what it refuses.
+    /// The EDID editor's model: parse, generate, DAT text, and what it refuses.
     /// </summary>
     public class EdidTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// Jobs 13, 18 and 19: FirmwareFile reads each kind of firmware file the program makes, and
+    /// FirmwareFile reads each kind of firmware file the program makes, and
     /// FirmwarePackage reads the ReadMe.txt of an .mfp package.
     /// </summary>
     public class FirmwareFileTests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// Job 21: files ticked in a folder are injected into a package zip.
+    /// Files ticked in a folder are injected into a package zip.
     /// </summary>
     [Collection("Settings")]
     public class FirmwareInjectorTests : IDisposable

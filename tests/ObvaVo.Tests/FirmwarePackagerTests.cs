@@ -9,7 +9,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// Job 20: the packager builds a package zip from the shipped template and folders made here.
+    /// The packager builds a package zip from the shipped template and folders made here.
     /// </summary>
     [Collection("Settings")]
     public class FirmwarePackagerTests : IDisposable

@@ -5,7 +5,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// Automated production scripts (job 12) as the engine reads them: the entries it refuses.
+    /// Automated production scripts as the engine reads them: the entries it refuses.
     /// </summary>
     public class ScriptAutomatisationTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace ObvaVo.Tests
 {
     /// <summary>
-    /// USB products (jobs 4-10) through the layers that load under Mono: the product list, the
+    /// USB products through the layers that load under Mono: the product list, the
     /// product definitions and their register maps as the factory reads them, the frames of the
     /// product commands and the register programmer's reply checks. The exchange itself goes
     /// through hid.dll and is followed through the code.
