@@ -384,7 +384,7 @@ namespace ObvaVo.UI.ViewModel
                 if (_UpdateFromWeb == null)
                     _UpdateFromWeb = new RelayCommand(param =>
                     {
-                        String remoteFileFolder = @"http://www.fabrikam.example/files/";
+                        String remoteFileFolder = @"https://www.fabrikam.example/files/";
                         String remoteFile = @"FabrikamVoyagerFW12-2.zip";
                         String firmwarePath = @"FabrikamVoyagerFW12-2\\Resources\\Firmware\\";
                         String downloadPath = Constants.ApplicationPath + @"Resources\\Downloads\\";
