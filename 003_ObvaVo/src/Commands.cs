@@ -132,6 +132,7 @@ namespace ObvaVo
         public ActionUsbSendInt32ToIoCard(LandeNex product, short address, int[] data, int ioCardIndex = 0)
             : base(product, ECommInterfaces.Usb, (byte)1)
         {
+            this.address = address;
             IoCardIndex = ioCardIndex;
             // The card ID is derived from the index by SwitchCommand.IoCardIndexToId.
             IoCardId = SwitchCommand.IoCardIndexToId(ioCardIndex);
@@ -153,7 +154,8 @@ namespace ObvaVo
         /// </summary>
         public override void Compile()
         {
-            CompileData();
+            // The frame starts with the address, as ActionUsbReadInt32FromIoCard's does.
+            Output = new List<byte> { QuabeRex.MSB(address), QuabeRex.LSB(address) };
             if (Data != null)
             {
                 Output.Add((byte)Count);        // Count

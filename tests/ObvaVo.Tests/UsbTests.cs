@@ -86,6 +86,11 @@ namespace ObvaVo.Tests
             write.Compile();
             // write (command 1) on the EEPROM interface (2)
             Assert.Equal(new byte[] { 0x05, 0x12, 0x10, 0x20, 0xB9 }, write.Output.ToArray());
+
+            var toIoCard = new ActionUsbSendInt32ToIoCard(product, 0x0102, new[] { 5 }, 2);
+            toIoCard.Compile();
+            // write (command 1) to the I/O card interface (6): address 0x0102, count 5, card id 9, one int
+            Assert.Equal(new byte[] { 0x0B, 0x16, 0x01, 0x02, 0x05, 0x09, 0x00, 0x00, 0x00, 0x05, 0xC9 }, toIoCard.Output.ToArray());
         }
 
         [Fact]
