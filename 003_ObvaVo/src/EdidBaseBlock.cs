@@ -45,9 +45,8 @@ namespace ObvaVo
 		}
 
 		/// <summary>
-		/// BasicDisplayParameters and the descriptor blocks are shared by reference with the source
-		/// instance. Chromaticity, established timings and standard timings are not copied, so they
-		/// stay null until Parse runs.
+		/// BasicDisplayParameters, chromaticity, established timings, standard timings and the
+		/// descriptor blocks are shared by reference with the source instance.
 		/// </summary>
 		public EdidBaseBlock(EdidBaseBlock other)
 		{
@@ -59,6 +58,10 @@ namespace ObvaVo
 			YearManuf = other.YearManuf;
 			EdidVersion = other.EdidVersion;
 			BasicDisplayParameters = other.BasicDisplayParameters;
+			ChromaticityCoordinates = other.ChromaticityCoordinates;
+			EstablishedTimings = other.EstablishedTimings;
+			ManufacturerReservedTiming = other.ManufacturerReservedTiming;
+			StandardTimings = new List<CStandardTimings>(other.StandardTimings);
 			DescriptorBlocks = new List<DescriptorBlock>(other.DescriptorBlocks.ToArray());
 		}
 
@@ -100,9 +103,9 @@ namespace ObvaVo
 
 			BasicDisplayParameters = new CBasicDisplayParameters();
 			BasicDisplayParameters.IsDigital = (RawData[20] & 128) == 128;
-			// The mask covers bits 5-4, and FindVideoLevel accepts 0, 16, 32 and 48. Bit 4 is also
-			// read again below as the blank-to-black flag, so both properties share it.
-			BasicDisplayParameters.VideoLevel = CBasicDisplayParameters.FindVideoLevel((byte)((RawData[20] & 48)));
+			// The level is in bits 6-5; shifted down one bit it gives the 0, 16, 32 or 48 that
+			// FindVideoLevel accepts. Bit 4 is the blank-to-black flag below.
+			BasicDisplayParameters.VideoLevel = CBasicDisplayParameters.FindVideoLevel((byte)((RawData[20] & 96) >> 1));
 			BasicDisplayParameters.IsBlankToBlackSetup = (RawData[20] & 16) == 16;
 			BasicDisplayParameters.IsSeparateSyncs = (RawData[20] & 8) == 8;
 			BasicDisplayParameters.IsCompositeSync = (RawData[20] & 4) == 4;
@@ -154,6 +157,7 @@ namespace ObvaVo
 
 		private void ParseDescriptorBlocks()
 		{
+			DescriptorBlocks.Clear();
 			for (int i = 0; i < 4; i++)
 			{
 				// There are four 18-byte descriptor slots at 54, 72, 90 and 108. A slot for which
@@ -166,8 +170,6 @@ namespace ObvaVo
 					DescriptorBlocks.Add(localBlock);
 				}
 			}
-			// Parse appends blocks without clearing the list first. Calling Parse twice on the
-			// same instance therefore duplicates the descriptors.
 			DescriptorBlocks.ForEach(item =>
 			{
 				item.Parse();
@@ -272,9 +274,8 @@ namespace ObvaVo
 			{
 				RawData[20] |= 128;
 			}
-			// GetVideoLevelByte can set bit 4, which is the same bit as the blank-to-black flag. A
-			// later IsBlankToBlackSetup value cannot clear it.
-			RawData[20] |= CBasicDisplayParameters.GetVideoLevelByte(BasicDisplayParameters.VideoLevel);
+			// GetVideoLevelByte gives bits 5-4, shifted up into the level's bits 6-5.
+			RawData[20] |= (byte)(CBasicDisplayParameters.GetVideoLevelByte(BasicDisplayParameters.VideoLevel) << 1);
 			if (BasicDisplayParameters.IsBlankToBlackSetup)
 			{
 				RawData[20] |= 16;

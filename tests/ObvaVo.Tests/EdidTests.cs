@@ -77,6 +77,19 @@ namespace ObvaVo.Tests
             // Save to DAT and load it again, as the editor does
             edid.GenerateRawEdidString();
             Assert.Equal(raw, new Edid(edid.RawDataString).RawEdid);
+
+            // An analog display (signal level 1.000/0.400 in bits 6-5, separate syncs), and a copy
+            // of it parsed and written back as the editor's copy is
+            raw[20] = 0x48;
+            raw[127] = Checksum.CalculateChecksum(raw, 0, 126);
+            var analog = new Edid(raw);
+            analog.Parse();
+            Assert.Equal(EdidBaseBlock.CBasicDisplayParameters.EVideoLevel.Level1_p4, analog.BaseBlock.BasicDisplayParameters.VideoLevel);
+            var copy = new Edid(analog);
+            copy.Parse();
+            Assert.Equal(4, copy.BaseBlock.DescriptorBlocks.Count);
+            copy.Generate();
+            Assert.Equal(raw, copy.RawEdid);
         }
 
         [Fact]
