@@ -126,10 +126,10 @@ namespace ObvaVo.VLCP
 
 		public void VlcpBegin(BackgroundWorker bw)
 		{
+			WaitForPermission(bw);
+
 			try
 			{
-				WaitForPermission(bw);
-
 				if (Comm is TcpIpCommandsManager)
 				{
 					bw.ReportLog("VLCP", LogEntryStatus.Ok, "Opening TCP/IP port");
@@ -151,7 +151,8 @@ namespace ObvaVo.VLCP
 			}
 			catch (Exception e)
 			{
-				// On failure the permission taken above is handed back before rethrowing. On
+				// On failure the permission taken above is handed back before rethrowing. A wait
+				// that timed out took nothing, so it throws before this. On
 				// success it stays held until VlcpEnd sets it, so every successful VlcpBegin must
 				// be paired with VlcpEnd.
 				VlcpPermission.Set();
@@ -229,15 +230,15 @@ namespace ObvaVo.VLCP
 
 		public void SetAddress(string address, BackgroundWorker bw)
 		{
+			bw.ReportLog("VLCP", LogEntryStatus.Ok, "Set device address to: {0}", address);
+
+			// SetAddress takes and releases the permission by itself. It must not be called
+			// between VlcpBegin and VlcpEnd, because the permission is already held there and
+			// this wait would time out.
+			WaitForPermission(bw);
+
 			try
 			{
-				bw.ReportLog("VLCP", LogEntryStatus.Ok, "Set device address to: {0}", address);
-
-				// SetAddress takes and releases the permission by itself. It must not be called
-				// between VlcpBegin and VlcpEnd, because the permission is already held there and
-				// this wait would time out.
-				WaitForPermission(bw);
-
 				if (Comm is TcpIpCommandsManager)
 				{
 					bw.ReportLog("VLCP", LogEntryStatus.Ok, "Opening TCP/IP port");
@@ -268,8 +269,6 @@ namespace ObvaVo.VLCP
 			}
 			finally
 			{
-				// Runs even when the wait above timed out, so the permission is set without having
-				// been taken.
 				VlcpPermission.Set();
 			}
 		}
