@@ -613,17 +613,17 @@ namespace ObvaVo.Switch
         {
             get
             {
-                // Eight ports per card with integer division. For example, 64 installed ports give
-                // 8 cards and 20 give 2. Needs DeviceInfo, so it throws before Initialize has read
-                // %DI or after Deinitialize has cleared it.
-                return this.DeviceInfo.TotalPortInstalled / 8;
+                // Eight ports per card, rounded up to a whole card. For example, 64 installed ports
+                // give 8 cards and 20 give 3. Needs DeviceInfo, so it throws before Initialize has
+                // read %DI or after Deinitialize has cleared it.
+                return (this.DeviceInfo.TotalPortInstalled + 7) / 8;
             }
         }
         public int IoCardsAvailable
         {
             get
             {
-                return this.DeviceInfo.TotalPortInstalled / 8;
+                return (this.DeviceInfo.TotalPortInstalled + 7) / 8;
             }
         }
 
