@@ -74,11 +74,17 @@ namespace ObvaVo.Actions
                                 wait.Set();
 
                                 break;
+                            case EScriptStatus.Error:
+                                // A script that does not compile is never queued, so no
+                                // ScriptCompleted follows: its error ends this action.
+                                if (sni.Script == null)
+                                    throw sni.Error;
+                                break;
                         }
                     });
 
-                    // Blocks until the callback reports ScriptCompleted. Other statuses never set
-                    // the event, so a script that never completes hangs this worker.
+                    // Blocks until the callback reports ScriptCompleted, which Script reports after
+                    // a run error too.
                     wait.WaitOne();
 
                     if (Delay > 0)
