@@ -116,6 +116,7 @@ namespace ObvaVo.VLCP
                                 bw.WorkerReportsProgress = true;
 
                                 Vvm.DisplayAndLog(LogEntryStatus.Ok, "Changing user address...");
+                                string oldAddress = DeviceVM.UserAddress;
 
                                 bw.DoWork += (s, arg) =>
                                 {
@@ -141,16 +142,14 @@ namespace ObvaVo.VLCP
                                 {
                                     Mvm.DefaultRunWorkerCompleted(s, arg);
                                     #region update address list
-                                    // DeviceVM.UserAddress is read again here, after the worker
-                                    // finished. The list rewrite assumes it still holds the old
-                                    // address. It also runs when arg.Error is set, so the saved
-                                    // list can name an address the device never took.
-                                    if (Vvm.DeviceListString.Contains(DeviceVM.UserAddress))
+                                    // The address is taken before the worker sets the new one,
+                                    // and the saved list changes only when the device took it.
+                                    if (arg.Error == null && Vvm.DeviceListString.Contains(oldAddress))
                                     {
                                         // String.Replace swaps every occurrence in the whole list
                                         // string, not one entry. An old address that appears
                                         // inside a longer entry is rewritten there too.
-                                        string addressList = Vvm.DeviceListString.Replace(DeviceVM.UserAddress, NewUserAddress);
+                                        string addressList = Vvm.DeviceListString.Replace(oldAddress, NewUserAddress);
                                         ObvaVo.Properties.Settings.Default.Vlcp_AddressList = addressList;
                                         ObvaVo.Properties.Settings.Default.Save();
                                     }
@@ -209,6 +208,7 @@ namespace ObvaVo.VLCP
                                 bw.WorkerReportsProgress = true;
 
                                 Vvm.DisplayAndLog(LogEntryStatus.Ok, "Restoring user address...");
+                                string oldAddress = DeviceVM.UserAddress;
 
                                 bw.DoWork += (s, arg) =>
                                 {
@@ -233,9 +233,9 @@ namespace ObvaVo.VLCP
                                 {
                                     Mvm.DefaultRunWorkerCompleted(s, arg);
                                     #region update address list
-                                    if (Vvm.DeviceListString.Contains(DeviceVM.UserAddress))
+                                    if (arg.Error == null && Vvm.DeviceListString.Contains(oldAddress))
                                     {
-                                        string addressList = Vvm.DeviceListString.Replace(DeviceVM.UserAddress, DeviceVM.PhysicalAddress);
+                                        string addressList = Vvm.DeviceListString.Replace(oldAddress, DeviceVM.PhysicalAddress);
                                         ObvaVo.Properties.Settings.Default.Vlcp_AddressList = addressList;
                                         ObvaVo.Properties.Settings.Default.Save();
                                     }
