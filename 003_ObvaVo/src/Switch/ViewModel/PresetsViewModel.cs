@@ -337,7 +337,8 @@ namespace ObvaVo.Switch.ViewModel
                      var dlg = new OpenFileDialog();
                      dlg.Filter = "Xml files (*.xml)|*.xml|All files (*.*)|*.*";
                      dlg.CheckFileExists = true;
-                     bool? result = dlg.ShowDialog();
+                     // This runs on the worker, so the dialog is shown on the UI thread.
+                     bool? result = System.Windows.Application.Current.Dispatcher.Invoke(() => dlg.ShowDialog());
                      if ((result == false) || (result == null))
                      {
                         (param as DoWorkEventArgs).Cancel = true;
@@ -382,6 +383,11 @@ namespace ObvaVo.Switch.ViewModel
                            Svm.SetMessage(string.Format("Preset {0} imported.", p.Id), UI.EIconType.IconRefresh);
                         });
 
+                     if (_ImportFlashPresetsFromFile.Worker.CancellationPending)
+                     {
+                        (param as DoWorkEventArgs).Cancel = true;
+                        return;
+                     }
                      _ImportFlashPresetsFromFile.Worker.ReportProgress(increment);
                      // The running total is added on top of the earlier increments, so 3 presets
                      // sum to 33*5+100 = 265, not 100.
@@ -455,7 +461,7 @@ namespace ObvaVo.Switch.ViewModel
                      var dlg = new SaveFileDialog();
                      dlg.Filter = "Xml files (*.xml)|*.xml|All files (*.*)|*.*";
                      dlg.OverwritePrompt = true;
-                     bool? result = dlg.ShowDialog();
+                     bool? result = System.Windows.Application.Current.Dispatcher.Invoke(() => dlg.ShowDialog());
                      if ((result == false) || (result == null))
                      {
                         (param as DoWorkEventArgs).Cancel = true;
@@ -486,8 +492,12 @@ namespace ObvaVo.Switch.ViewModel
                         });
 
                      (_ExportFlashPresetsToFile as RelayCommand).Worker.ReportProgress(increment);
-                     // The save runs even after a cancellation skipped the refreshes, so the file
-                     // can mix refreshed and stale presets.
+                     // A cancellation that skipped refreshes writes no file.
+                     if ((_ExportFlashPresetsToFile as RelayCommand).Worker.CancellationPending)
+                     {
+                        (param as DoWorkEventArgs).Cancel = true;
+                        return;
+                     }
                      SwitchPresets.Save(this.FlashData, dlg.FileName);
 
                      (_ExportFlashPresetsToFile as RelayCommand).Worker.ReportProgress(100);
