@@ -50,7 +50,7 @@ namespace ObvaVo.UI.ViewModel
             if(DataReceived != null) {
                 DataReceived(sender, arg);
             }
-            Mvm.SerialPortSelectorVM.NotifyDataReceived(this, arg.ToString());
+            Mvm.SerialPortSelectorVM.NotifyDataReceived(this, Port.ReadExisting());
         }
         #region Port
         #region Properties
