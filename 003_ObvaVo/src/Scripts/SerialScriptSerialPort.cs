@@ -266,9 +266,8 @@ namespace ObvaVo.Scripts
             }
             else
             {
-                // In "switch" mode the port comes from the one attached product. When there is no
-                // view model or the product count is not exactly one, _Port is left unchanged,
-                // which can be null on a first run.
+                // In "switch" mode the port comes from the one attached product. Without a view
+                // model or with not exactly one product the script is stopped.
                 ValvalinViewModel viewModel = Application.Current.MainWindow.DataContext as ValvalinViewModel;
                 if (viewModel != null && viewModel.Msvm.Products.Count() == 1)
                 {
@@ -281,6 +280,10 @@ namespace ObvaVo.Scripts
                     {
                         throw new ScriptException("The 'switch' is used for a Serial Connection when it is not connected as a COM.");
                     }
+                }
+                else
+                {
+                    throw new ScriptException("The 'switch' is used for a Serial Connection when not exactly one switch is attached.");
                 }
             }
         }
