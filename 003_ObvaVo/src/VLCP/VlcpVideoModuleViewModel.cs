@@ -57,6 +57,8 @@ namespace ObvaVo.VLCP
                             // the port collections are rebuilt and change notifications are raised
                             // on the UI thread. It also runs when the background task faults,
                             // which marks the module initialized even after a failed read.
+                            if (t.IsFaulted)
+                                Vvm.DisplayAndLog(LogEntryStatus.Error, "Unable to refresh video: {0}", t.Exception.GetBaseException().Message);
                             RefreshProperties();
 
                             //Set the initialized flags to true
@@ -468,7 +470,9 @@ namespace ObvaVo.VLCP
                         }).ContinueWith((t) =>
                         {
                             // The busy flag is cleared even when the background task faults,
-                            // because the continuation does not check the task's state.
+                            // whose error is logged.
+                            if (t.IsFaulted)
+                                Vvm.DisplayAndLog(LogEntryStatus.Error, "Unable to apply mute: {0}", t.Exception.GetBaseException().Message);
                             Vvm.IsBusy = false;
                         }, TaskScheduler.FromCurrentSynchronizationContext());
 
