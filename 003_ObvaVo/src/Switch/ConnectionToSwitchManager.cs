@@ -944,10 +944,10 @@ namespace ObvaVo.Switch
                     // returns one whole %DI reply.
                     comPort.NewLine = "OK>";
                     bool gotSerialNumber = false;
-                    // Resends %DI until a reply splits into exactly 6 fields. The only exit other
-                    // than success is a TimeoutException from ReadLine, which ends the test as a
-                    // failure.
-                    while (!gotSerialNumber)
+                    // Resends %DI until a reply splits into exactly 6 fields, three times at most. A
+                    // TimeoutException from ReadLine also ends the test as a failure.
+                    int attempts = 0;
+                    while (!gotSerialNumber && attempts++ < 3)
                     {
                         comPort.Write("%DI\r");
                         response = comPort.ReadLine();
@@ -958,6 +958,11 @@ namespace ObvaVo.Switch
                             serialNumber = chunks[3];
                             gotSerialNumber = true;
                         }
+                    }
+                    if (!gotSerialNumber)
+                    {
+                        Msm.NotifyMessage(EIconType.IconError, "Invalid: {0}", response);
+                        return false;
                     }
 
                     string serNumberLocal = serialNumber;
