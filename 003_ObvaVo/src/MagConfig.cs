@@ -256,9 +256,9 @@ namespace ObvaVo
       }
       foreach (RegisterInfo info in Registers)
       {
-        // With no resolved base the XML addresses stay as written; only a positive base makes them
-        // absolute, and as in SubSection that rewrite is cumulative across calls.
-        if (baseAddress > 0)
+        // With no resolved base and no own offset the XML addresses stay as written; otherwise
+        // they are made absolute, and as in SubSection that rewrite is cumulative across calls.
+        if (baseAddress + Int32.Parse(BaseAddress, System.Globalization.NumberStyles.HexNumber) > 0)
         {
           // update absolute register address in RegisterInfo table
           info.Address = (Int32.Parse(info.Address, System.Globalization.NumberStyles.HexNumber) + (baseAddress + Int32.Parse(BaseAddress, System.Globalization.NumberStyles.HexNumber))).ToString("X");
